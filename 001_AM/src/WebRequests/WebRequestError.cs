@@ -1,0 +1,13 @@
+namespace AM.WebRequests
+{
+	/// <summary>
+	/// None means the request succeeded without error.
+	/// </summary>
+	public enum WebRequestError
+	{
+		None,
+		NetworkError,
+		HttpError,
+		InternalError
+	}
+}

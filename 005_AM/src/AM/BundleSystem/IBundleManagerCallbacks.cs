@@ -1,0 +1,27 @@
+namespace AM.BundleSystem
+{
+	/// <summary>
+	/// A flags enum, so several causes can be combined. Unspecified uses a high bit that does not
+	/// overlap the specific ones.
+	/// </summary>
+	[System.Flags]
+	public enum BundleErrorFlags
+	{
+		None			= 0,
+		OutOfSpace		= 1 << 0,
+		NoConnection	= 1 << 1,
+		ServerError		= 1 << 2,
+
+		Unspecified		= 1 << 30
+	}
+	
+	/// <summary>
+	/// Receives one call per bundle request as it starts, fails or succeeds.
+	/// </summary>
+	public interface IBundleManagerCallbacks
+	{
+		void WillRequest(LazyBundle lazyBundle);
+		void FailedRequest(LazyBundle lazyBundle);
+		void DidRequest(LazyBundle lazyBundle);
+	}
+}

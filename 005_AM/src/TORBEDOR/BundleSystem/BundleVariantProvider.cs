@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace TORBEDOR.BundleSystem
+{
+    /// <summary>
+    /// Components that supply the active bundle variant names.
+    /// </summary>
+    public abstract class BundleVariantProvider : MonoBehaviour
+    {
+        public abstract string[] GetActiveVariants();
+    }
+}

@@ -1,0 +1,18 @@
+namespace AM.CameraSystem
+{
+	public enum AMCameraType
+	{
+		/// <summary>
+		/// Has no slot in the manager's arrays; cameras left as None must not be looked up.
+		/// </summary>
+		None = -1, 
+		
+		UI,
+		Map,
+		Match3_3D,
+		/// <summary>
+		/// Must stay last: its value sizes the manager's arrays.
+		/// </summary>
+		Count
+	}
+}

@@ -1,0 +1,12 @@
+namespace AM.LazySystem
+{
+    /// <summary>
+    /// Whether a loader's content can be reached, from absent through pending to ready.
+    /// </summary>
+    public enum LazyAvailability
+    {
+        NotPresent,
+        Pending,
+        Ready
+    }
+}

@@ -1,0 +1,12 @@
+namespace AM.LazySystem
+{
+    /// <summary>
+    /// Ordered urgency; BumpRequestLevel relies on this order to only move upward.
+    /// </summary>
+    public enum LazyRequestLevel
+    {
+        NotRequired,
+        RequiredSoon,
+        RequiredNow
+    }
+}

@@ -1,0 +1,15 @@
+namespace AM.MetaSystem
+{
+    /// <summary>
+    /// Carries only a string MetaID.
+    /// </summary>
+    public interface IMetaComponent
+    {
+        string MetaID { get; }
+    }
+
+    public interface IMetaObject
+    {
+        string MetaID { get; }
+    }
+}

@@ -1,0 +1,17 @@
+namespace TORBEDOR.MetaSystem
+{
+    using UnityEngine;
+
+    /// <summary>
+    /// The record supplier for a context that no container has filled.
+    /// </summary>
+    [RequireComponent(typeof(MetaContext))]
+    [DisallowMultipleComponent]
+    public abstract class MetaContextObjectProvider : MonoBehaviour
+    {
+        /*************************************************************************/
+        /*  Getters                                                              */
+        /*************************************************************************/
+        public abstract MetaObject MetaObject { get; }
+    }
+}

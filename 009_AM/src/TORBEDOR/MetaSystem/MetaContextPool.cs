@@ -1,0 +1,9 @@
+namespace TORBEDOR.MetaSystem
+{
+    using UnityEngine;
+
+    /// <summary>
+    /// Pool of context views keyed by prefab.
+    /// </summary>
+    public class MetaContextPool : Pool<MetaContext, MetaContextPool> { }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace AMUtils
+{
+    [ExecuteInEditMode, AddComponentMenu("Editor/Align Scene View")]
+    public class EditorAlignSceneView : AM.EditorOnlyScriptBase
+    {
+        public bool AlignCameraToSceneView;
+    }
+}

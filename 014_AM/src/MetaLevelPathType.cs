@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.Assertions;
+
+/// <summary>
+/// Main is 0, so a default-valued field reads as Main.
+/// </summary>
+public enum MetaLevelPathType
+{
+    Main,
+    Dragon,
+    Challenge,
+    WinterEvent
+}

@@ -1,0 +1,25 @@
+using UnityEngine;
+
+/// <summary>
+/// CollectColor1 to CollectColor6 take the contiguous values 1 to 6.
+/// </summary>
+public enum MetaMatch3TaskType
+{
+    CollectAnyFruit,
+    CollectColor1,
+    CollectColor2,
+    CollectColor3,
+    CollectColor4,
+    CollectColor5,
+    CollectColor6,
+    DestroyGrass,
+    DescendSquid,
+    FindWatermelon,
+    DestroyCoconut,
+    WakeUpBird,
+    EvaporateCloud,
+    FeedFeathers,
+    DestroyIce,
+    SpreadSand,
+    CatchRabbit
+}

@@ -1,0 +1,9 @@
+namespace MetaModel
+{
+	/// <summary>
+	/// Booster type distinguished by class only.
+	/// </summary>
+	public class MetaBombAndLineBooster : MetaBooster
+	{
+	}
+}

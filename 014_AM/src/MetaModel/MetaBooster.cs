@@ -1,0 +1,9 @@
+namespace MetaModel
+{
+	/// <summary>
+	/// Power-up that is grouped as a booster by type.
+	/// </summary>
+	public class MetaBooster : MetaPowerUp
+	{
+	}
+}

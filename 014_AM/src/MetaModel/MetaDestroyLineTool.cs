@@ -1,0 +1,9 @@
+namespace MetaModel
+{
+	/// <summary>
+	/// Tool type distinguished by class only.
+	/// </summary>
+	public class MetaDestroyLineTool : MetaTool
+	{
+	}
+}

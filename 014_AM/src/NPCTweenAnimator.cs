@@ -1,0 +1,9 @@
+using DG.Tweening;
+using UnityEngine;
+
+/// <summary>
+/// Behaviour is inherited from TweenAnimator.
+/// </summary>
+public class NPCTweenAnimator : TweenAnimator
+{
+}

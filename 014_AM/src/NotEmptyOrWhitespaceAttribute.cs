@@ -1,0 +1,6 @@
+/// <summary>
+/// Marker with no parameters; the check itself lives in its validator.
+/// </summary>
+public class NotEmptyOrWhitespaceAttribute : BaseValidationAttribute
+{
+}
