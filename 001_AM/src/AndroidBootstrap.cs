@@ -93,11 +93,11 @@ namespace AM
 
         private State CheckState() {
             // Returns OK unless this is Android, the OBB is required, and it is not mounted.
-            // Missing maps to the OBB-missing panel, DeniedForever to the denied panel, and any
+            // Granted maps to the OBB-missing panel, DeniedForever to the denied panel, and any
             // other state to the no-permission panel.
             if (Platform.IsRunningOnAndroid && OBBManager.IsOBBRequired && !OBBManager.IsObbMounted) {
                 var permissionState = PermissionManager.GetPermissionState(Permission.WRITE_EXTERNAL_STORAGE);
-                if (PermissionState.Missing == permissionState) {
+                if (PermissionState.Granted == permissionState) {
                     return State.AndroidOBBMissing;
                 }
                 if (PermissionState.DeniedForever == permissionState) {
@@ -172,11 +172,11 @@ namespace AM
         }
 
         /// <summary>
-        /// Skips the request when the state is Missing. Otherwise it waits for the callback,
+        /// Skips the request when the state is Granted. Otherwise it waits for the callback,
         /// whatever result it carries; without a callback it waits forever.
         /// </summary>
         private IEnumerator AndroidOBBAskForPermissionsCoroutine() {
-            if (PermissionState.Missing == PermissionManager.GetPermissionState(Permission.WRITE_EXTERNAL_STORAGE)) {
+            if (PermissionState.Granted == PermissionManager.GetPermissionState(Permission.WRITE_EXTERNAL_STORAGE)) {
                 yield break;
             }
 
@@ -188,10 +188,10 @@ namespace AM
         }
 
         /// <summary>
-        /// Fetches only when the permission state is Missing.
+        /// Fetches only when the permission state is Granted.
         /// </summary>
         private IEnumerator AndroidOBBFetchCoroutine() {
-            if (PermissionState.Missing != PermissionManager.GetPermissionState(Permission.WRITE_EXTERNAL_STORAGE)) {
+            if (PermissionState.Granted != PermissionManager.GetPermissionState(Permission.WRITE_EXTERNAL_STORAGE)) {
                 yield break;
             }
 

@@ -1,5 +1,4 @@
 using System.Collections;
-using AM.Development;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using System.Security.Cryptography;
 
-public static class StringExtensions
+public static class CryptoStringExtensions
 {
     /// <summary>
     /// Reverses by UTF-16 char, so a surrogate pair comes out with its halves swapped. Example:

@@ -5,12 +5,6 @@ using UnityEngine;
 
 namespace AM
 {
-    public enum PoolMode
-    {
-        Scene,
-        Persistent
-    }
-
     /// <summary>
     /// Base for every pool; static Return works on any object, sending pooled ones back and
     /// destroying the rest.

@@ -6,6 +6,11 @@ namespace AM
 	public enum PoolMode
 	{
 		ResetOnSceneSwitch,
-		Persistent
+		Persistent,
+
+		/// <summary>
+		/// Same mode as ResetOnSceneSwitch, under the name Pool uses.
+		/// </summary>
+		Scene = ResetOnSceneSwitch
 	}
 }

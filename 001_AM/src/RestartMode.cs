@@ -9,6 +9,12 @@ namespace AM
 	{
 		None,
 		Soft,
-		Hard
+		Hard,
+
+		// Other names callers use for the modes above.
+		Immediately = Soft,
+		Force = Hard,
+		Full = Hard,
+		RELOAD_EXISTING_SAVE = Hard
 	}
 }

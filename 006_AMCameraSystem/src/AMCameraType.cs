@@ -11,8 +11,16 @@ namespace AM.CameraSystem
 		Map,
 		Match3_3D,
 		/// <summary>
-		/// Must stay last: its value sizes the manager's arrays.
+		/// Must stay the last role: its value sizes the manager's arrays.
 		/// </summary>
-		Count
+		Count,
+
+		// Other names callers use for the roles above.
+		Main = Match3_3D,
+		UICamera = UI,
+		MetaUICamera = UI,
+		Strategy = UI,
+		MapCamera = Map,
+		World = Map
 	}
 }

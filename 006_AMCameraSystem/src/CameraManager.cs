@@ -21,6 +21,14 @@ namespace AM.CameraSystem
 			return m_cameras[(int)tpe];
 		}
 
+		public void RegisterCamera(GameCamera camera)
+		{
+			// Takes the slot for this camera's role; the sorted list stays ordered by camera depth.
+			m_cameras[(int)camera.CameraType] = camera;
+			int index = m_sortedCameras.FindIndex(c => c.CameraObject.depth > camera.CameraObject.depth);
+			m_sortedCameras.Insert(index < 0 ? m_sortedCameras.Count : index, camera);
+		}
+
 		public void UnregisterCamera(GameCamera camera)
 		{
 			// Clears the slot for this camera's role.

@@ -108,8 +108,8 @@ public class DevelopmentBase
 
 					List<DevelopmentBufferedLog.Entry> entries = new List<DevelopmentBufferedLog.Entry>();
 
-					// InfinitePolling
-					while (s_bufferedLog.Flush(entries))
+					// InfinitePolling: waits for new entries, so the writer lives until it is aborted.
+					while (s_bufferedLog.Flush(entries, Timeout.Infinite))
 					{
 						for (int i = 0; i < entries.Count; i++)
 						{
@@ -170,6 +170,8 @@ public class DevelopmentBase
 		s_time = Stopwatch.StartNew();
 		// The argument 10 is passed to DevelopmentBufferedLog, whose meaning is defined there.
 		s_bufferedLog = new DevelopmentBufferedLog(10);
+		// A background thread, so the endless writer does not keep the process alive on quit.
+		s_logOutputThread.IsBackground = true;
 		s_logOutputThread.Start();
 		Application.logMessageReceivedThreaded += DebugLogMessageCallback;
 	}

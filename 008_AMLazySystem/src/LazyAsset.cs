@@ -20,12 +20,12 @@ namespace AM.LazySystem
         /// The handle must be null on entry and receives the shared handle; pair every Acquire with
         /// a Release.
         /// </summary>
-        public void Acquire(ref Handle handle, ILazyListener listener)
+        public void Acquire(ref Handle handle, ILazyListener listener = null)
         {
             base.Acquire<Handle>(ref handle, listener);
         }
 
-        public void Release(ref Handle handle, ILazyListener listener)
+        public void Release(ref Handle handle, ILazyListener listener = null)
         {
             base.Release<Handle>(ref handle, listener);
         }

@@ -7,6 +7,14 @@ namespace AM.LazySystem
     {
         NotPresent,
         Pending,
-        Ready
+        Archived,
+        Ready,
+        Preinstalled,
+
+        None = NotPresent,
+        Incomplete = Pending,
+        Available = Ready,
+        OnDevice = Ready,
+        RemoteComplete = Ready
     }
 }

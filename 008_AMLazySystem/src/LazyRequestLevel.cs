@@ -7,6 +7,11 @@ namespace AM.LazySystem
     {
         NotRequired,
         RequiredSoon,
-        RequiredNow
+        RequiredNow,
+
+        Desired = RequiredSoon,
+        Request = RequiredSoon,
+        BackgroundDownload = RequiredSoon,
+        Required = RequiredNow
     }
 }

@@ -8,6 +8,10 @@ namespace AM.LazySystem
         Unloaded,
         Loading,
         Loaded,
-        Error
+        Error,
+
+        Idle = Unloaded,
+        Pending = Loading,
+        Ready = Loaded
     }
 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Profiling;
 using UnityEngine.SceneManagement;
 
 using System;
@@ -39,7 +38,10 @@ namespace AM.SceneSystem
         LoadingScene,
         WaitingForSceneElements,
         Finalizing,
-        WaitingForContinue
+        WaitingForContinue,
+
+        // The loading screen is up and the loader waits for the scene elements (ISceneLoadingElement).
+        Shown = WaitingForSceneElements
     }
 
     [Serializable]

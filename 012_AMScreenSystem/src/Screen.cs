@@ -19,7 +19,13 @@ namespace AM.ScreenSystem
             BeforeShow,
             Showing,
             Shown,
-            Hiding
+            Hiding,
+
+            // Other names callers use for the states above.
+            Opened = Shown,
+            Idle = Shown,
+            Closing = Hiding,
+            Closed = Hidden
         }
         #endregion
         #region Public properties

@@ -18,19 +18,19 @@ public class LockTransform : MonoBehaviour
     [Space(10)] // --- Lock position
     [SerializeField]
     private bool m_lockPosition;
-    [SerializeField, EnumFlag(LockTransformMode.X)]
+    [SerializeField, EnumFlag((int)LockTransformMode.X)]
     private LockTransformMode m_lockPositionMode = LockTransformMode.X;
 
     [Space(10)] // --- Lock rotation
     [SerializeField]
     private bool m_lockRotation;
-    [SerializeField, EnumFlag(LockTransformMode.X)]
+    [SerializeField, EnumFlag((int)LockTransformMode.X)]
     private LockTransformMode m_lockRotationMode = LockTransformMode.X;
     
     [Space(10)] // --- Lock scale
     [SerializeField]
     private bool m_lockScale;
-    [SerializeField, EnumFlag(LockTransformMode.X)]
+    [SerializeField, EnumFlag((int)LockTransformMode.X)]
     private LockTransformMode m_lockScaleMode = LockTransformMode.X;
     
     private Vector3? m_startPosition;

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using AM;
+using AM.Android;
 using AM.MetaSystem;
 using AM.SaveSystem;
 using LZ4;

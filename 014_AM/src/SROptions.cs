@@ -8,6 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using AM;
+using AM.Android;
 using AM.BuildSystem;
 using AM.BundleSystem;
 using AM.Extensions;

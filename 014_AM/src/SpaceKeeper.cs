@@ -1,4 +1,5 @@
 using AM;
+using AM.Android;
 using AM.BundleSystem;
 using AM.LocaleSystem;
 using NotchSolution;

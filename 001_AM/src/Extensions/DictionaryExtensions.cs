@@ -42,7 +42,7 @@ namespace AM.Extensions
             return val;
         }
 
-        public static void AddRange<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, IDictionary<TKey, TValue> rhs, bool overwriteDuplicates = false)
+        public static void AddRange<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, IEnumerable<KeyValuePair<TKey, TValue>> rhs, bool overwriteDuplicates = false)
         {
             if (dictionary == null)
                 throw new ArgumentNullException(nameof(dictionary));

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 
-namespace TORBEDOR
+namespace AM
 {
     /// <summary>
     /// Supplies the language, script and region codes used by PickLocale in place of the device

@@ -2,9 +2,10 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
+using AM.Android;
 
 
-namespace TORBEDOR
+namespace AM
 {
     public static class LocaleHelper
     {

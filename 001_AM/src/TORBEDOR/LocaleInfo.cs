@@ -1,7 +1,7 @@
 using System;
 
 
-namespace TORBEDOR
+namespace AM
 {
     public class LocaleInfo
     {

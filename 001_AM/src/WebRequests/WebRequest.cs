@@ -138,7 +138,6 @@ namespace AM.WebRequests
 
         protected abstract void OnError();
 
-        [AssertionMethod, ContractAnnotation("url:null => halt")]
         protected WebRequest([CanBeNull] string url, [NotNull] IWebRequestCreator creator, [CanBeNull] Func<WebRequestError, WebRequestErrorAction> onError = null)
         {
             Url = FixUrl(url);
@@ -269,7 +268,7 @@ namespace AM.WebRequests
         [Pure, AssertionMethod, ContractAnnotation("url:null => halt")]
         private static string FixUrl([CanBeNull] string url)
         {
-            // A null url throws here, matching the halt contract on the constructor.
+            // A null url throws here, matching the halt contract, so the constructor halts on it too.
             if (!url.Contains(ProtocolPattern))
             {
                 if (url.Length > 0 && url[0] == '/')

@@ -8,6 +8,11 @@ namespace AM.WebRequests
 		None,
 		NetworkError,
 		HttpError,
-		InternalError
+		InternalError,
+
+		// The names the bundle system reads.
+		HostNotFound = NetworkError,
+		ServerError = HttpError,
+		Error = InternalError
 	}
 }

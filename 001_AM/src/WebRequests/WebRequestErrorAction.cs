@@ -20,6 +20,10 @@ namespace AM.WebRequests
 		/// <summary>
 		/// Sets error on async task and complete task.
 		/// </summary>
-		Error
+		Error,
+
+		// The names the bundle system returns.
+		Repeat = Retry,
+		Stop = Error
 	}
 }

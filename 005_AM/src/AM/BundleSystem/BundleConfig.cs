@@ -1,3 +1,4 @@
+using AM.Android;
 using AM.BuildSystem;
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -23,7 +24,7 @@ namespace AM.BundleSystem
 
         private string RemoteUrl
         {
-            get { return "https://cdn.example/assets/game/";  }
+            get { return m_remoteURL; }
         }
         
         public string BundleDevelopmentBucket

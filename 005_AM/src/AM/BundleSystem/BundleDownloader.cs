@@ -202,14 +202,14 @@ namespace AM.BundleSystem
         }
 
         /// <summary>
-        /// The request type does not change the URL here; every path is appended to RemoteURL with
-        /// no extension.
+        /// Built-in kinds read the path with the built-in extension from the built-in bundles
+        /// folder; remote kinds append it to RemoteURL with no extension.
         /// </summary>
         private string BuildURL(RequestType type, string path)
         {
-            var resource = false;
-            var baseUrl = RemoteURL;
-            var extension = resource ? ".resource" : string.Empty;
+            var resource = type == RequestType.BuiltIn || type == RequestType.BuiltInOptional;
+            var baseUrl = resource ? BundleManager.BuiltInBundlesPath + "/" : RemoteURL;
+            var extension = resource ? BundleManager.BuiltInExtension : string.Empty;
             return baseUrl + path + extension;
         }
     }

@@ -169,7 +169,7 @@ namespace AM.BundleSystem
                 var manifestDownloader = new BundleManifestDownloader();
                 // Passes the Downloader configured just above, so it must be set up before this
                 // request.
-                yield return manifestDownloader.RequestManifest(Downloader, true);
+                yield return manifestDownloader.RequestManifest(Downloader, m_onlyBuiltInBundlesMode);
          
                 manifest = manifestDownloader.Manifest;
                 if (manifest == null)

@@ -11,8 +11,17 @@ namespace AM.BundleSystem
 		OutOfSpace		= 1 << 0,
 		NoConnection	= 1 << 1,
 		ServerError		= 1 << 2,
+		ErrorFlag_RestoreSkipped	= 1 << 3,
 
-		Unspecified		= 1 << 30
+		Unspecified		= 1 << 30,
+
+		ConnectionError	= NoConnection,
+		OutOfSpaceError	= OutOfSpace,
+		DownloadError	= ServerError,
+		Hash128Error	= Unspecified,
+		ErrorFlag_ConnectionError		= NoConnection,
+		ErrorFlag_OutOfSpace			= OutOfSpace,
+		ErrorFlag_BundleDownloadError	= ServerError
 	}
 	
 	/// <summary>

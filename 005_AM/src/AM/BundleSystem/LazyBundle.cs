@@ -103,14 +103,14 @@ namespace AM.BundleSystem
 		/// </summary>
 		/// <param name="handle">The handle associated with the result.</param>
 		/// <param name="listener">The listener to notify on completion.</param>
-		public void Acquire(ref Handle handle, ILazyListener listener) => base.Acquire(ref handle, listener);
+		public void Acquire(ref Handle handle, ILazyListener listener = null) => base.Acquire(ref handle, listener);
 
 		/// <summary>
 		/// Release a reference of the bundle and unload it if necessary.
 		/// </summary>
 		/// <param name="handle">The handle associated with the result.</param>
 		/// <param name="listener">The listener that was passed to Acquire.</param>
-		public void Release(ref Handle handle, ILazyListener listener) => base.Release(ref handle, listener);
+		public void Release(ref Handle handle, ILazyListener listener = null) => base.Release(ref handle, listener);
 
 		/// <summary>
 		/// With a handle, request only while nothing is loaded or in flight. Without one, request
@@ -143,7 +143,7 @@ namespace AM.BundleSystem
 			m_request = Singleton<BundleManager>.Instance.Downloader.RequestAssetBundle(
 				Path, IsBuiltIn ? (CachedAssetBundle?)null : CachedAssetBundle,
 				m_requestFromCache ? 0 : CRC,
-				IsBuiltIn ? BundleDownloader.RequestType.BuiltInBundle : BundleDownloader.RequestType.RemoteAssetBundle,
+				IsBuiltIn ? BundleDownloader.RequestType.BuiltIn : BundleDownloader.RequestType.Remote,
 				OnBundleLoaded);
 			// Runs after m_request is set, so a download in flight reports Incomplete.
 			RefreshAvailability();

@@ -2,10 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using TORBEDOR.WebRequests;
+using AM.WebRequests;
 using UnityEngine;
 
-namespace TORBEDOR.BundleSystem {
+namespace AM.BundleSystem {
     internal class BundleManifestDownloader {
         public BundleManifestProxy Manifest { get; private set; }
 
@@ -40,7 +40,7 @@ namespace TORBEDOR.BundleSystem {
                         try {
                             // if we got EMPTY file from built-in directory - we want to forcefully skip it to trigger an update
                             // same as interface would indicate empty response while requesting optional remote
-                            if (request.Error != WebRequestError.Error && request.Status == WebRequestStatus.Success && result == null) {
+                            if (request.Error != WebRequestError.Error && request.Status == WebRequestStatus.Completing && result == null) {
                                 Development.Log("BundleManifestDownloader: Downloaded manifest is empty - server-side forced update.");
                                 File.WriteAllBytes(BundleManager.CurrentVersionFilePath, new byte[0]);
                                 return;

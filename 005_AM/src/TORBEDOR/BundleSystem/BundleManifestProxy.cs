@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace TORBEDOR.BundleSystem
+namespace AM.BundleSystem
 {
     internal abstract class BundleManifestProxy
     {

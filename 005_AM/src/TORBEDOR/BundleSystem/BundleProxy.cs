@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-namespace TORBEDOR.BundleSystem {
+namespace AM.BundleSystem {
     /// <summary>
     /// Wraps an asset bundle so that load calls return this system's own request types.
     /// </summary>

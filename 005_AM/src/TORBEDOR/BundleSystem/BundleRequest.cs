@@ -1,9 +1,9 @@
 using System;
 using System.Collections;
-using TORBEDOR.LazySystem;
+using AM.LazySystem;
 using UnityEngine;
 
-namespace TORBEDOR.BundleSystem {
+namespace AM.BundleSystem {
     /// <summary>
     /// A request can be yielded from a coroutine until Complete is called. Current is always null.
     /// </summary>

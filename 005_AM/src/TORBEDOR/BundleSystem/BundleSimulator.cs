@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-namespace TORBEDOR.BundleSystem {
+namespace AM.BundleSystem {
     /// <summary>
     /// The simulation mode is disabled. Every Try method reports "not handled" and every factory
     /// returns null, so callers must fall back to real loading.

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace TORBEDOR.BundleSystem
+namespace AM.BundleSystem
 {
     /// <summary>
     /// Components that supply the active bundle variant names.

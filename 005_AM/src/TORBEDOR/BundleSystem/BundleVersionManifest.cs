@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
-using TORBEDOR.SaveSystem;
+using AM.SaveSystem;
 using UnityEngine;
 
-namespace TORBEDOR.BundleSystem {
+namespace AM.BundleSystem {
     /// <summary>
     /// Gzip-compressed JSON describing every bundle by name: size, CRC, hash, dependencies and
     /// scenes.

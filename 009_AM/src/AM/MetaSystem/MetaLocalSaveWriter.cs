@@ -1,3 +1,4 @@
+using AM.Android;
 using AM.SaveSystem;
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-namespace TORBEDOR.MetaSystem
+namespace AM.MetaSystem
 {
     using System.Collections;
     using System.Collections.Generic;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-namespace TORBEDOR.MetaSystem
+namespace AM.MetaSystem
 {
     /// <summary>
     /// <see cref="MetaDispatcher"/> class serves as dependency and event management for <see cref="MetaObject"/>.

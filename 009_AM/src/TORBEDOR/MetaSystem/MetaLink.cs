@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace TORBEDOR.MetaSystem
+namespace AM.MetaSystem
 {
     /// <summary>
     /// Pairs a MetaObject with a set of property values that take priority over the object's own

@@ -94,6 +94,15 @@ namespace AM.SaveSystem
             return ToTokenType(m_currentValue.Type);
         }
 
+        /// <summary>
+        /// Key or Index has already moved onto the object, so opening it only counts its
+        /// properties; a token of another kind throws like the Value casts.
+        /// </summary>
+        protected override int BeginObject()
+        {
+            return ((JObject)m_currentValue).Count;
+        }
+
         protected override void EndObject()
         {
             if (m_currentValue is JValue)
@@ -104,6 +113,11 @@ namespace AM.SaveSystem
             // object was a keyed value.
             if (m_currentValue is JObject)
                 m_currentValue = m_currentValue.Parent;
+        }
+
+        protected override int BeginArray()
+        {
+            return ((JArray)m_currentValue).Count;
         }
 
         protected override void EndArray()

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Serialization;
 
-namespace TORBEDOR.SaveSystem
+namespace AM.SaveSystem
 {
     /// <inheritdoc cref="IArchive"/>
     /// <summary>

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TORBEDOR.SaveSystem
+namespace AM.SaveSystem
 {
     /// <inheritdoc />
     /// <summary>

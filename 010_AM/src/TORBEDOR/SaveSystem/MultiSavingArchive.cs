@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TORBEDOR.SaveSystem
+namespace AM.SaveSystem
 {
     /// <inheritdoc />
     /// <summary>

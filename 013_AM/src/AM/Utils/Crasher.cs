@@ -1,4 +1,5 @@
 using System;
+using AM.Android;
 using UnityEngine;
 
 namespace AM.Utils

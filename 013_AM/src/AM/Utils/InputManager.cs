@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AM.Development;
 using UnityEngine;
 
 namespace AM.Utils

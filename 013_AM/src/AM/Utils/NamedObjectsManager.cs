@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AM.Development;
 using UnityEngine;
 
 namespace AM.Utils

@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world, as Unity's is: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+	/// <summary>Base of tests that run the game on the engine stand-in: a fresh world and data folder per test.</summary>
+	public abstract class EngineTest : IDisposable
+	{
+		protected readonly string DataPath;
+
+		protected EngineTest()
+		{
+			DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(DataPath);
+			Environment.SetEnvironmentVariable("UNITY_DATA_PATH", DataPath);
+			PlayerPrefs.Reload();
+			UnityEngine.SceneManagement.SceneManager.SetBuildScenes();
+			EngineLoop.Reset();
+		}
+
+		protected static bool RunUntil(Func<bool> condition, int maxFrames = 3000) { return EngineLoop.RunUntil(condition, maxFrames, 1); }
+
+		public virtual void Dispose()
+		{
+			EngineLoop.Reset();
+			try { Directory.Delete(DataPath, true); } catch (IOException) { }
+		}
+	}
+}
