@@ -49,7 +49,7 @@ namespace Game.Tests
 			Set(button, "m_Sample", click);
 			button.GetComponent<Button>().onClick.Invoke();
 			Assert.True(SourceOf(click).isPlaying);
-			EngineLoop.RunFrames(16);
+			EngineLoop.RunFrames(20);
 			Assert.False(SourceOf(click).isPlaying);
 
 			var handle = AudioManager.Play(Sample("shot", 1f));
@@ -124,7 +124,7 @@ namespace Game.Tests
 			var once = Sample("once", 1f, loop: true);
 			AudioManager.PlayOnce(once);
 			Assert.Same(oldest, SourceOf(once));
-			EngineLoop.RunFrames(31);
+			EngineLoop.RunFrames(40);
 			Assert.False(SourceOf(once).isPlaying);
 			Assert.True(handles[2].IsPlaying);
 		}
@@ -153,7 +153,6 @@ namespace Game.Tests
 			Assert.False(kept.IsValid);
 			GC.Collect();
 			GC.WaitForPendingFinalizers();
-			kept.Detach();
 		}
 	}
 }

@@ -71,6 +71,8 @@ namespace Game.Tests
 				Assert.Equal("to meta", loader.Context);
 				Assert.Equal(new[] { "unloading Scene0" }, SceneContent.Log);
 				Assert.Equal(new[] { "show" }, loader.Log);
+				EngineLoop.RunFrames(30);
+				Assert.InRange(loader.LastProgress, 0.88f, 0.95f);
 
 				SceneContent.Loading = false;
 				Assert.True(RunUntil(() => !loader.IsLoading));

@@ -51,8 +51,13 @@ namespace AM.LazySystem
 
             request.completed += delegate (AsyncOperation op)
               {
-                  // request.asset can be null when nothing exists at the path, and then
-                  // NotifyComplete throws ArgumentNullException.
+                  // request.asset is null when nothing exists at the path.
+                  if (request.asset == null)
+                  {
+                      base.OnError(handle, "Asset not found");
+                      return;
+                  }
+
                   base.OnComplete(handle, request.asset);
               };
         }

@@ -126,7 +126,7 @@ namespace AM.AudioSystem
             for (int i = 0; i < m_Handles.Length; i++)
             {
                 if (m_Handles[i] != null)
-                    { }
+                    m_Handles[i].OnInvalidate();
                 m_Handles[i] = null;
             }
             m_Scenes.Clear();
