@@ -13,6 +13,14 @@ namespace GameHost
 	/// </summary>
 	public static class Program
 	{
+		/// <summary>The checkout's root: the game's Resources folders lie under it, as under Unity's Assets folder.</summary>
+		static string FindRoot()
+		{
+			var dir = new DirectoryInfo(AppContext.BaseDirectory);
+			while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Game.sln"))) dir = dir.Parent;
+			return dir?.FullName ?? Directory.GetCurrentDirectory();
+		}
+
 		/// <summary>A development build's log settings: every channel the game declares writes to the console.</summary>
 		static void EnableLogChannels()
 		{
@@ -27,6 +35,8 @@ namespace GameHost
 		{
 			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_DATA_PATH")))
 				Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.Combine(AppContext.BaseDirectory, "data"));
+			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_ASSETS_PATH")))
+				Environment.SetEnvironmentVariable("UNITY_ASSETS_PATH", FindRoot());
 			int maxFrames = args.Length > 0 ? int.Parse(args[0]) : 20000;
 
 			var switched = false;

@@ -18,9 +18,19 @@ namespace Game.Tests
 			DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(DataPath);
 			Environment.SetEnvironmentVariable("UNITY_DATA_PATH", DataPath);
+			Environment.SetEnvironmentVariable("UNITY_ASSETS_PATH", RepositoryRoot);
 			PlayerPrefs.Reload();
 			UnityEngine.SceneManagement.SceneManager.SetBuildScenes();
 			EngineLoop.Reset();
+		}
+
+		/// <summary>The checkout's root: the game's Resources folders are found under it, as Unity finds them under Assets.</summary>
+		public static readonly string RepositoryRoot = FindRoot();
+		static string FindRoot()
+		{
+			var dir = new DirectoryInfo(AppContext.BaseDirectory);
+			while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Game.sln"))) dir = dir.Parent;
+			return dir?.FullName ?? AppContext.BaseDirectory;
 		}
 
 		protected static bool RunUntil(Func<bool> condition, int maxFrames = 3000) { return EngineLoop.RunUntil(condition, maxFrames, 1); }

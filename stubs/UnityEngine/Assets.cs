@@ -123,14 +123,46 @@ namespace UnityEngine
 		public static void Add(string path, Object obj) { s_added[path] = obj; }
 		/// <summary>Stand-in only: forgets added and loaded resources.</summary>
 		public static void Clear() { s_added.Clear(); s_loaded.Clear(); }
+		internal static void ForgetLoaded() { s_loaded.Clear(); }
 
-		static string Folder { get { return Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH") ?? Path.Combine(AppContext.BaseDirectory, "Resources"); } }
+		/// <summary>
+		/// The resources roots, like Unity's "Resources" folders: UNITY_RESOURCES_PATH (folders separated by the path
+		/// separator), else every folder named Resources under UNITY_ASSETS_PATH, else "Resources" beside the program.
+		/// </summary>
+		static IEnumerable<string> Folders
+		{
+			get
+			{
+				var list = Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH");
+				if (!string.IsNullOrEmpty(list)) return list.Split(Path.PathSeparator);
+				var assets = Environment.GetEnvironmentVariable("UNITY_ASSETS_PATH");
+				if (string.IsNullOrEmpty(assets)) return new[] { Path.Combine(AppContext.BaseDirectory, "Resources") };
+				if (s_assetsRoot != assets)
+				{
+					s_assetsRoot = assets;
+					s_roots = Directory.GetDirectories(assets, "Resources", SearchOption.AllDirectories)
+						.Where(d => !d.Split(Path.DirectorySeparatorChar).Any(n => n == "bin" || n == "obj" || n.StartsWith("."))).OrderBy(d => d).ToArray();
+				}
+				return s_roots;
+			}
+		}
+		static string s_assetsRoot;
+		static string[] s_roots;
+		static string Folder(string path)
+		{
+			foreach (var root in Folders)
+			{
+				var dir = Path.GetDirectoryName(Path.Combine(root, path));
+				if (Directory.Exists(dir) && Directory.GetFiles(dir, Path.GetFileName(path) + ".*").Length > 0) return root;
+			}
+			return Folders.FirstOrDefault() ?? AppContext.BaseDirectory;
+		}
 
 		static Object LoadPath(string path, Type type)
 		{
 			if (s_added.TryGetValue(path, out var added) && added && type.IsInstanceOfType(added)) return added;
 			if (s_loaded.TryGetValue(path, out var loaded) && loaded && type.IsInstanceOfType(loaded)) return loaded;
-			var file = Path.Combine(Folder, path);
+			var file = Path.Combine(Folder(path), path);
 			Object obj = null;
 			if (File.Exists(file + ".json") && (typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(Object)))
 			{
@@ -191,13 +223,16 @@ namespace UnityEngine
 		{
 			var prefix = path.TrimEnd('/');
 			var paths = new HashSet<string>(s_added.Keys.Where(k => prefix.Length == 0 || k == prefix || k.StartsWith(prefix + "/")));
-			var dir = Path.Combine(Folder, prefix);
-			if (Directory.Exists(dir))
+			foreach (var root in Folders)
+			{
+				var dir = Path.Combine(root, prefix);
+				if (!Directory.Exists(dir)) continue;
 				foreach (var f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
 				{
-					var rel = Path.GetRelativePath(Folder, f).Replace('\\', '/');
+					var rel = Path.GetRelativePath(root, f).Replace('\\', '/');
 					paths.Add(rel.Substring(0, rel.Length - Path.GetExtension(rel).Length));
 				}
+			}
 			return paths.OrderBy(p => p).Select(p => LoadPath(p, type)).Where(o => o != null).ToArray();
 		}
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object { return EngineLoop.FindObjects(typeof(T), true).Cast<T>().ToArray(); }

@@ -35,6 +35,7 @@ namespace UnityEngine
 			s_behaviours.Clear(); s_assets.Clear(); s_coroutines.Clear(); s_destroyQueue.Clear(); s_operations.Clear(); s_invokes.Clear();
 			lock (s_mainThread) s_mainThread.Clear();
 			SceneManager.ResetScenes();
+			Resources.ForgetLoaded();
 			Time.ResetTime();
 			ExceptionCount = 0; HasQuit = false;
 			SceneManager.LoadSceneNow(0, LoadSceneMode.Single);

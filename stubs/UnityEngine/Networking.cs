@@ -190,7 +190,8 @@ namespace UnityEngine.Networking
 			if (o.body != null)
 			{
 				downloadedBytes = (ulong)o.body.Length;
-				try { downloadHandler?.Receive(o.body); }
+				// An error response's body is no asset bundle.
+				try { if (o.result == Result.Success || !(downloadHandler is DownloadHandlerAssetBundle)) downloadHandler?.Receive(o.body); }
 				catch (Exception e) { error = e.Message; result = Result.DataProcessingError; }
 			}
 			m_operation.Complete();

@@ -5,7 +5,6 @@ using AM.Extensions;
 using AM.LazySystem;
 using AM.LocaleSystem;
 using AM.MetaSystem;
-using AM.UserData;
 using AM.Utils;
 using AM.Workbook;
 using JetBrains.Annotations;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AM.LazySystem;
 using AM.MetaSystem;
-using AM.Singleton;
 using AM.WindowSystem;
 using AM.Workbook;
 using UnityEngine;

@@ -1,7 +1,5 @@
-using AM.Audio;
 using AM.LazySystem;
 using AM.MetaSystem;
-using AM.Sound;
 using AM.WindowSystem;
 using AM.Workbook;
 using Sirenix.OdinInspector;

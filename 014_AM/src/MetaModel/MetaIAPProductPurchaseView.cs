@@ -1,5 +1,4 @@
 using System;
-using AM.Core;
 using DG.Tweening;
 using MetaModel;
 using TMPro;

@@ -1,7 +1,6 @@
 using AM.LazySystem;
 using AM.LocaleSystem;
 using AM.MetaSystem;
-using AM.Singleton;
 using Sirenix.OdinInspector;
 using UnityEngine;
 

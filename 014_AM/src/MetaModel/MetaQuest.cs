@@ -4,7 +4,6 @@ using System.Linq;
 using AM.LazySystem;
 using AM.LocaleSystem;
 using AM.MetaSystem;
-using AM.Screen;
 using AM.Workbook;
 using JetBrains.Annotations;
 using LazyUtils;

@@ -7,7 +7,6 @@ using AM.LocaleSystem;
 using AM.MetaSystem;
 using AM.LazySystem;
 using AM.Utils;
-using AM.UserData;
 using AM.Workbook;
 using JetBrains.Annotations;
 using Sirenix.Utilities;

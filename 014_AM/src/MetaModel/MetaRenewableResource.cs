@@ -1,6 +1,6 @@
 using System;
 using AM.MetaSystem;
-using AM.Singleton;
+using AM;
 using Sirenix.OdinInspector;
 using UnityEngine;
 
@@ -11,7 +11,7 @@ namespace MetaModel
 	    /// <summary>
 	    /// Must be greater than zero. It is exposed without interpretation here.
 	    /// </summary>
-	    [SerializeField, ValidateCount(0f, Operators.Greater, InfoMessageType.Error)]
+	    [SerializeField, ValidateCount(0, Operators.Greater, null, InfoMessageType.Error)]
 	    private float m_refillTime;
 	    /// <summary>
 	    /// Null means no refill is scheduled, and the remaining time then reads as zero.

@@ -17,11 +17,11 @@ namespace MetaModel
 	    private LocaleString m_displayName;
 	    [SerializeField]
 	    private LazySprite m_icon;
-	    [SerializeField, ValidateCount(0f, Operators.GreaterOrEqual, InfoMessageType.Error)]
+	    [SerializeField, ValidateCount(0, Operators.GreaterOrEqual, null, InfoMessageType.Error)]
 	    private int m_initialCount;
 	    [SerializeField, ValidateInput("@m_type != MetaResourceType.General", null, InfoMessageType.Error)]
 	    private MetaResourceType m_type;
-	    [SerializeField, ValidateCount(0, Operators.GreaterOrEqual, InfoMessageType.Error)]
+	    [SerializeField, ValidateCount(0, Operators.GreaterOrEqual, null, InfoMessageType.Error)]
 	    private int m_limit;
 	    
 	    [MetaData] private int m_count;

@@ -12,9 +12,9 @@ namespace AM.MetaSystem
         public object DefaultValue { get; }
         public int Count { get; }
 
-        public MetaDataAttribute(object defaultValue = null, int count = 0)
+        public MetaDataAttribute(object initial = null, int count = 0)
         {
-            DefaultValue = defaultValue;
+            DefaultValue = initial;
             Count = count;
         }
     }

@@ -28,7 +28,13 @@ namespace AM.MetaSystem
     {
         private MetaContext m_context;
 
-        public abstract bool AcceptsObject(MetaObject value);
+        /// <summary>
+        /// A view that names no type shows any object (or none).
+        /// </summary>
+        public virtual bool AcceptsObject(MetaObject value)
+        {
+            return true;
+        }
 
         public MetaContext Context
         {
@@ -65,6 +71,22 @@ namespace AM.MetaSystem
         public MetaObject GetObject()
         {
             return Context.GetObject();
+        }
+
+        /// <summary>
+        /// The context's object as a T; null when it is another type.
+        /// </summary>
+        public T GetObject<T>() where T : MetaObject
+        {
+            return Context.GetObject() as T;
+        }
+
+        /// <summary>
+        /// Shows the object on this view (null clears it); false when the view's context refuses it.
+        /// </summary>
+        public bool SetMetaViewObject(MetaObject value)
+        {
+            return SetObject(value);
         }
 
         public bool HasObject()

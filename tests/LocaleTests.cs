@@ -1,0 +1,183 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Runtime.CompilerServices;
+using AM.LocaleSystem;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class LocaleTests : EngineTest
+	{
+		readonly string m_previousResources = Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH");
+		readonly CultureInfo m_previousCulture = CultureInfo.CurrentUICulture;
+
+		/// <summary>The game's language tables: the Resources folder beside the locale code.</summary>
+		static string GameResources([CallerFilePath] string testFile = "")
+		{
+			return Path.Combine(Path.GetDirectoryName(testFile), "..", "001_AM", "src", "LocaleSystem", "Resources");
+		}
+
+		public LocaleTests()
+		{
+			Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", GameResources());
+			Resources.Clear();
+		}
+
+		public override void Dispose()
+		{
+			base.Dispose();
+			Resources.Clear();
+			Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", m_previousResources);
+			CultureInfo.CurrentUICulture = m_previousCulture;
+		}
+
+		static void Device(string culture) { CultureInfo.CurrentUICulture = new CultureInfo(culture); }
+
+		/// <summary>A text as the prefabs hold it: a TextMesh Pro text with a LocaleText beside it.</summary>
+		static TextMeshProUGUI Label(string key)
+		{
+			var go = new GameObject(key);
+			var label = go.AddComponent<TextMeshProUGUI>();
+			go.AddComponent<LocaleText>().key = new LocaleString(key);
+			return label;
+		}
+
+		[Theory]
+		[InlineData("zh-CN", "zh-Hans", "语言")]
+		[InlineData("de-DE", "en", "Language")]
+		public void TheGameStartsInTheDeviceLanguageWhenItHasItElseInTheFallback(string device, string locale, string title)
+		{
+			Device(device);
+			var label = Label("META_LANGUAGE_TITLE");
+
+			Assert.True(LocaleSystem.Initialized);
+			Assert.Equal(locale, LocaleSystem.Instance.currentLocale.localeCode);
+			Assert.Equal(title, label.text);
+		}
+
+		[Fact]
+		public void SwitchingTheLanguageChangesEveryShownTextAndIsKeptForTheNextStart()
+		{
+			Device("en-US");
+			var title = Label("META_LANGUAGE_TITLE");
+			var other = Label("META_LANGUAGE_TITLE");
+			Assert.Equal("Language", title.text);
+
+			// MetaWindow_Language.SetLocale's path.
+			var ls = LocaleSystem.Instance;
+			var chinese = ls.locales.Find(l => l.localeCode == "zh-Hans");
+			ls.SwitchLocale(chinese);
+			Assert.Equal("Language", title.text);
+			EngineLoop.RunFrames(1);
+			Assert.Same(chinese, ls.currentLocale);
+			Assert.Equal("语言", title.text);
+			Assert.Equal("语言", other.text);
+
+			EngineLoop.Reset();
+			PlayerPrefs.Reload();
+			Assert.Equal("语言", Label("META_LANGUAGE_TITLE").text);
+		}
+
+		[Fact]
+		public void AMissingKeyShowsNothing()
+		{
+			Device("en-US");
+			var label = Label("META_NO_SUCH_KEY");
+
+			Assert.Equal("", label.text);
+			Assert.True(string.IsNullOrEmpty((string)new LocaleString("META_NO_SUCH_KEY")));
+			Assert.Null((string)(LocaleString)null);
+		}
+
+		[Fact]
+		public void AFormattedStringFillsItsArgumentsAndLeavesUnknownOnes()
+		{
+			Device("en-US");
+			var days = new LocaleString("META_OFFERS_REMAININGTIMEFORMAT_DAYS");
+			Assert.Equal("3 days", days.Resolve(key => key == "offer.totalDays" ? (object)3 : null));
+
+			LocaleSystem.Instance.AddResolver((string key, out bool mutable) =>
+			{
+				mutable = false;
+				return key == "offer.hours" ? "05" : null;
+			});
+			Assert.Equal("05:{offer.minutes}:{offer.seconds}", Label("META_OFFERS_REMAININGTIMEFORMAT_LESSTHANONEDAY").text);
+		}
+
+		[Fact]
+		public void AMutableValueIsReadAgainEachTimeAndAFixedOneOnlyAfterASwitch()
+		{
+			Device("en-US");
+			int reads = 0;
+			bool isMutable = true;
+			LocaleSystem.Instance.AddResolver((string key, out bool mutable) =>
+			{
+				mutable = isMutable;
+				return key == "offer.totalDays" ? (object)++reads : null;
+			});
+			var days = new LocaleString("META_OFFERS_REMAININGTIMEFORMAT_DAYS");
+			Assert.Equal("1 days", days.text);
+			Assert.Equal("2 days", days.text);
+
+			isMutable = false;
+			Assert.Equal("3 days", days.text);
+			Assert.Equal("3 days", days.text);
+
+			var ls = LocaleSystem.Instance;
+			ls.SwitchLocale(ls.locales.Find(l => l.localeCode == "zh-Hans"), instantly: true);
+			Assert.Equal("4天", days.text);
+		}
+
+		[Fact]
+		public void AHiddenTextShowsTheNewLanguageWhenShownAgain()
+		{
+			Device("en-US");
+			var label = Label("META_LANGUAGE_TITLE");
+			label.gameObject.SetActive(false);
+
+			var ls = LocaleSystem.Instance;
+			ls.SwitchLocale(ls.locales.Find(l => l.localeCode == "zh-Hans"), instantly: true);
+			Assert.Equal("Language", label.text);
+			label.gameObject.SetActive(true);
+			Assert.Equal("语言", label.text);
+		}
+
+		[Fact]
+		public void ASavedLanguageThatIsNoLongerShippedFallsBackToTheDevicePick()
+		{
+			PlayerPrefs.SetString("AM_LOCALE_SYSTEM_LOCALE", "fr");
+			Device("zh-CN");
+
+			Assert.Equal("zh-Hans", LocaleSystem.Instance.currentLocale.localeCode);
+		}
+
+		[Fact]
+		public void ASwitchToALocaleOutsideTheTablesIsRefused()
+		{
+			Device("en-US");
+			var ls = LocaleSystem.Instance;
+			var english = ls.currentLocale;
+
+			ls.SwitchLocale(ScriptableObject.CreateInstance<LocaleData>(), instantly: true);
+			ls.SwitchLocale(null);
+			EngineLoop.RunFrames(1);
+
+			Assert.Same(english, ls.currentLocale);
+			Assert.False(PlayerPrefs.HasKey("AM_LOCALE_SYSTEM_LOCALE"));
+		}
+
+		[Fact]
+		public void WithoutLanguageTablesTheSystemFailsAndTextsStayEmpty()
+		{
+			Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", DataPath);
+			var label = Label("META_LANGUAGE_TITLE");
+
+			Assert.True(LocaleSystem.InitializationFailed);
+			Assert.False(LocaleSystem.Initialized);
+			Assert.Equal("", label.text);
+		}
+	}
+}
