@@ -37,6 +37,7 @@ namespace UnityEngine
 			SceneManager.ResetScenes();
 			Resources.ForgetLoaded();
 			Time.ResetTime();
+			Input.ResetInput();
 			ExceptionCount = 0; HasQuit = false;
 			SceneManager.LoadSceneNow(0, LoadSceneMode.Single);
 		}
@@ -243,7 +244,11 @@ namespace UnityEngine
 				c.m_destroyed = true;
 				c.gameObject?.m_components.Remove(c);
 			}
-			else { obj.m_destroyed = true; s_assets.Remove(obj); }
+			else
+			{
+				if (obj is ScriptableObject so) { CallScriptableMessage(so, "OnDisable"); CallScriptableMessage(so, "OnDestroy"); }
+				obj.m_destroyed = true; s_assets.Remove(obj);
+			}
 		}
 
 		internal static void QueueOperation(AsyncOperation op, Action work)

@@ -20,5 +20,8 @@ namespace UnityEngine
 
 		public static bool GetButtonDown(string buttonName) { return s_buttonsDown.TryGetValue(buttonName, out var frame) && frame == Time.frameCount; }
 		public static bool GetKeyDown(KeyCode key) { return s_keysDown.TryGetValue(key, out var frame) && frame == Time.frameCount; }
+
+		/// <summary>Forgets presses at EngineLoop.Reset: frame numbers start again, so an old press would go down anew.</summary>
+		internal static void ResetInput() { s_buttonsDown.Clear(); s_keysDown.Clear(); }
 	}
 }

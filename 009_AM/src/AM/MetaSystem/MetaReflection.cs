@@ -340,7 +340,7 @@ namespace AM.MetaSystem
 				{
 					fields.InsertRange(0, type.GetFields(DeclaredInstance).Where(f =>
 						(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) &&
-						!f.IsNotSerialized && !f.IsInitOnly && !f.IsDefined(typeof(MetaDataAttribute), false)));
+						!f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && !f.IsDefined(typeof(MetaDataAttribute), false)));
 				}
 
 				return fields.ToArray();
