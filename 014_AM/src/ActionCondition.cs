@@ -7,6 +7,11 @@ using UnityEngine;
 /// </summary>
 public abstract class ActionCondition : MonoBehaviour, ICondition
 {
+    /// <summary>
+    /// Inspector group of the settings each condition adds (BoxGroup name).
+    /// </summary>
+    protected const string CONDITION_GROUP_NAME = "Condition";
+
     [BoxGroup("General")]
     [SerializeField]
     private bool m_not;

@@ -9,14 +9,6 @@ using UnityEngine;
 /// with m_count 3 is true while the count is 0 to 2.
 /// </summary>
 public class ActionConditionResourceCount : ActionCondition {
-    private enum Operators {
-        Less,
-        LessOrEqual,
-        Equal,
-        Greater,
-        GreaterOrEqual,
-    }
-
     [SerializeField] [ValidateInput(nameof(IsResource))]
     private LazyMetaObject m_resourceLazy;
 

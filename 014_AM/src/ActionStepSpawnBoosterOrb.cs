@@ -42,7 +42,7 @@ public class ActionStepSpawnBoosterOrb : ActionStep {
                 // The line booster gets its orientation from m_horizontalLine, and its position is
                 // set apart from the bomb's.
                 M3_Board.Instance.SpecialMode.CreateBombAndLinePowerUp(m_bombPosition, m_linePosition,
-                    m_horizontalLine ? M3_SpecialOrbType.HorizontalLine : M3_SpecialOrbType.VerticalLine, m_delay);
+                    m_horizontalLine ? M3_SpecialOrbType.Line_Horizontal : M3_SpecialOrbType.Line_Vertical, m_delay);
                 break;
         }
 

@@ -23,15 +23,19 @@ public class ActionStepWaitForNamedButton : ActionStep
         // With no name set, the step finishes right away.
         if (m_objGlobalName != null)
         {
-            var go = GlobalRef.Get(m_objGlobalName);
+            var go = AM.Utils.NamedObjectsManager.Instance.Find(m_objGlobalName);
             var btn = go.GetComponent<Button>();
 
             if (m_addExternalElement)
-                TutorialHelperManager.Instance.AddExternalElement(btn, m_elementAddType);
+                btn = TutorialHelperManager.Instance.AddExternalElement((RectTransform)btn.transform, btn.transform.position, false, m_elementAddType).GetComponent<Button>();
 
             // Checked once per frame until the button reports a press.
-            while (!btn.wasWasPressedThisInteractable())
+            var pressed = false;
+            UnityEngine.Events.UnityAction onPressed = () => pressed = true;
+            btn.onClick.AddListener(onPressed);
+            while (!pressed)
                 yield return null;
+            btn.onClick.RemoveListener(onPressed);
         }
     }
 }

@@ -85,14 +85,18 @@ public class GetPlayerDataRequest : BackendRequest<IDictionary<string, string>>
                     var inputKeysCount = requestInput.Keys.Count;
                     var resultDataCount = result.Data.Count;
                     if (resultDataCount != inputKeysCount)
-                        throw new BackendRequestException($"Invalid result data count. " +
+                    {
+                        // Stored rather than thrown: the callback runs outside the try below.
+                        Error = new BackendRequestException($"Invalid result data count. " +
                                                       $"Expected: {inputKeysCount}, Received: {resultDataCount}", null);
+                        return;
+                    }
                 }
                 // Keeps only each entry's value string and drops the record's other fields.
                 Result = result.Data.ToDictionary(k => k.Key, k => k.Value.Value);
-            }, error => throw new BackendRequestException(null, error));
-            // Polls every frame until the success callback assigns Result.
-            await UniTask.WaitUntil(() => !(Result is null));
+            }, error => Error = new BackendRequestException(null, error));
+            // Polls every frame until a callback assigns Result or Error.
+            await UniTask.WaitUntil(() => IsCompleted);
         }
         catch (Exception e)
         {
@@ -129,9 +133,9 @@ public class UpdatePlayerDataRequest : BackendRequest<UpdateUserDataResult>
             }, result =>
             {
                 Result = result;
-            }, error => throw new BackendRequestException(null, error));
-            // Polls every frame until the success callback assigns Result.
-            await UniTask.WaitUntil(() => !(Result is null));
+            }, error => Error = new BackendRequestException(null, error));
+            // Polls every frame until a callback assigns Result or Error.
+            await UniTask.WaitUntil(() => IsCompleted);
         }
         catch (Exception e)
         {
@@ -163,9 +167,9 @@ public class ClearPlayerDataRequest : BackendRequest<UpdateUserDataResult>
             }, result =>
             {
                 Result = result;
-            }, error => throw new BackendRequestException(null, error));
-            // Polls every frame until the success callback assigns Result.
-            await UniTask.WaitUntil(() => !(Result is null));
+            }, error => Error = new BackendRequestException(null, error));
+            // Polls every frame until a callback assigns Result or Error.
+            await UniTask.WaitUntil(() => IsCompleted);
         }
         catch (Exception e)
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using Packages.AMBUildSystem.Scripts.Runtime;
 using UnityEngine;
 
 /// <summary>
@@ -19,6 +18,24 @@ public class BackendSave
     /// Upper bound on the length of each string in EncodedData.chunks.
     /// </summary>
     public const int MAX_CHUNK_SIZE = 9999;
+
+    /// <summary>
+    /// Upper bound on the number of EncodedData chunks a request for the chunk keys names, since
+    /// the online chunk count is not known before the metadata has been read.
+    /// </summary>
+    public const int MAX_CHUNK_COUNT = 100;
+
+    /// <summary>
+    /// The online keys of a save that a request names: Key is the metadata entry, Keys are the
+    /// entries of the encoded data chunks.
+    /// </summary>
+    [Flags]
+    public enum Meta
+    {
+        Key = 1 << 0,
+        Keys = 1 << 1,
+    }
+
 
     public DecodedData decoded;
 

@@ -139,6 +139,36 @@ public class BackendSaveUtility
         return result;
     }
 
+    /// <summary>
+    /// The metadata and the encoded chunks (what an upload and the hash check need) are always
+    /// included. includeArchive adds the decoded archive (the save file's bytes and hash, as
+    /// written back to disk), includeFilters the counters the conflict rules compare (progress,
+    /// monetization, device), and includeDisplayProfile the player section (the app version the
+    /// newer-version check reads). Null if there was an error.
+    /// </summary>
+    public static BackendSave FromLocalSave( bool includeArchive, bool includeFilters, bool includeDisplayProfile )
+    {
+        BackendSave result = FromLocalSave( hashOnly: false, includeMeta: true, includeEncodedData: true, includeDecodedData: includeArchive );
+        if ( result == null ) return null;
+
+        if ( !includeFilters )
+        {
+            result.meta.progress = null;
+            result.meta.monetization = null;
+            result.meta.device = null;
+        }
+
+        if ( includeDisplayProfile )
+        {
+            result.meta.player = new BackendSave.Metadata.PlayerData
+            {
+                appVersion = Application.version,
+            };
+        }
+
+        return result;
+    }
+
     // nullable return if there was an error
     public static BackendSave FromDictionary( System.Collections.Generic.IDictionary<string, string> data, string prefix = "" )
     {
@@ -205,6 +235,23 @@ public class BackendSaveUtility
         }
         
         return result;
+    }
+
+    /// <summary>
+    /// Keys for the parts of a save that meta names. The chunk keys run up to
+    /// BackendSave.MAX_CHUNK_COUNT, since the online chunk count is only known from the metadata;
+    /// keys not stored online are skipped by an optional request.
+    /// </summary>
+    public static System.Collections.Generic.List<string> ToRequestKeyList( BackendSave.Meta meta, string prefix = "" )
+    {
+        var keys = ToRequestKeyList( (meta & BackendSave.Meta.Keys) != 0 ? BackendSave.MAX_CHUNK_COUNT : 0, prefix );
+
+        if ( (meta & BackendSave.Meta.Key) == 0 )
+        {
+            keys.RemoveAt( 0 );
+        }
+
+        return keys;
     }
 
     public static System.Collections.Generic.List<string> ToRequestKeyList( int chunkCount, string prefix = "" )

@@ -4,7 +4,6 @@ using AM.MetaSystem;
 using AM.WindowSystem;
 using MetaModel;
 using UniRx;
-using Logger = AM.Logger;
 using Object = UnityEngine.Object;
 
 public class BoostersController : PowerUpsController

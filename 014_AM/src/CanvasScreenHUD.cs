@@ -3,6 +3,7 @@ using AM.MetaSystem;
 using AM.ScreenSystem;
 using AM.WindowSystem;
 using DG.Tweening;
+using LandaBex;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using AM;
 using System.Collections;
 using AM.WindowSystem;
+using LandaBex;
 
 [StaticPrefab("Assets/_Prefabs/MetaScreens/Screen_Match3Gameplay.prefab")]
 [StaticPrefabScene("Assets/_Scenes/MetaScreens/Screen_Match3Gameplay.unity")]

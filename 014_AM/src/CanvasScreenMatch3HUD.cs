@@ -3,6 +3,7 @@ using AM;
 using AM.MetaSystem;
 using AM.ScreenSystem;
 using AM.WindowSystem;
+using LandaBex;
 using System.Linq;
 using Spine.Unity.Examples;
 using UnityEngine;

@@ -26,7 +26,7 @@ public class CanvasScreenMatch3Summary : Match3CanvasScreen
             return;
         }
         
-        SceneLoader.Instance.SwitchToMeta(context: ctx);
+        SceneLoader.Instance.SwitchToMeta(SceneLoader.Priority.Default, ctx);
     }
     
     public void DebugRestart()

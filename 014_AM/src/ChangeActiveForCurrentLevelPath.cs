@@ -1,4 +1,3 @@
-using AM.MatchThree;
 using System.Linq;
 using UnityEngine;
 

@@ -1,6 +1,7 @@
 using Unity.Linq;
 using UnityEngine;
 using AM.Extensions;
+using Sirenix.Utilities;
 using System.Collections.Generic;
 using System;
 

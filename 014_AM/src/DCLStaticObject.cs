@@ -1,5 +1,6 @@
 using AM.Extensions;
 using Sirenix.OdinInspector;
+using Sirenix.Utilities;
 using Unity.Linq;
 using UnityEngine;
 

@@ -210,9 +210,9 @@ public class DailyRewardController : MetaComponent<DailyRewardController>
 
     public void ClaimWithAd()
     {
-        if (ValvalioHub.IsRewardVideoAvailable())
+        if (AppicHub.IsRewardVideoAvailable())
         {
-            ValvalioHub.ShowRewardVideo(() =>
+            AppicHub.ShowRewardVideo(() =>
             {
                 WindowManager.Instance.CloseAllWindows(true);
 

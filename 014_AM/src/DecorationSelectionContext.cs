@@ -1,8 +1,6 @@
 using AM;
 using AM.MetaSystem;
 using AM.WindowSystem;
-using Coffee.UIExtensions;
-using Coffee.UISoftMask;
 using MetaModel;
 using UniRx;
 using UniRx.Async;

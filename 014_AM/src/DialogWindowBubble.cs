@@ -38,7 +38,7 @@ public class DialogWindowBubble : MonoBehaviour
         // already shown just swaps its text.
         if (!IsVisible)
         {
-            m_animPlayer.PlayAnimation(c_showAnimName);
+            m_animPlayer.PlayAnimation(c_showAnimName, null);
             AudioManager.PlayOnce(m_showSound);
         }
         m_isVisible = true;
@@ -83,7 +83,7 @@ public class DialogWindowBubble : MonoBehaviour
     {
         if ( IsVisible )
         {
-            m_animPlayer.PlayAnimation(c_hideAnimname);
+            m_animPlayer.PlayAnimation(c_hideAnimname, null);
             AudioManager.PlayOnce(m_hideSound);
         }
         m_isVisible = false;

@@ -115,7 +115,7 @@ public class DialogWindowCharacter : MetaView<MetaModel.MetaNPC>
     public void Show(bool instant)
     {
         gameObject.SetActive(true);
-        m_animPlayerShowHide.PlayAnimation(c_showAnimName);
+        m_animPlayerShowHide.PlayAnimation(c_showAnimName, null);
     }
     
     /// <summary>
@@ -131,7 +131,7 @@ public class DialogWindowCharacter : MetaView<MetaModel.MetaNPC>
             gameObject.SetActive(false);
             return;
         }
-        m_animPlayerShowHide.PlayAnimation(c_hideAnimName);
+        m_animPlayerShowHide.PlayAnimation(c_hideAnimName, null);
     }
 
     /// <summary>

@@ -60,7 +60,7 @@ public class DragonSelector : MetaObject
         
         if (level.Path.PredefinedDragon == null)
         {
-            if (level.Path.PathType == LevelPath.Type.Main && level.Path.CurrLevelNumber == 1)
+            if (level.Path.PathType == MetaLevelPathType.Main && level.Path.CurrLevelNumber == 1)
             {
                 return null;
             }
@@ -114,7 +114,7 @@ public class DragonSelector : MetaObject
     private void LevelFinished()
     {
         MetaMatch3Level level = MetaDispatcher.DependencyObject as MetaMatch3Level;
-        if (level != null && level.Path.PathType == LevelPath.Type.Main)
+        if (level != null && level.Path.PathType == MetaLevelPathType.Main)
         {
             SelectDragon();
         }

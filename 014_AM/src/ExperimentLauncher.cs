@@ -80,10 +80,31 @@ public class ExperimentLauncher : MonoBehaviour
     {
     }
 
+    /// <summary>
+    /// Batch run: logger, arguments and config file, skip/max limits, the experiments, then up to
+    /// m_maxNumberOfTrials re-runs of the levels whose moves were auto-tweaked, and quit.
+    /// </summary>
     private async void PlayerStart()
     {
-        LogError("This application can only run in editor or as a Windows standalone player.");
-        Quit();
+        await SetupLogger();
+        if (!await ValidateParamsAndInput())
+        {
+            Quit();
+            return;
+        }
+
+        LimitExperiments();
+        m_isAutoTweakNeeded = false;
+        var tweakedExperimentsToRun = await RunExperiments(m_experimentsToRun);
+
+        for (int trial = 0; m_isAutoTweakNeeded && tweakedExperimentsToRun != null && trial < m_maxNumberOfTrials; trial++)
+        {
+            if (m_randomizeSeeds) RandomizeSeeds(ref tweakedExperimentsToRun);
+            m_isAutoTweakNeeded = false;
+            tweakedExperimentsToRun = await RunExperiments(tweakedExperimentsToRun);
+        }
+
+        DisplayResultsAndQuit();
     }
 
     private async UniTask<List<ExperimentConfig>> RunExperiments(List<ExperimentConfig> experimentsToRun)
@@ -665,7 +686,7 @@ public class ExperimentLauncher : MonoBehaviour
 
     private void OnApplicationQuit()
     {
-        Application.logMessageReceivedThreaded -= LogReceived;
+        Application.logMessageReceived -= LogReceived;
         if (logFileWriter != null)
         {
             logFileWriter.Flush();

@@ -6,7 +6,6 @@ using AM;
 using UniRx;
 
 using System.Collections.Generic;
-using DevelopmentConsole;
 using UnityEngine;
  
  
@@ -53,6 +52,12 @@ internal class Development : DevelopmentBase<Development> { }
     private bool m_connected = true;
     [Tooltip("IP addresses to test for Internet connection.")]
     [SerializeField] private string[] m_ip = new string[] { "1.1.1.1", "8.8.8.8" };
+
+    /// <summary>
+    /// App property that, when set, replaces m_ip with its comma-separated addresses, so a run or
+    /// a test can point the connection test at a machine of its own (for example "127.0.0.1").
+    /// </summary>
+    public const string PingAddressesProperty = "AM_InternetPingAddresses";
     private Ping m_current = null;
     private float m_currentStartTime = 0f;
 
@@ -91,6 +96,10 @@ internal class Development : DevelopmentBase<Development> { }
 
     protected override IEnumerator OnInitialize()
     {
+        var ipOverride = AM.Android.Platform.GetAppProperty(PingAddressesProperty);
+        if (!string.IsNullOrWhiteSpace(ipOverride))
+            m_ip = ipOverride.Split(',');
+
         if (m_ip == null || m_ip.Length == 0)
             throw new ArgumentException("No specified IP adresses!");
 

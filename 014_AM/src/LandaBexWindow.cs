@@ -1,5 +1,4 @@
 using AM.AudioSystem;
-using AM.Core;
 using AM.WindowSystem;
 
 using DG.Tweening;

@@ -2,7 +2,6 @@ using System.Collections;
 using AM;
 using AM.MetaSystem;
 using AM.WindowSystem;
-using DevelopmentConsole;
 using UniRx;
 using UnityEngine;
 using System.Linq;

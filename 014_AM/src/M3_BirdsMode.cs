@@ -23,7 +23,7 @@ public class M3_BirdsMode : M3_Mode
 
     public override void Init(M3_LevelLoader loader)
     {
-        loader.GetBirdsData(out m_birdsColumns, out m_maxBirdsCount);
+        loader.GetBirdsData(ref m_birdsColumns, ref m_maxBirdsCount);
         if (m_birdsColumns != null)
         { m_birdsColumns = m_birdsColumns.ConvertAll(f => f -= 1); }
     }

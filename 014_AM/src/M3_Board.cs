@@ -6,6 +6,7 @@ using AM;
 using AM.Extensions;
 using AM.MetaSystem;
 using AM.WindowSystem;
+using LandaBex;
 using M3_Utils;
 using UniRx.Async;
 using DG.Tweening;
@@ -773,7 +774,7 @@ public class M3_Board : MonoBehaviour {
     /// A zero delay runs the action at once and records nothing. Any other delay is tracked in
     /// m_delayedActions, keeping the board busy until it ends.
     /// </summary>
-    public void StartDelayedAction(float delay, System.Action action, object obj){
+    public void StartDelayedAction(float delay, System.Action action, object obj = null){
         if(delay == 0.0f){
             action?.Invoke();
         }
@@ -972,7 +973,7 @@ public class M3_Board : MonoBehaviour {
         orbs = orbs.RandomShuffle().ToList();
 
         foreach(var o in orbs){
-            o.FlyTo(o.Field.WorldPosition, t: 0.5f, ease: Ease.OutBack);
+            o.FlyTo(o.Field.WorldPosition, duration: 0.5f, ease: Ease.OutBack);
         }
 
         yield return new WaitForSeconds(0.5f);
@@ -1031,7 +1032,7 @@ public class M3_Board : MonoBehaviour {
 
         foreach (var o in orbs)
         {
-            o.FlyTo(o.Field.WorldPosition, t: 0.5f, ease: Ease.OutBack);
+            o.FlyTo(o.Field.WorldPosition, duration: 0.5f, ease: Ease.OutBack);
         }
 
         yield return new WaitForSeconds(0.5f);
@@ -1363,7 +1364,7 @@ public class M3_Board : MonoBehaviour {
             yield return new WaitForSeconds(spawnTime);
 
             var specialPrefab = M3_OrbPool.Instance.CreateOrbView(spawnPosition, special.Prefab);
-            specialPrefab.FlyTo(orb.Field.WorldPosition, t: flyTime, onDestinationReached: () => specialPrefab.DestroyView());
+            specialPrefab.FlyTo(orb.Field.WorldPosition, duration: flyTime, onEndAction: () => specialPrefab.DestroyView());
 
             if (M3_EventSystem.Initialized) { M3_EventSystem.Instance.InvokeOnCollectPowerGold(special, flyTime + spawnTime); }
         }

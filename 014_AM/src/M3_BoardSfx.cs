@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Playables;
-using AM.Extension;
 using AM.AudioSystem;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System.Linq;
-using AM.Match3.Utils;
 
 /// <summary>
 /// Bomb that fires twice: a first blast around it, then a second once the board settles, then it is
@@ -151,7 +150,7 @@ public class M3_BombOrb : M3_SpecialOrb
         return false;
     }
 
-    public void ProcessInstantMatch(M3_LineOrb line, bool bombInCenter)
+    public void ProcessInstantMatch(M3_LineOrb line, bool bombInCenter = false)
     {
         View.BombLineSFX(line.View, bombInCenter);
         line.ProcessInstantMatch(this, bombInCenter);

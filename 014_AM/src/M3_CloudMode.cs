@@ -31,7 +31,7 @@ public class M3_CloudMode : M3_Mode
 
     public override void Init(M3_LevelLoader loader)
     {
-        loader.GetCloudsData(out m_cloudStartStage);
+        loader.GetCloudsData(ref m_cloudStartStage);
         // The size is the board's field count, so M3_Board.Instance must already hold its fields.
         m_cloudFieldsBitArray = CreateBoardBitArray();
     }

@@ -1,5 +1,4 @@
 using System.Linq;
-using AM.Match3.Utils;
 
 /// <summary>
 /// Colour bomb: clears every orb of one colour; a second hit only destroys it.

@@ -3,6 +3,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using MetaModel;
 
 using UniRx.Async;
 using UniRx;

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using MetaSystem;
 using System;
 using System.Collections;
 using UniRx;

@@ -41,7 +41,7 @@ public class M3_FeathersMode : M3_Mode
     {
         // Loader columns are 1-based; decrementing matches BoardPosition.x, e.g. column 3 becomes
         // x 2.
-        loader.GetFeathersData(out m_featherColumns,out m_maxFeathersCount);
+        loader.GetFeathersData(ref m_featherColumns,ref m_maxFeathersCount);
         if(m_featherColumns!=null)
             m_featherColumns=m_featherColumns.ConvertAll(f=> --f);
     }

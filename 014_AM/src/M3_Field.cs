@@ -184,7 +184,7 @@ public class M3_Field
     /// Components are hit from overlay down; the first one that takes the hit stops it reaching the
     /// ones below.
     /// </summary>
-    public void Hit(bool hitCenter)
+    public void Hit(bool hitCenter = false)
     {
         foreach (var component in m_components)
         {
@@ -228,7 +228,7 @@ public class M3_Field
         return true;
     }
 
-    public void HitDelay(float delay, bool hitCenter)
+    public void HitDelay(float delay, bool hitCenter = false)
     {
         // The check runs when the delay ends, not now, so an orb that became busy meanwhile skips
         // the hit.
@@ -246,7 +246,7 @@ public class M3_Field
     /// <summary>
     /// Ignored while an orb is present, so a lock only applies to an empty cell.
     /// </summary>
-    public void DenyAccess(float accessDeniedTime)
+    public void DenyAccess(float accessDeniedTime = 0f)
     {
         if (Orb == null)
         {
@@ -265,7 +265,7 @@ public class M3_Field
     /// The link points to the last cell in heads; the earlier cells are only waypoints on the way.
     /// Example: heads A, B, C give a link to C through A, B and C positions.
     /// </summary>
-    public void AddHead(List<M3_Field> heads, int priority, bool teleport, M3_GraphView.TeleportViewPair tpView = null)
+    public void AddHead(List<M3_Field> heads, int priority, bool teleport = false, M3_GraphView.TeleportViewPair tpView = null)
     {
         if (priority == 0 && HeadLinks.Count > 0)
         {
@@ -277,7 +277,7 @@ public class M3_Field
         linkData.Field = heads[heads.Count - 1];
         linkData.MoveData = new M3_MoveData()
         {
-            Type = teleport ? M3_MoveData.MoveType.Teleport : M3_MoveData.MoveType.Default,
+            Type = teleport ? M3_MoveData.MoveType.Teleport : M3_MoveData.MoveType.Normal,
             Waypoints = heads.Select(head => head.WorldPosition).ToList(),
             TeleportView = tpView
         };

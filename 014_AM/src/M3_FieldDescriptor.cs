@@ -60,5 +60,5 @@ public class M3_FieldDescriptor: ICloneable
         return Clone();
     }
 
-    public bool HasColor() => IsSpecifiedColor(OrbColor);
+    public bool HasColor() => OrbColor.IsSpecifiedColor();
 }

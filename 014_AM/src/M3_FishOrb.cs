@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using AM.Match3.Utils;
 
 /// <summary>
 /// Fish flies to the highest-priority orb on the board and hits it; combined with a bomb or line it

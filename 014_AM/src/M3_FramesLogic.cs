@@ -189,7 +189,7 @@ public class M3_FramesLogic : ScriptableObject
     /// -y.
     /// </summary>
     public void DrawFrame(List<bool> fields, Vector2Int boardSize, Transform parent, float fieldSize,
-        string sortingLayerName, bool withBg = true)
+        string sortingLayerName = "Default", bool withBg = true)
     {
         if (parent == null)
         {

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using static M3_Board;
+using M3_Utils;
 using static Utils.Helpers;
 
 /// <summary>
@@ -35,7 +36,7 @@ public class M3_Graph : MonoBehaviour
 
     private void Start()
     {
-	AddListenerOnClick(m_disableGravityButton, SwitchActive);
+	m_disableGravityButton.AddListenerOnClick(SwitchActive);
     }
 
     void SwitchActive()

@@ -62,12 +62,12 @@ public class M3_GraphView : MonoBehaviour
         inView.transform.position = enter.WorldPosition;
         // The entry marker sits a quarter of an orb distance along the gravity direction; the exit
         // marker sits three quarters back against it.
-        inView.positionWithOffset = enter.WorldPosition + offsetVectors[enterDirection] * (M3_Board.Instance.OrbDistance * 0.25f);
+        inView.positionWithOffset = (Vector3)enter.WorldPosition + offsetVectors[enterDirection] * (M3_Board.Instance.OrbDistance * 0.25f);
         
         var outView = Instantiate(m_teleportOutPrefab, m_teleportsParent);
         outView.transform.Rotate(0, 0, rotationMap[exitDirection]);
         outView.transform.position = exit.WorldPosition;
-        outView.positionWithOffset = exit.WorldPosition - offsetVectors[exitDirection] * (M3_Board.Instance.OrbDistance * 0.75f);
+        outView.positionWithOffset = (Vector3)exit.WorldPosition - offsetVectors[exitDirection] * (M3_Board.Instance.OrbDistance * 0.75f);
         
 
         return new TeleportViewPair
@@ -223,7 +223,7 @@ public class M3_GraphView : MonoBehaviour
             
             // A jump of more than two orb distances, as through a teleport, moves the particle
             // straight to the field and is not tweened.
-            if ((gravityIndicatorPool[i].transform.position - field.WorldPosition).magnitude
+            if (((Vector2)gravityIndicatorPool[i].transform.position - field.WorldPosition).magnitude
                 > 2 * M3_Board.Instance.OrbDistance)
             {
                 gravityIndicatorPool[i].Stop();

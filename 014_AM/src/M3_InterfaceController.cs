@@ -4,15 +4,13 @@ using AM;
 using AM.MetaSystem;
 using DG.Tweening;
 using MetaModel;
-using M3_ModelExtensions;
-using M3_ViewExtensions;
 using UniRx;
 using UniRx.Async;
 using UnityEngine;
 using UnityEngine.Playables;
 using Sirenix.OdinInspector;
+using Sirenix.Utilities;
 using Unity.Linq;
-using Map;
 using Utils;
 
 #pragma warning disable 0649
@@ -152,7 +150,7 @@ public class M3_InterfaceController : SceneSingleton<M3_InterfaceController>
         await PlayTimeline(m_hideBoard, instant);
     }
 
-    public async UniTask HideAndDisableBoard(bool instant)
+    public async UniTask HideAndDisableBoard(bool instant = false)
     {
         await PlayTimeline(m_hideBoard, instant);
         m_boardRoot.SetActiveGameObject(false);

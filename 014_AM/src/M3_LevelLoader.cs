@@ -118,7 +118,7 @@ public class M3_LevelLoader : MonoBehaviour
 	/// <summary>
 	/// melonsCount is not used; the lists come straight from the level.
 	/// </summary>
-	public void GetMelonsData(int melonsCount, ref List<Vector2Int> melonsSize, ref List<bool> rotatePermissions)
+	public void GetMelonsData(int melonsCount, out List<Vector2Int> melonsSize, out List<bool> rotatePermissions)
 	{
 		rotatePermissions = Match3Level.AllowRotate;
 

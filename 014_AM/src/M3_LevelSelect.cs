@@ -31,7 +31,7 @@ public class M3_LevelSelect : MonoBehaviour
 		// An unknown level number is ignored.
 		if (level != null)
 		{
-			level.Explore(exploreCurrent: true);
+			level.Explore();
 		}
 	}
 

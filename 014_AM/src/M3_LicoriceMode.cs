@@ -27,7 +27,7 @@ public class M3_LicoriceMode : M3_Mode
 
 	public override void Init(M3_LevelLoader loader)
 	{
-		loader.GetLicoriceData(out m_licoriceStartColumns, out m_maxLicoriceCount, out m_licoriceStartStage, out m_licoriceFallProbability);
+		loader.GetLicoriceData(ref m_licoriceStartColumns, ref m_maxLicoriceCount, ref m_licoriceStartStage, ref m_licoriceFallProbability);
 		m_licoriceStartFields = new List<M3_Field>();
 		m_licorices = new List<M3_LicoriceOrb>();
 		if (m_licoriceStartColumns == null)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using AM.M3;
 using UnityEngine;
 
 [M3_CloudConvertPermission]

@@ -1,5 +1,4 @@
 using System;
-using Base;
 using DG.Tweening;
 using UniRx;
 using UnityEngine;
@@ -389,7 +388,7 @@ public class M3_Orb : M3_FieldComponent
 		return true;
 	}
 
-	public void FreezeAndHit(float delay, bool hitCenter)
+	public void FreezeAndHit(float delay = 0f, bool hitCenter = false)
 	{
 		if (Frozen)
 		{
@@ -479,7 +478,7 @@ public class M3_Orb : M3_FieldComponent
 		M3_EventSystem.Instance.InvokeOnOrbConverted(orb);
 	}
 
-	protected void DestroyOrb(bool hitCenter)
+	protected void DestroyOrb(bool hitCenter = false)
 	{
 		M3_Field field = Field;
 		if (field == null && m_view == null)
@@ -585,7 +584,7 @@ public class M3_Orb : M3_FieldComponent
 
 	public void FlyTo(Vector2 pos, float duration, bool linear = true, Action onEndAction = null, Ease? ease = null)
 	{
-		m_view.FlyTo(pos, duration, linear, onEndAction, null, forceUp: false, shortestArc: false, ease);
+		m_view.FlyTo(pos, duration, linear, onEndAction, null, curve: false, fx: false, ease);
 	}
 
 	public void ScaleTo(float endValue, float duration, float delay, bool linear = true)

@@ -547,7 +547,7 @@ public class M3_OrbView : MonoBehaviour
 
     #region TWEENS
 
-    public void FlyTo(Vector2 pos, float duration, bool linear, Action onEndAction, Action onFlyEndAction = null,
+    public void FlyTo(Vector2 pos, float duration, bool linear = true, Action onEndAction = null, Action onFlyEndAction = null,
         bool curve = false, bool fx = false, Ease? ease = null)
     {
         if (m_instaLogic.Active)
@@ -561,7 +561,7 @@ public class M3_OrbView : MonoBehaviour
             curve, fx));
     }
 
-    public void ScaleTo(float endValue, float duration, float delay, bool linear)
+    public void ScaleTo(float endValue, float duration, float delay = 0f, bool linear = true)
     {
         transform.DOScale(endValue, duration).SetDelay(delay).SetEase(linear ? Ease.Linear : Ease.OutSine)
             .SetId(HashCode);

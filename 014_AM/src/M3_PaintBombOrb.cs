@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using AM.M3;
 using DG.Tweening;
 using UnityEngine;
 

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Linq;
 using AM.ScreenSystem;
+using M3_Utils;
 using MetaModel;
 using UniRx;
 using UnityEngine;

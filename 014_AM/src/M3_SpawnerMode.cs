@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using AM.AudioSystem;
-using DevelopmentConfiguration;
 using Random = UnityEngine.Random;
 
 public class M3_SpawnerMode : M3_Mode {
@@ -23,7 +22,7 @@ public class M3_SpawnerMode : M3_Mode {
 
           // Every spawner shares the same spawn count, read once in Init, so Init must run before
           // LoadField.
-          field.Orb = CreateSpawner(fieldDescriptor.SpawnerStage, fieldDescriptor.OrbColor);
+          field.Orb = CreateSpawner(fieldDescriptor.SpawnerStage, fieldDescriptor.SpawnerColor);
           m_active = true;
      }
 

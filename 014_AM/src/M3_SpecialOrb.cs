@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AM.M3;
 using UnityEngine;
 
 public abstract class M3_SpecialOrb : M3_Orb

@@ -87,7 +87,7 @@ public abstract class M3_SpecialOrbView : M3_OrbView {
 
         transform.SetSiblingIndex(int.MaxValue);
 
-        this.FlyTo(targetPosition, duration, progressValueAnimation: false, onEndAnimation: onEndAction, onEndOfLastAttemping: true);
+        this.FlyTo(targetPosition, duration, linear: false, onEndAction: onEndAction);
 
         return duration;
     }

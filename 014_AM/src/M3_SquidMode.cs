@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using AM.Match3.Utils;
 
 /// <summary>
 /// Spawns squids on chosen start columns and removes them once they rest on a marked bottom exit
@@ -31,7 +30,7 @@ public class M3_SquidMode : M3_Mode
     {
         // Column numbers from the loader are one-based, hence the +1 when matching BoardPosition.x
         // below.
-        loader.GetSquidsData(out m_squidsStartColumns, out m_squidsEndColumns, out m_maxSquidsCount);
+        loader.GetSquidsData(ref m_squidsStartColumns, ref m_squidsEndColumns, ref m_maxSquidsCount);
 
         // Lists stay null when no squids are allowed, so every other member checks Active before
         // touching them.

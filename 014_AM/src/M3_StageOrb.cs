@@ -1,4 +1,3 @@
-using AM.Match3.Utils;
 
 /// <summary>
 /// Layered piece: Stage counts remaining layers and each hit removes one.

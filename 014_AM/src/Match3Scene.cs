@@ -6,6 +6,7 @@ using AM.MetaSystem;
 using AM.SceneSystem;
 using AM.Utils;
 using AM.WindowSystem;
+using LandaBex;
 using UniRx;
 using UniRx.Async;
 using UnityEngine;
@@ -42,8 +43,8 @@ public class Match3Scene : SceneSingleton<Match3Scene>, IInputCancelHandler, ISc
         // Waits a few frames after spawning so the board exists before it is hidden instantly.
         yield return UniTask.DelayFrame(4).ToCoroutine();
 
-        yield return SceneSingleton<M3_InterfaceController>.Instance.HideBoard(immediate: true).ToCoroutine();
-        yield return SceneSingleton<M3_InterfaceController>.Instance.HidePanels(immediate: true).ToCoroutine();
+        yield return SceneSingleton<M3_InterfaceController>.Instance.HideBoard(instant: true).ToCoroutine();
+        yield return SceneSingleton<M3_InterfaceController>.Instance.HidePanels(instant: true).ToCoroutine();
     }
 
     protected override void OnAfterInitialize() {
@@ -70,7 +71,7 @@ public class Match3Scene : SceneSingleton<Match3Scene>, IInputCancelHandler, ISc
         // Start showing level screen.
         UniTask initialSequence = SceneSingleton<M3_BackgroundController>.Instance.PlayInitialSequence();
 
-        await m3in.ShowBoardAndPanels(immediate: false);
+        await m3in.ShowBoardAndPanels(instant: false);
 
         if (HasSelectedDragonForLevel()) {
             if (m_dragonShowDelay > 0f) {

@@ -1,6 +1,7 @@
 using AM;
 using AM.AudioSystem;
 using AM.WindowSystem;
+using LandaBex;
 using DG.Tweening;
 using UniRx;
 using UniRx.Triggers;
@@ -26,7 +27,7 @@ public class Match3SettingsHUD : MonoBehaviour
     private void Awake()
     {
         // On the first two levels of a random path, only the inactive quit button is shown.
-        var isFirstRandomLevel = MetaMatch3Level.CurrentLevel.Path.PathType == FixedLevelPath.PathIndexType.Random &&
+        var isFirstRandomLevel = MetaMatch3Level.CurrentLevel.Path.PathType == MetaLevelPathType.Main &&
                                  MetaMatch3Level.CurrentLevel.Number <= 2;
         Helpers.SetActive(m_quitButtonInactive, isFirstRandomLevel);
         Helpers.SetActiveGameObject(m_quitButton, !isFirstRandomLevel);

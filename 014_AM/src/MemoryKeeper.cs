@@ -1,8 +1,8 @@
 using System.Collections;
 using AM;
-using DevelopmentConsole;
 using UnityEngine;
 using UnityEngine.Profiling;
+using UniRx;
 
 
 #pragma warning disable 

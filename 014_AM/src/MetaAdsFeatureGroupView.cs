@@ -1,4 +1,3 @@
-using AM.Advertising;
 using System.Linq;
 using AM.MetaSystem;
 using UnityEngine;

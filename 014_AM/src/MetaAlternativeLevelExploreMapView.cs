@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using AM.MetaSystem;
 using AM.WindowSystem;
+using LandaBex;
 using DigitalRubyShared;
 using UnityEngine;
 using UnityEngine.UI;

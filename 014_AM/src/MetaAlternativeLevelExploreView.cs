@@ -7,6 +7,7 @@ using Utils;
 using AM;
 using AM.MetaSystem;
 using AM.WindowSystem;
+using LandaBex;
 
 public class MetaAlternativeLevelExploreView : MetaView<MetaLevelPath>
 {

@@ -32,7 +32,7 @@ public class MetaBackgroundModeCakeActiveView : MetaView<MetaTLECake>
         }
 
         // Unlocking counts as inactive here.
-        var isAct = ca.Active && ca.CurrentStatus != MetaTLECake.Status.Unlocking;
+        var isAct = ca.Active && ca.CurrentStatus != MetaTLECake.Status.WaitingForActivation;
 
         Helpers.SetActive(m_active, isAct);
     }
@@ -46,7 +46,7 @@ public class MetaBackgroundModeCakeActiveView : MetaView<MetaTLECake>
             return;
         }
 
-        var isAct = ca.Active && ca.CurrentStatus != MetaTLECake.Status.Unlocking;
+        var isAct = ca.Active && ca.CurrentStatus != MetaTLECake.Status.WaitingForActivation;
 
         // When the cake isn't active a sky change leaves m_active untouched.
         if (isAct)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using AM;
 using AM.LazySystem;
 using AM.LocaleSystem;
 using AM.MetaSystem;

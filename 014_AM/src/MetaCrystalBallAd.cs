@@ -2,7 +2,6 @@ using AM.MetaSystem;
 using AM.Workbook;
 using JetBrains.Annotations;
 using MetaModel;
-using MetaModel.QuestsRequirable;
 using Sirenix.OdinInspector;
 using UnityEngine;
 

@@ -27,7 +27,7 @@ public class MetaCrystalBallAvailableView : MetaView<MetaCrystalBallAd>
         bool available = !crystalBall.Locked && (bool)crystalBall.Enable && crystalBall.CrystalBallState switch
         {
             MetaCrystalBallAd.State.LimitReached => false,
-            MetaCrystalBallAd.State.AvailableSoon => false,
+            MetaCrystalBallAd.State.Disable => false,
             _ => true
         };
 

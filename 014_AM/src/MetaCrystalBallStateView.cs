@@ -63,7 +63,7 @@ public class MetaCrystalBallStateView : MetaView<MetaCrystalBallAd>
 	{
 		// When no reward video is available, the unavailable group shows whatever the state is,
 		// and both ready groups stay hidden.
-		var adAvailable = ValvalioHub.IsRewardVideoAvailable();
+		var adAvailable = AppicHub.IsRewardVideoAvailable();
 
 		Utils.Helpers.SetActive(m_readyToWatchAd, state == MetaCrystalBallAd.State.ReadyToWatch && adAvailable);
 		Utils.Helpers.SetActive(m_adsLimitReached, state == MetaCrystalBallAd.State.LimitReached);

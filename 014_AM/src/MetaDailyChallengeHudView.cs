@@ -77,7 +77,7 @@ public class MetaDailyChallengeHudView : MetaView<MetaDailyChallenge>
 		{
 
 			MetaMatch3Level currentLevel = m_challenge.GetNextChallengeLevel();
-			windowManager.OpenWindow<MetaWindow_DailyChallenge>(data: currentLevel);
+			windowManager.OpenWindow<MetaWindow_DailyChallenge>(context: currentLevel);
 		}
 		else
 		{

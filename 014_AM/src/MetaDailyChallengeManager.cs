@@ -70,6 +70,6 @@ public class MetaDailyChallengeManager : Singleton<MetaDailyChallengeManager>
     public void ActivateChallenge()
     {
         if (Object.UnlockConditions.All(c => c.IsTrue.Value))
-            Object.Activate(Object.DailyChallengeState != MetaDailyChallengeState.None);
+            Object.Activate(Object.DailyChallengeState != MetaDailyChallenge.State.NeverActive);
     }
 }

@@ -4,7 +4,6 @@ using AM;
 using AM.LazySystem;
 using AM.LocaleSystem;
 using AM.MetaSystem;
-using AM.UI;
 using AM.Utils;
 using AM.Workbook;
 using JetBrains.Annotations;

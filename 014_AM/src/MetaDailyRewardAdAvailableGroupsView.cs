@@ -25,7 +25,7 @@ public class MetaDailyRewardAdAvailableGroupsView : MetaView<MetaDailyReward>
 		if (!InternetManager.Initialized)
 			return;
 
-		var rewardVideoAvailable = ValvalioHub.IsRewardVideoAvailable();
+		var rewardVideoAvailable = AppicHub.IsRewardVideoAvailable();
 		var isConnected = InternetManager.Instance.IsConnected();
 		// The two groups are exact inverses, so exactly one is shown.
 		Utils.Helpers.SetActive(m_adAvailable, rewardVideoAvailable && isConnected);

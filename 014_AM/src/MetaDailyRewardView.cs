@@ -1,7 +1,6 @@
 using UnityEngine;
 using AM.MetaSystem;
 using Utils;
-using Hook;
 using DG.Tweening;
 using System.Linq;
 

@@ -7,6 +7,7 @@ using System.Linq;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;
+using UnityEngine.UI;
 using Utils;
 
 public class MetaDecorationVariantInteractView : MetaTLEWinterEventListElementInteractView
@@ -17,6 +18,21 @@ public class MetaDecorationVariantInteractView : MetaTLEWinterEventListElementIn
 
     private Sequence m_autoScrollAnimation;
     
+    /// <summary>
+    /// Joins the shared selection subject: every published selection reaches VariantInteraction,
+    /// and a tap on this element publishes its variant and decoration.
+    /// </summary>
+    public override void Init(Subject<MetaWindow_TLEWinterEvent.SelectionCtx> onVariantInteraction, ScrollRect scrollRect)
+    {
+        m_onVariantInteraction = onVariantInteraction;
+        m_scrollRect = scrollRect;
+        m_tooltipParent = scrollRect != null ? scrollRect.transform : transform.parent;
+
+        m_onVariantInteraction.Subscribe(VariantInteraction).AddTo(this);
+        m_interactButton.onClick.AddListener(() =>
+            m_onVariantInteraction.OnNext(new MetaWindow_TLEWinterEvent.SelectionCtx(m_object, m_decoration)));
+    }
+
     protected override void OnObjectChanged()
     {
         m_object = GetObject<MetaDecorationVariant>();

@@ -1,6 +1,5 @@
 using AM.LazySystem;
 using AM.MetaSystem;
-using AM.Singleton;
 using AM.WindowSystem;
 using DigitalRubyShared;
 using LazyUtils;
@@ -12,7 +11,6 @@ using Unity.Linq;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Data;
 
 /// <summary>
 /// Map view for a decoration with variants: shows the prefab for the current build state, holds
@@ -99,7 +97,7 @@ public class MetaDecorationWithVariantsMapView : MetaView<MetaDecorationWithVari
     /// </summary>
     private InteractionResult MayVariantSelectionBeOpened()
     {
-        if (m_decoration.DecorationState == MetaDecoration.State.Locked)
+        if (m_decoration.DecorationState == MetaDecoration.State.Default)
             return InteractionResult.None;
 
         var topWindow = WindowManager.EarlyInstance.GetTopWindow();

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using AM.MetaSystem;
-using AM.Singleton;
 using AM.WindowSystem;
 using LazyUtils;
 using MetaModel;

@@ -193,7 +193,7 @@ public class MetaDragonGridView : MetaView<MetaNPCDragon>
         }
         else
         {
-            WindowManager.Instance.OpenWindow<MetaWindow_DragonPresentation>(new NPCSkinSelectionContext(dragon),blockMapInteraction:true);
+            WindowManager.Instance.OpenWindow<MetaWindow_DragonPresentation>(new NPCSkinSelectionContext(dragon),showOver:true);
         }
     }
 

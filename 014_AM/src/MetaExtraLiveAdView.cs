@@ -31,7 +31,7 @@ public class MetaExtraLiveAdView : MetaView<MetaExtraLiveAd>
 		
 		// The available group needs a loaded reward video, an ad allowed by the offer, and a
 		// connection. The unavailable group is its exact inverse.
-		var returnLive = ValvalioHub.IsRewardVideoAvailable() && obj.IsAdAvailable;
+		var returnLive = AppicHub.IsRewardVideoAvailable() && obj.IsAdAvailable;
 		var isConnected = InternetManager.Instance.IsConnected();
 		Utils.Helpers.SetActive(m_adAvailableGroup, returnLive && isConnected);
 		Utils.Helpers.SetActive(m_adUnavailableGroup, !(returnLive && isConnected));

@@ -33,7 +33,7 @@ public class MetaExtraMovesAdView : MetaView<MetaExtraMovesAd>
 			return;
 		}
 		
-		var returnMoves = ValvalioHub.IsRewardVideoAvailable() && obj.IsAdAvailable;
+		var returnMoves = AppicHub.IsRewardVideoAvailable() && obj.IsAdAvailable;
 		var isConnected = InternetManager.Instance.IsConnected();
 
 		// An activated bonus keeps the available group visible even offline or without a video.

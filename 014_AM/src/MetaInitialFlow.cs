@@ -33,23 +33,23 @@ public class MetaInitialFlow : MetaObject
         {
             case MetaInitialFlowState.Intro1:
                 // switch to IntroScene
-                SceneLoader.Instance.SwitchToIntro1();
+                SceneLoader.Instance.SwitchToIntro1(SceneLoader.Priority.Default);
                 break;
             case MetaInitialFlowState.Level1:
                 // start 1st level
-                m_firstLevel.Explore();
+                m_firstLevel.Explore(initialFlow: true);
                 break;
             case MetaInitialFlowState.Intro2:
                 // switch to IntroScene(2nd) if 1st level is finished
                 if (m_firstLevel.Finished || IntroSceneCheats.UsingCheatSkip)
-                    SceneLoader.Instance.SwitchToIntro2();
+                    SceneLoader.Instance.SwitchToIntro2(SceneLoader.Priority.Default);
                 else
                     success = false;
                 break;
             case MetaInitialFlowState.Level2:
                 // start 2nd level if 1st level is finished
                 if (m_firstLevel.Finished || IntroSceneCheats.UsingCheatSkip)
-                    m_secondLevel.Explore();
+                    m_secondLevel.Explore(initialFlow: true);
                 else
                     success = false;
                 break;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Members follow the intro and level sequence; Finished is last (4).
@@ -10,5 +9,9 @@ public enum MetaInitialFlowState
     Level1,
     Intro2,
     Level2,
-    Finished
+    Finished,
+
+    // Steps named after the level just played (MetaWindow_Match3Summary): the step that follows it.
+    AfterPlayLevelOne = Intro2,
+    AfterPlayLevelFour = Finished
 }

@@ -22,7 +22,7 @@ public class MetaLegacyDecorationConverterView : MetaView<MetaDecorationWithVari
         if (quest == null)
             return;
 
-        if (decoration.DecorationState == MetaDecoration.State.Locked && quest.IsFinished)
+        if (decoration.DecorationState == MetaDecoration.State.Default && quest.IsFinished)
         {
             if (decoration.TrySetDefaultSelectedVariant())
                 decoration.FinishBuilding();

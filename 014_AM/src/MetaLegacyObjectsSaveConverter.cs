@@ -1,9 +1,6 @@
 using AM.BundleSystem;
-using AM.LogSystem;
 using AM.MetaSystem;
-using AM.ResourceSystem;
 using AM.SaveSystem;
-using AM.UtilsSystem;
 using AM;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
@@ -17,8 +14,6 @@ using System.IO.Compression;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Assertions;
-using static MetaModel.MetaModelStaticMethods;
 using static AM.MetaSystem.MetaLocalSaveWriter;
 using MetaModel;
 

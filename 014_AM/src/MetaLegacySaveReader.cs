@@ -9,7 +9,7 @@ using AM.Android;
 using AM.MetaSystem;
 using AM.SaveSystem;
 using LZ4;
-using MetaModel.MetaQuest;
+using static MetaModel.MetaQuest;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
@@ -761,22 +761,22 @@ public class MetaLegacySaveReader : MetaSaveReader
             // quests.
             Func<JProperty, QuestState> questStateUtil = (JProperty prop) =>
             {
-                if (SaveReaderUtils.GetValue<bool>(prop, @"Finished!Finishable"))
+                if (SaveReaderUtils.GetValue<bool>(prop, @"Finished!Finishable", default))
                 {
                     return QuestState.Finished;
                 }
 
-                else if (SaveReaderUtils.GetValue<bool>(prop, @"Active!Done"))
+                else if (SaveReaderUtils.GetValue<bool>(prop, @"Active!Done", default))
                 {
                     return QuestState.Done;
                 }
 
-                else if (SaveReaderUtils.GetValue<bool>(prop, @"Active!Working"))
+                else if (SaveReaderUtils.GetValue<bool>(prop, @"Active!Working", default))
                 {
                     return QuestState.Working;
                 }
 
-                else if (SaveReaderUtils.GetValue<bool>(prop, @"Started!Startable"))
+                else if (SaveReaderUtils.GetValue<bool>(prop, @"Started!Startable", default))
                 {
                     return QuestState.Pending;
                 }
@@ -794,8 +794,8 @@ public class MetaLegacySaveReader : MetaSaveReader
                 // dropped rather than failing the migration.
                 if (FindMetaObjectName(levelData.Name, out var metaObjectName))
                 {
-                    var isFinished = SaveReaderUtils.GetValue<bool>(levelData, @"Finished!Finishable");
-                    var tries = SaveReaderUtils.GetValue<int>(levelData, @"Tries");
+                    var isFinished = SaveReaderUtils.GetValue<bool>(levelData, @"Finished!Finishable", default);
+                    var tries = SaveReaderUtils.GetValue<int>(levelData, @"Tries", default);
                     // Dictionary.Add throws on a second id mapping to the same name, which would
                     // abort the conversion; the table currently has one name per id.
                     metaLevelData.Add(metaObjectName, new LevelData()
@@ -856,7 +856,7 @@ public class MetaLegacySaveReader : MetaSaveReader
                 {
                     // The cooldown is stored as seconds after the save time; for example 3600 with
                     // a save time of 10:00 gives a hatch end of 11:00.
-                    var hatchEndTime = SaveReaderUtils.GetValue<int>(hatchQuestData, @"CooldownTime!Hatching");
+                    var hatchEndTime = SaveReaderUtils.GetValue<int>(hatchQuestData, @"CooldownTime!Hatching", default);
                     metaHatchQuestData.Add(metaObjectName, new HatchQuestData()
                     {
                         HatchEndTime = date.AddSeconds(hatchEndTime),
@@ -873,7 +873,7 @@ public class MetaLegacySaveReader : MetaSaveReader
                     // Names already added as selected are skipped, which keeps them marked
                     // selected and avoids a duplicate-key exception from Add.
                     if (!metaDecorationData.ContainsKey(metaObjectName) &&
-                        SaveReaderUtils.GetValue<bool>(ownedDecoration, @"Owned!Ownable"))
+                        SaveReaderUtils.GetValue<bool>(ownedDecoration, @"Owned!Ownable", default))
                     {
                         metaDecorationData.Add(metaObjectName, false);
                     }
@@ -890,7 +890,7 @@ public class MetaLegacySaveReader : MetaSaveReader
                     // A missing count defaults to 1, and a missing New flag defaults to true,
                     // which makes EverSelected false.
                     var count = SaveReaderUtils.GetValue<int>(powerupData, @"Count", 1);
-                    var locked = SaveReaderUtils.GetValue<bool>(powerupData, @"Locked");
+                    var locked = SaveReaderUtils.GetValue<bool>(powerupData, @"Locked", default);
                     var everSelected = !SaveReaderUtils.GetValue<bool>(powerupData, @"New", true);
                     metaPowerUpData.Add(metaObjectName, new PowerupData()
                     {
@@ -909,7 +909,7 @@ public class MetaLegacySaveReader : MetaSaveReader
                     // A skin with no lock entry counts as locked, and a locked skin is never
                     // reported as selected even if its pick flag is set.
                     var locked = SaveReaderUtils.GetValue<bool>(skinData, @"Locked!Lockable", true);
-                    var selected = !locked && SaveReaderUtils.GetValue<bool>(skinData, @"Picked!Pickable");
+                    var selected = !locked && SaveReaderUtils.GetValue<bool>(skinData, @"Picked!Pickable", default);
                     metaSkinData.Add(metaObjectName, new SkinData()
                     {
                         m_locked = locked,

@@ -5,6 +5,7 @@ using UniRx;
 using AM;
 using AM.MetaSystem;
 using AM.WindowSystem;
+using LandaBex;
 
 public class MetaLevelExploreView : MetaView
 {

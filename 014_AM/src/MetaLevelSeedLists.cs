@@ -55,4 +55,20 @@ public partial class MetaLevelSeedLists : MetaObject
 
         return seed;
     }
+
+    /// <summary>
+    /// A random seed of the list that is not in the used list yet, or -1 when the list is missing,
+    /// empty or used up.
+    /// </summary>
+    private int GetRandomNotUsedSeedFromList(List<int> seeds)
+    {
+        if (seeds == null)
+            return -1;
+
+        var notUsedSeeds = seeds.FindAll(seed => !m_usedSeeds.Contains(seed));
+        if (notUsedSeeds.Count == 0)
+            return -1;
+
+        return notUsedSeeds[Random.Range(0, notUsedSeeds.Count)];
+    }
 }

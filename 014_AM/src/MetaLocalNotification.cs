@@ -5,8 +5,8 @@ using AM.Workbook;
 using SRF;
 using UnityEngine;
 
-[WorkbookLoad(nameof(Notifications))]
-[WorkbookAssetPath(nameof(Notifications))]
+[WorkbookLoad("Notifications")]
+[WorkbookAssetPath("Notifications")]
 public abstract class MetaLocalNotification : MetaObject
 {
     [SerializeField]

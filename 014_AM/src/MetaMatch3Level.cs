@@ -5,12 +5,9 @@ using AM;
 using AM.AudioSystem;
 using AM.LazySystem;
 using AM.MetaSystem;
-using AMFramework.DevCore;
-using DragonLocalizationSystem;
 using MetaModel;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -193,7 +190,7 @@ public class MetaMatch3Level : MetaObject, ILazyListener
     /// moves, then switches to gameplay. Returns false only when the charge fails, and then nothing
     /// has changed.
     /// </summary>
-    public bool Explore(MetaProduct cost, bool free = false, bool initialFlow = false)
+    public bool Explore(MetaProduct cost = null, bool free = false, bool initialFlow = false)
     {
         MetaResource exploreCostResource = null;
         ResourceController exploreCostResourceController = null;

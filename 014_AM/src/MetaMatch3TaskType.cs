@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// CollectColor1 to CollectColor6 take the contiguous values 1 to 6.
+/// CollectColor1 to CollectColor6 take the contiguous values 1 to 6; Spawner1 to Spawner6 follow
+/// CatchRabbit, one per spawned colour (Spawner1 + colour).
 /// </summary>
 public enum MetaMatch3TaskType
 {
@@ -21,5 +22,11 @@ public enum MetaMatch3TaskType
     FeedFeathers,
     DestroyIce,
     SpreadSand,
-    CatchRabbit
+    CatchRabbit,
+    Spawner1,
+    Spawner2,
+    Spawner3,
+    Spawner4,
+    Spawner5,
+    Spawner6
 }

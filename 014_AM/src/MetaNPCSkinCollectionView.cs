@@ -5,6 +5,7 @@ using AM.SaveSystem;
 using MetaModel;
 using UnityEngine;
 using Unity.Linq;
+using Sirenix.Utilities;
 
 public class MetaNPCSkinCollectionView : MetaView<MetaNPCDragon>
 {

@@ -1,11 +1,7 @@
 using System;
 using System.Linq;
-using AM.LevelSystem;
-using AM.InAppPurchasing;
 using AM.LazySystem;
 using AM.MetaSystem;
-using ObviLia;
-using ObviLia.Network.API.ILRuntime;
 using MetaModel;
 using UnityEngine;
 using UnityEngine.UI;

@@ -6,7 +6,6 @@ using MetaModel;
 using TMPro;
 using UnityEngine;
 using Utils;
-using MetaPuzzleGame;
 
 /// <summary>
 /// Meta piggy bank animation view

@@ -1,7 +1,6 @@
 using System;
 using AM.MetaSystem;
 using MetaModel;
-using MetaPuzzleGame;
 using TMPro;
 using UniRx;
 using UnityEngine;

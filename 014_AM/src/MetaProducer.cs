@@ -21,7 +21,7 @@ public class MetaProducer : MetaObject
 	/// Production time is in minutes and must be positive; it is also the divisor in
 	/// ProductionProgress.
 	/// </summary>
-	[SerializeField, ValidateCount(0, Operators.Greater, InfoMessageType = InfoMessageType.Error)]
+	[SerializeField, ValidateCount(0, Operators.Greater, MessageType = InfoMessageType.Error)]
 	private float m_productionTime;
 	[SerializeField] private bool m_initiallyLocked;
 	[SerializeField] private MetaModel.MetaCondition[] m_conditions;

@@ -36,6 +36,6 @@ public class MetaProducerActiveGroupView : MetaView<MetaProducer>
         // Both groups stay hidden while conditions are unmet or in any mode other than Pending and
         // Idle.
         Helpers.SetActive(m_productionInactiveGroup, (producer.ProductionMode == ProductionModeType.Pending) && producer.ConditionsSatisfied);
-        Helpers.SetActive(m_productionActiveGroup, (producer.ProductionMode == ProductionModeType.Idle) && producer.ConditionsSatisfied);
+        Helpers.SetActive(m_productionActiveGroup, (producer.ProductionMode == ProductionModeType.Producing) && producer.ConditionsSatisfied);
     }
 }

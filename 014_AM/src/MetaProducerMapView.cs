@@ -9,7 +9,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;
-using Event = UnityEngine.Event;
 
 /// <summary>
 /// Map view that can be attached to a producer.
@@ -138,7 +137,7 @@ public class MetaProducerMapView : MetaView<MetaProducer>
         WindowManager.Instance.OpenWindow<MetaWindow_Shop>(new ShopWindowContext()
         {
             FocusOnFreeLoot = true                
-        }, blockMapInteraction: true);
+        }, showOver: true);
     }
 
     /// <summary>
@@ -153,7 +152,7 @@ public class MetaProducerMapView : MetaView<MetaProducer>
         }
 
         // The fill is only driven in Idle mode; in other modes it keeps its last value.
-        if (prod.ProductionMode == ProductionModeType.Idle)
+        if (prod.ProductionMode == ProductionModeType.Producing)
         {
             Helpers.SetImageFill(m_productionProgress, prod.ProductionProgress);
         }

@@ -23,7 +23,7 @@ public class MetaProductPurchaseView : MetaView<MetaProduct>
     /// </summary>
     void OnAnyPurchasing(PurchaseMessage msg)
     {
-        if(msg.State == PurchaseState.Start)
+        if(msg.State == PurchaseMessage.PurchaseState.Performed)
         {
             SetPurchaseButtonInteractable(false);
         }

@@ -1,7 +1,6 @@
 using AM.AudioSystem;
 using AM.MetaSystem;
 using AM.WindowSystem;
-using AnyPortrait;
 using DG.Tweening;
 using MetaModel;
 using System;

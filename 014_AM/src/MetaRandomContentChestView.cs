@@ -112,7 +112,7 @@ public class MetaRandomContentChestView : MetaView<MetaRandomContentChest>, ILaz
 		if (chest.ChestState == MetaRandomContentChest.State.Closed)
 		{
 			var windowManager = WindowManager.Instance;
-			windowManager.OpenWindow<MetaWindow_RandomContentChestInfo>(data: chest);
+			windowManager.OpenWindow<MetaWindow_RandomContentChestInfo>(context: chest);
 		}
 	}
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using AM.MetaSystem;
-using AM.Module;
 using MetaModel;
 using Utils;
 

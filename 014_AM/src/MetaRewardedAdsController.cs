@@ -146,9 +146,9 @@ public class MetaRewardedAdsController : Singleton<MetaRewardedAdsController>
             return;
         }
         
-        if (ValvalioHub.IsRewardVideoAvailable())
+        if (AppicHub.IsRewardVideoAvailable())
         {
-            ValvalioHub.ShowRewardVideo(
+            AppicHub.ShowRewardVideo(
             () =>
             {
                 m_extraMovesAd.BonusActivated = true;
@@ -208,9 +208,9 @@ public class MetaRewardedAdsController : Singleton<MetaRewardedAdsController>
             return;
         }
 
-        if (ValvalioHub.IsRewardVideoAvailable())
+        if (AppicHub.IsRewardVideoAvailable())
         {
-            ValvalioHub.ShowRewardVideo(() =>
+            AppicHub.ShowRewardVideo(() =>
             {
                 var noMoreLivesWindow = WindowManager.Instance.GetOpenWindow<MetaWindow_NoMoreLives>();
                 if (noMoreLivesWindow != null)
@@ -313,9 +313,9 @@ public class MetaRewardedAdsController : Singleton<MetaRewardedAdsController>
             return;
         }
 
-        if (ValvalioHub.IsRewardVideoAvailable())
+        if (AppicHub.IsRewardVideoAvailable())
         {
-            ValvalioHub.ShowRewardVideo(
+            AppicHub.ShowRewardVideo(
             () =>
             {
                 m_crystalBallAd.TodayUsage++;

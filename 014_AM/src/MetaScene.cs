@@ -5,6 +5,7 @@ using AM;
 using AM.MetaSystem;
 using AM.SceneSystem;
 using AM.WindowSystem;
+using LandaBex;
 using UnityEngine;
 using Screen = AM.ScreenSystem.Screen;
 

@@ -4,7 +4,6 @@ using AM;
 using AM.AudioSystem;
 using AM.MetaSystem;
 using MetaModel;
-using Tactile.Gui;
 using Unity.Linq;
 using UniRx;
 using UnityEngine;
@@ -52,7 +51,7 @@ public class MetaShuffleAnimationView : MetaView<MetaShuffleTool>
             var orbFxPool = Pool<ParticlePooledObject, ParticlePool>.FindOrCreatePool(m_orbFx);
             // Pre-fills the pool so per-orb effects are not created one by one in the middle of
             // the shuffle.
-            orbFxPool.EnsureCapacity(99);
+            orbFxPool.EnsureCapacity(99, false);
             var orbFxPoolChildren = orbFxPool.gameObject.Children().ToArray();
             // Pooled children are switched on for one frame and then off, so none stays visible
             // before the first shuffle.
@@ -117,7 +116,7 @@ public class MetaShuffleAnimationView : MetaView<MetaShuffleTool>
         {
             // Copied with ToList before pooled effects are attached under each orb's view.
             foreach (var orb in M3_Board.Instance.GetShuffleOrbs().ToList())
-                Pool<ParticlePooledObject, ParticlePool>.FindOrCreatePoolAndGet(m_orbFx, orb.View.gameObject.transform);
+                Pool<ParticlePooledObject, ParticlePool>.FindOrCreatePoolAndGet(m_orbFx, orb.View.gameObject.transform, false);
         }
         
         m_cubeContainer.SetActiveGameObject(true);

@@ -1,6 +1,4 @@
 using System;
-using AM.AdvertisingSystem;
-using AM.Data;
 using MetaModel;
 using UniRx;
 using UnityEngine;

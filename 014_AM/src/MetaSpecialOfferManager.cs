@@ -10,7 +10,6 @@ using AM.Utils;
 using UniRx;
 using AM.WindowSystem;
 using MetaModel;
-using MetaModel.Descriptors;
 using Utils;
 using Object = UnityEngine.Object;
 
@@ -151,7 +150,7 @@ public class MetaSpecialOfferManager : AM.Singleton<MetaSpecialOfferManager>
 
 		foreach (MetaModel.MetaSpecialOffer offer in All)
 		{
-			if (offer.Type != MetaOffer.OfferType.InvalidNull)
+			if (offer.Type != MetaOffer.OfferType.Invalid)
 				CheckConditionsAndSubscribe(offer);
 
 			UpdateOfferStatus(offer);
@@ -240,7 +239,7 @@ public class MetaSpecialOfferManager : AM.Singleton<MetaSpecialOfferManager>
 					{
 						// Produce bonus.
 						ProductsController.EarlyInstance.Purchase(gradual.BonusProduct);
-						MetaWindow_AlternativePathPrize.SingleSkinContext context = new MetaWindow_AlternativePathPrize.SingleSkinContext(gradual.BonusProduct);
+						MetaWindow_AlternativePathPrize.SingleSkinContext context = new MetaWindow_AlternativePathPrize.SingleSkinContext(gradual.BonusProduct, false);
 						WindowQueueManager.Instance.OpenWhenPossible<MetaWindow_AlternativePathPrize>(context);
 					}
 				}
@@ -474,7 +473,7 @@ public class MetaSpecialOfferManager : AM.Singleton<MetaSpecialOfferManager>
 	//**offer management
 	private void SetInitialStatus(MetaSpecialOffer offer)
 	{
-		if (offer.Type == MetaOffer.OfferType.InvalidNull)
+		if (offer.Type == MetaOffer.OfferType.Invalid)
 		{
 			Debug.LogWarning("Invalid special offer " + this.name);
 			offer.Status.Value = MetaOffer.OfferStatus.Disabled;

@@ -3,16 +3,6 @@ using AM.MetaSystem;
 using MetaModel;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
-
-[System.Serializable]
-public class SpecialOfferValueObjectUnit
-{
-    public string ValueObjectType;
-    public TextMeshProUGUI UnitTypePrefix;
-    public TextMeshProUGUI UnitTypeSufix;
-    public float ValueMultiplier = 1.0f;
-}
 
 /// <summary>
 /// Shows a product amount with a unit prefix and suffix chosen by the runtime type of its value

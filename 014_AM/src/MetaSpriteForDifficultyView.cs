@@ -1,7 +1,5 @@
-using AM.EventSystem;
 using AM.MetaSystem;
 using AM.SceneSystem;
-using ObviLia;
 using UnityEngine;
 using UnityEngine.UI;
 

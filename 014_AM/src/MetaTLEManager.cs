@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using AM;
 using AM.Extensions;
+using AM.MetaSystem;
 using MetaModel;
 using Sirenix.Utilities;
 using UniRx;

@@ -309,7 +309,7 @@ public class MetaTLEWinterEvent : MetaTLEWinLevels, IProductsModifier
 
             //Finally create add reward window
             Singleton<WindowQueueManager>.Instance.Add<MetaWindow_AlternativePathPrize>(
-                new MetaWindow_AlternativePathPrize.SingleSkinContext(stagesPrize),
+                new MetaWindow_AlternativePathPrize.SingleSkinContext(stagesPrize, false),
                 true,
                 int.MaxValue
             );

@@ -3,6 +3,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using UniRx.Async;
 using UnityEngine;
+using MetaModel;
 
 /// <summary>
 /// Camera moves for the winter event: focus on a decoration or the first islands and limit panning.

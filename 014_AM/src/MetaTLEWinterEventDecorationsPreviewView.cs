@@ -69,12 +69,12 @@ public class MetaTLEWinterEventDecorationsPreviewView : MetaView<MetaTLEWinterEv
         {
             m_hud.HideAll();
             foreach (var panel in m_hideSlidePanels) 
-                panel.SetVisible(false);
+                panel.SetVisible(false, true);
         }
         else
         {
             foreach (var panel in m_showSlidePanels) 
-                panel.SetVisible(false);
+                panel.SetVisible(false, true);
         }
 
         // Each wait is capped at 3 seconds without throwing, so a long fade setting cannot stall
@@ -117,7 +117,7 @@ public class MetaTLEWinterEventDecorationsPreviewView : MetaView<MetaTLEWinterEv
         if (previewActive)
         {
             foreach (var panel in m_showSlidePanels) 
-                panel.SetVisible(true);
+                panel.SetVisible(true, true);
             
             // The preview call is repeated here after the switch made during the fade.
             tle.ActivateDecorationsPreview(false);
@@ -127,7 +127,7 @@ public class MetaTLEWinterEventDecorationsPreviewView : MetaView<MetaTLEWinterEv
             m_hud.UpdateView(m_hudConfig);
             
             foreach (var panel in m_hideSlidePanels) 
-                panel.SetVisible(true);
+                panel.SetVisible(true, true);
             
             tle.DeactivateDecorationsPreview(true);
         }

@@ -1,6 +1,5 @@
 using AM.LocaleSystem;
 using AM.MetaSystem;
-using ObviLia;
 using TMPro;
 using UnityEngine;
 
@@ -20,7 +19,7 @@ public class MetaTextView : MetaView<MetaObject>
 
         // Once resolves only when a new object is assigned, Runtime on each change notification,
         // Update every frame.
-        if (m_refreshType == MetaTextViewRefreshType.Once)
+        if (m_refreshType == MetaTextViewRefreshType.Object)
         {
             RefreshLabel();
         }

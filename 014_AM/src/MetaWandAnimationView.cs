@@ -6,7 +6,6 @@ using AM.AudioSystem;
 using AM.MetaSystem;
 using DG.Tweening;
 using MetaModel;
-using Tactile.Gui;
 using UniRx;
 using UnityEngine;
 using Utils;
@@ -56,7 +55,7 @@ public class MetaWandAnimationView : MetaView<MetaTool>
         
         // At least disable fx prefab for this powerup if exists
         if (m_explosionFX)
-            Pool<ParticlePooledObject, ParticlePool>.FindOrCreatePool(m_explosionFX).EnsureCapacity(15);
+            Pool<ParticlePooledObject, ParticlePool>.FindOrCreatePool(m_explosionFX).EnsureCapacity(15, false);
         
         var tool = GetObject();
         if (tool == null) return;
@@ -118,7 +117,7 @@ public class MetaWandAnimationView : MetaView<MetaTool>
         float delay = m_initialDelay;
 
         var board = M3_Board.Instance;
-        M3_FieldArray fieldArray = board.GetFieldList();
+        List<M3_Field> fieldArray = board.GetFieldList();
         // Busy orbs are skipped. The tapped orb has the same colour, so it is included unless it
         // is busy. The list is copied before the orbs are hit.
         foreach (var targetOrb in fieldArray.Where(field => field.Orb != null && field.Orb.Color == orb.Color && !field.Orb.Busy).Select(field => field.Orb).ToList())
@@ -154,7 +153,7 @@ public class MetaWandAnimationView : MetaView<MetaTool>
         if (m_explosionFX)
         {
             // The explosion is placed at the orb's position after the beam's travel time.
-            Pool<ParticlePooledObject, ParticlePool>.FindOrCreatePoolAndGet(m_explosionFX, transform).transform.position = position; // Assign position first
+            Pool<ParticlePooledObject, ParticlePool>.FindOrCreatePoolAndGet(m_explosionFX, transform, false).transform.position = position; // Assign position first
         }
         // The beam object is destroyed half a second after the explosion appears.
         yield return new WaitForSeconds(0.5f);

@@ -1,7 +1,5 @@
 using System;
 using AM;
-using AM.DataSerialization;
-using AM.DevelopmentCore;
 using AM.MetaSystem;
 using AM.WindowSystem;
 using UnityEngine;

@@ -8,10 +8,10 @@ using AM.WindowSystem;
 using MetaModel;
 using TMPro;
 using UnityEngine;
-using UnityEngine.AddressablesTag;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UniRx;
+using Utils;
 
 /// <summary>
 /// Debug window that opens any window and finishes quests, with a quest list that can be filtered
@@ -187,7 +187,7 @@ public class MetaWindow_Cheats : LandaBexWindow
         }
 
         // The extra frame after each switch lets loading begin before IsLoading is checked.
-        SceneLoader.EarlyInstance.SwitchToEmpty(SceneLoader.Priority.Forced);
+        SceneLoader.EarlyInstance.SwitchToEmpty(SceneLoader.Priority.Forced, null);
         yield return null;
         while (SceneLoader.Instance.IsLoading)
         {
@@ -209,7 +209,7 @@ public class MetaWindow_Cheats : LandaBexWindow
 
         yield return null;
 
-        SceneLoader.EarlyInstance.SwitchToMeta(SceneLoader.Priority.Forced);
+        SceneLoader.EarlyInstance.SwitchToMeta(SceneLoader.Priority.Forced, null);
         yield return null;
         while (SceneLoader.Instance.IsLoading)
         {

@@ -2,11 +2,12 @@ using System.Collections;
 using AM;
 using AM.MetaSystem;
 using AM.WindowSystem;
+using LandaBex;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 using AM.ScreenSystem;
-using static MetaModel;
+using MetaModel;
 using static Utils.Helpers;
 using Random = UnityEngine.Random;
 

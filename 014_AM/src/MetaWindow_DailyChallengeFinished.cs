@@ -7,7 +7,6 @@ using UniRx.Async;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.UI;
-using UnityEngine.AddressablesTag;
 using Utils;
 
 using Sirenix.Utilities;

@@ -1,7 +1,6 @@
 using AM.WindowSystem;
 using TMPro;
 using UnityEngine;
-using UnityEngine.AddressablesTag;
 using UnityEngine.UI;
 using Utils;
 

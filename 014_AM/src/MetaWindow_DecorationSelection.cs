@@ -39,7 +39,7 @@ public class MetaWindow_DecorationSelection : LandaBexWindow
     /// </summary>
     public override IEnumerator WindowBeforeOpen()
     {
-        m_camera = Manager<MetaManager>.EarlyInstance.FindObjects<MetaCamera>().FirstOrDefault();
+        m_camera = Singleton<MetaManager>.EarlyInstance.FindObjects<MetaCamera>().FirstOrDefault();
         m_cameraController = MetaCameraController.Instance;
 
         if (context is DecorationSelectionContext ctx)
@@ -176,15 +176,15 @@ public class MetaWindow_DecorationSelection : LandaBexWindow
     private void PurchaseAndSelectVariant()
     {
         var obj = m_decorationView.GetObject();
-        Manager<ProductsController>.EarlyInstance.Purchase(obj.HighlightedVariant, 1);
+        Singleton<ProductsController>.EarlyInstance.Purchase(obj.HighlightedVariant, 1);
         SelectHighlightedVariant();
     }
 
     private void OpenShop()
     {
-        if (Manager<WindowManager>.Initialized)
+        if (Singleton<WindowManager>.Initialized)
         {
-            Manager<WindowManager>.Instance.OpenWindow<MetaWindow_Shop>();
+            Singleton<WindowManager>.Instance.OpenWindow<MetaWindow_Shop>();
         }
     }
     

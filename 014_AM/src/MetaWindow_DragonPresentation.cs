@@ -114,7 +114,7 @@ public class MetaWindow_DragonPresentation : LandaBexWindow
             OnNamedAction = () => { Helpers.SetText(m_dragonName, m_dragon.ObjectName); }
         };
 
-        Manager<WindowManager>.Instance.OpenWindow<MetaWindow_NameObject>(context);
+        Singleton<WindowManager>.Instance.OpenWindow<MetaWindow_NameObject>(context);
     }
 
     private void OnSkinChanged()

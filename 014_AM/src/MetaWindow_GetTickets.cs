@@ -6,6 +6,7 @@ using AM;
 using AM.BundleSystem;
 using AM.MetaSystem;
 using AM.WindowSystem;
+using LandaBex;
 using DG.Tweening;
 using MetaModel;
 using UniRx;
@@ -13,7 +14,6 @@ using Unity.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;
-using UtilityVariables.Variables;
 using Window = AM.WindowSystem.Window;
 
 [StaticPrefab("Assets/_Bundles/UI/UI_Commons/Prefabs/MetaWindows/MetaWindow_GetTickets.prefab")]
@@ -126,7 +126,7 @@ public class MetaWindow_GetTickets : LandaBexPurchaseWindow
 
         if (inGameplay)
         {
-            SceneLoader.EarlyInstance.SwitchToMeta(context: GetLevelContext());
+            SceneLoader.EarlyInstance.SwitchToMeta(SceneLoader.Priority.Default, context: GetLevelContext());
         }
     }
     

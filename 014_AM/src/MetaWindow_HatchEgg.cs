@@ -198,8 +198,8 @@ public class MetaWindow_HatchEgg : LandaBexWindow, IInputCancelPriorityHandler, 
         };
 
         // Closes every window, including this one, before opening the naming window.
-        Manager<WindowManager>.Instance.CloseAllWindows();
-        Manager<WindowManager>.Instance.OpenWindow<MetaWindow_NameObject>(context);
+        Singleton<WindowManager>.Instance.CloseAllWindows();
+        Singleton<WindowManager>.Instance.OpenWindow<MetaWindow_NameObject>(context);
     }
 
     public void ShowNameButton()

@@ -4,6 +4,7 @@ using AM.LocaleSystem;
 using AM.WindowSystem;
 using UnityEngine;
 using UnityEngine.UI;
+using Utils;
 
 /// <summary>
 /// The Language window.

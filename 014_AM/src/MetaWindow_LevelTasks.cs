@@ -3,6 +3,7 @@ using AM.LocaleSystem;
 using AM.MetaSystem;
 using AM.Utils;
 using AM.WindowSystem;
+using LandaBex;
 using AM.Extensions;
 using DG.Tweening;
 using LinqToGameObject;
@@ -17,10 +18,8 @@ using UniRx;
 using TMPro;
 using AM;
 using MetaModel;
-using MineNixCore.Runtime;
 using Newtonsoft.Json.Linq;
 using UnityEngine.Purchasing;
-using UnityEngine.Analytics;
 using UnityEngine.SceneManagement;
 
 [StaticPrefab("Assets/_Bundles/UI/UI_Commons/Prefabs/MetaWindows/Level/MetaWindow_LevelTasks.prefab")]

@@ -1,3 +1,4 @@
+using AM;
 using AM.AudioSystem;
 using AM.LocaleSystem;
 using AM.MetaSystem;

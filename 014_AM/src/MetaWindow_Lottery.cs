@@ -6,6 +6,7 @@ using AM;
 using AM.AudioSystem;
 using AM.MetaSystem;
 using AM.WindowSystem;
+using MetaModel;
 using DG.Tweening;
 using Unity.Linq;
 using UnityEngine;
@@ -271,9 +272,9 @@ public class MetaWindow_Lottery : LandaBexWindow
 
     private void PlayAdvert()
     {
-        if (ValvalioHub.IsRewardVideoAvailable())
+        if (AppicHub.IsRewardVideoAvailable())
         {
-            ValvalioHub.ShowRewardVideo(
+            AppicHub.ShowRewardVideo(
                 () =>
                 {
                     // The spin is unlocked only from the rewarded video's completion callback.

@@ -3,6 +3,7 @@ using AM.LocaleSystem;
 using AM.MetaSystem;
 using AM.Utils;
 using AM.WindowSystem;
+using LandaBex;
 using LinqToGameObject;
 using Sirenix.OdinInspector;
 using System.Collections;
@@ -78,7 +79,7 @@ public class MetaWindow_Match3Summary : MetaWindow_LevelBase
 		MetaLevelPath _path = m_levelView.LevelPathView.GetObject();
 
 		//select current scenario
-		if (_path.PathType == MetaLevelPathType.Story && _path.CurrLevelNumber != 2)
+		if (_path.PathType == MetaLevelPathType.Main && _path.CurrLevelNumber != 2)
 			m_selectedScenario = m_scenarioMain;
 		else if (_path.PathType == MetaLevelPathType.Challenge)
 			m_selectedScenario = m_scenarioChallenge;

@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using AM;
 using AM.MetaSystem;
 using AM.WindowSystem;
+using LandaBex;
 
 [StaticPrefab("Assets/_Bundles/UI/UI_Commons/Prefabs/MetaWindows/Story/MetaWindow_NotEnoughFlames.prefab")]
 [StaticPrefabScene("Assets/_Scenes/MetaWindows/Story/MetaWindow_NotEnoughFlames.unity")]

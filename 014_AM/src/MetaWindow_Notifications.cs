@@ -1,6 +1,5 @@
 using System.Collections;
 using AM;
-using AM.UI;
 using AM.WindowSystem;
 using TMPro;
 using UnityEngine;

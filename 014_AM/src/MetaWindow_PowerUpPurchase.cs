@@ -65,7 +65,7 @@ public class MetaWindow_PowerUpPurchase : LandaBexWindow
             .Where(msg => msg.Product == ctx)
             .Subscribe(msg =>
             {
-                if (msg.State == PurchaseMessage.PurchaseState.Purchasing)
+                if (msg.State == PurchaseMessage.PurchaseState.Performed)
                 {
                     m_productView.SetPurchaseButtonInteractable(false);
                 }

@@ -1,9 +1,5 @@
-using AM.Core;
-using AM.FrameSystem;
 using AM.LocaleSystem;
 using AM.WindowSystem;
-using Analytics;
-using Analytics.Enums;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Analytics;

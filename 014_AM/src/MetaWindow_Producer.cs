@@ -5,6 +5,7 @@ using LinqToGameObject;
 using MetaModel;
 using UniRx;
 using Unity.Linq;
+using Sirenix.Utilities;
 using UnityEngine;
 
 /// <summary>

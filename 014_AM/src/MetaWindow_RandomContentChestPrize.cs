@@ -3,11 +3,8 @@ using System.Linq;
 using AM;
 using AM.AudioSystem;
 using AM.MetaSystem;
-using AM.Tutorial;
-using AM.UI;
 using AM.WindowSystem;
 using MetaModel;
-using RouteModel;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.UI;
@@ -216,6 +213,6 @@ public class MetaWindow_RandomContentChestPrize : LandaBexWindow
     /// </summary>
     public void TimelineEventLootboxOpen()
     {
-        m_lootboxView.PlayAnimation(m_lootboxView.OpenAnimation);
+        m_lootboxView.PlayAnimation(m_lootboxView.OpenAnimation, false);
     }
 }

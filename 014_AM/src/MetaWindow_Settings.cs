@@ -1,9 +1,6 @@
 using AM.AudioSystem;
-using AM.Core;
-using AM.Metagame;
 using AM.LocaleSystem;
 using AM.WindowSystem;
-using Modules.Authentication;
 using UniRx;
 using MetaModel;
 using System;

@@ -144,7 +144,7 @@ public partial class MetaWindow_Shop : LandaBexPurchaseWindow
         // purchase cannot leave them disabled.
         Singleton<ProductsController>.Instance.OnPurchaseAsObservable().Subscribe(msg =>
         {
-            if (msg.State != PurchaseMessage.PurchaseState.Started)
+            if (msg.State != PurchaseMessage.PurchaseState.Performed)
             {
                 SetButtonsInteractable(true);
             }
@@ -537,6 +537,29 @@ public partial class MetaWindow_Shop : LandaBexPurchaseWindow
     {
         m_scrollRect.DOComplete(true);
         m_scrollRect.DOHorizontalNormalizedPos(normPosition, m_scrollByArrowDuration).SetEase(m_scrollEase);
+    }
+
+    /// <summary>
+    /// The arrow buttons scroll to either end; each arrow shows only while the scroll position is
+    /// more than m_scrollArrowsHideOffset away from its own end. Safe to call again: the listeners
+    /// are replaced, not added twice.
+    /// </summary>
+    private void InitScrollArrows()
+    {
+        m_leftArrowButton.onClick.RemoveAllListeners();
+        m_leftArrowButton.onClick.AddListener(() => ScrollTo(0f));
+        m_rightArrowButton.onClick.RemoveAllListeners();
+        m_rightArrowButton.onClick.AddListener(() => ScrollTo(1f));
+
+        m_scrollRect.onValueChanged.RemoveListener(RefreshScrollArrows);
+        m_scrollRect.onValueChanged.AddListener(RefreshScrollArrows);
+        RefreshScrollArrows(new Vector2(m_scrollRect.horizontalNormalizedPosition, 0f));
+    }
+
+    private void RefreshScrollArrows(Vector2 normalizedPosition)
+    {
+        Helpers.SetActiveGameObject(m_leftScrollArrow, normalizedPosition.x > m_scrollArrowsHideOffset);
+        Helpers.SetActiveGameObject(m_rightScrollArrow, normalizedPosition.x < 1f - m_scrollArrowsHideOffset);
     }
     #endregion
 }

@@ -1,4 +1,5 @@
 using System.Linq;
+using AM;
 using AM.AudioSystem;
 using AM.MetaSystem;
 using MetaModel;

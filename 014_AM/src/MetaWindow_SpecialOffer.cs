@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using AM;
 using AM.LazySystem;
+using AM.MetaSystem;
 using AM.WindowSystem;
 using MetaModel;
 using Sirenix.Utilities;
@@ -117,7 +118,7 @@ public class MetaWindow_SpecialOffer : LandaBexPurchaseWindow
 				{
 					switch (msg.State)
 					{
-						case PurchaseMessage.PurchaseState.InProgress:
+						case PurchaseMessage.PurchaseState.Performed:
 							m_isPurchasing = true;
 							SetButtonsInteractable(false, m_current);
 							iapView.SetPurchaseButtonInteractable(false);

@@ -33,7 +33,8 @@ public class MetaWindow_SuggestBooster : LandaBexWindow
 	MetaPowerUp SuggestedPowerUp {
 		get
         {
-			var fromContext = context as MetaPowerUp;
+			// M3_Board opens this window with its Match3LevelContext; its level's suggestion is read then.
+			var fromContext = context as MetaPowerUp ?? (context as Match3LevelContext)?.metaLevel?.SuggestedPowerUp;
 			return fromContext ?? (MetaMatch3Level.CurrentLevel != null ? MetaMatch3Level.CurrentLevel.SuggestedPowerUp : null);
         }
 	}

@@ -81,7 +81,7 @@ public class MetaWindow_TLECake : LandaBexWindow
         // scene with the saved level context.
         if (m_context.OpenedFrom == OpenFrom.M3Summary)
         {
-            SceneLoader.Instance.SwitchToMeta(context: m_context.Match3Context);
+            SceneLoader.Instance.SwitchToMeta(SceneLoader.Priority.Default, context: m_context.Match3Context);
         }
     }
 

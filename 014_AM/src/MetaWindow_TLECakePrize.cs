@@ -1,6 +1,5 @@
 using AM;
 using AM.MetaSystem;
-using AM.Tutorial;
 using AM.WindowSystem;
 using System.Collections.Generic;
 using AM.AudioSystem;
@@ -9,11 +8,9 @@ using DG.Tweening;
 using MetaModel;
 using System.Collections;
 using System.Linq;
-using TLESystem;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;
-using AM.UI;
 
 using UnityEngine.Playables;
 

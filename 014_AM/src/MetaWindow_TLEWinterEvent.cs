@@ -5,13 +5,10 @@ using System.Linq;
 using AM;
 using AM.LocaleSystem;
 using AM.MetaSystem;
-using AM.Tutorial;
 using AM.Utils;
-using AM.Utils.Extensions;
 using AM.WindowSystem;
 using DG.Tweening;
 using JetBrains.Annotations;
-using MetaController;
 using MetaModel;
 using Sirenix.OdinInspector;
 using UniRx;
@@ -20,7 +17,6 @@ using Unity.Linq;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using Core = MetaController.Core;
 
 /// <summary>
 /// Window that shows the winter event decorations, drives the island camera between island and
@@ -64,9 +60,9 @@ public sealed class MetaWindow_TLEWinterEvent : LandaBexWindow
         // this instance.
         m_camHelper = new MetaTLEWinterEventCameraHelper
         (
-            decorationProfile: m_decorationCameraProfile,
-            islandProfile: m_islandCameraProfile,
-            zoomOutProfile: m_islandZoomOutCameraProfile.ZoomProfile
+            decorationCameraProfile: m_decorationCameraProfile,
+            islandCameraProfile: m_islandCameraProfile,
+            islandZoomOutCameraProfile: m_islandZoomOutCameraProfile.ZoomProfile
         );
         
         m_hud = CanvasScreenManager.Instance.HUD as CanvasScreenHUD;
@@ -341,7 +337,7 @@ public sealed class MetaWindow_TLEWinterEvent : LandaBexWindow
         if (MetaBackgroundController.Instantiated)
         {
             MetaBackgroundController.EarlyInstance
-                .SwitchTo(winterModeActive ? MetaBackgroundController.Skies.Snow : MetaBackgroundController.Skies.Clear);
+                .SwitchTo(winterModeActive ? MetaBackgroundController.Skies.Night : MetaBackgroundController.Skies.Day);
         }
     }
 

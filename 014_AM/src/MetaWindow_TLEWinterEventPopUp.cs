@@ -1,10 +1,12 @@
 using System.Collections;
 using System.Linq;
+using AM;
 using AM.MetaSystem;
 using AM.WindowSystem;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
+using Utils;
 
 [StaticPrefab("Assets/_Bundles/UI/UI_Commons/Prefabs/MetaWindows/MetaWindow_TLEWinterEventPopUp.prefab")]
 [StaticPrefabScene("Assets/_Scenes/MetaWindows/Events/MetaWindow_TLEWinterEventPopUp.unity")]

@@ -1,3 +1,4 @@
+using AM;
 using AM.Utils;
 using AM.WindowSystem;
 using TMPro;

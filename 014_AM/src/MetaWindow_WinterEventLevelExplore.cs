@@ -1,6 +1,7 @@
 using AM.MetaSystem;
 using AM.Utils;
 using AM.WindowSystem;
+using LandaBex;
 using LinqToGameObject;
 using Sirenix.OdinInspector;
 using System.Collections;

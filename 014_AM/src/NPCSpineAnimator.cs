@@ -1,5 +1,3 @@
-using AM.ExtensionMethods;
-using L2GOP.ExtensionMethods;
 using Spine;
 using Spine.Unity.AnimationTools;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using AM;
 using AM.ActionSystem;
-using AM.ExtensionMethods;
 using UnityEngine;
 using UnityEngine.Playables;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Audio;
 using AM.MetaSystem;
 using MetaModel;
 using DG.Tweening;
@@ -288,7 +287,7 @@ public class NpcOnMapController : MonoBehaviour
                 duration = m_animationLogic.CurrentAnimation.Duration;
                 break;
             case NPCScenarioDurationMode.UseCustomDuration:
-                duration = (float) step.CustomDuration.TotalSeconds;
+                duration = (float) ((TimeSpan) step.CustomDuration).TotalSeconds;
                 break;
             case NPCScenarioDurationMode.CalculateFromCommentLength:
                 duration = m_onMapView.GetCurrentCommentLenght();

@@ -10,7 +10,7 @@ public class OpenCheatScreenButton : MonoBehaviour
 	private void Start()
 	{
 		// The button exists only when the cheat screen development option is enabled.
-		DevelopmentBase.DoIfEnabled(DevelopmentMockOptions.CheatScreen, () =>
+		DevelopmentBase.DoIfEnabled((ulong)LandaBexDevelopmentConfigEnum.ShowCheatButtons, () =>
 		{
 			var button = DefaultControls.CreateButton(new DefaultControls.Resources());
 			button.transform.SetParent(transform, false);

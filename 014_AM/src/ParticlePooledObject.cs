@@ -1,6 +1,5 @@
 using UnityEngine;
 using AM;
-using OpenConcept.ExtensionMethods;
 using UniRx;
 
 [RequireComponent(typeof(ParticleSystem))]

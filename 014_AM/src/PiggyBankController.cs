@@ -1,6 +1,5 @@
 using AM;
 using MetaModel;
-using MetaModel.Conditions;
 using JetBrains.Annotations;
 using UnityEngine;
 using System;
@@ -9,7 +8,7 @@ using System.Linq;
 using System.Collections.Generic;
 using UniRx;
 using AM.MetaSystem;
-using PurchaseMessage;
+using static PurchaseMessage;
 
 public class PiggyBankController : Singleton<PiggyBankController>
 {
@@ -111,7 +110,7 @@ public class PiggyBankController : Singleton<PiggyBankController>
 
         // With the DoubleFlies booster selected, a OneFly orb is worth twice its table value, e.g.
         // 5 becomes 10.
-        if (orbType == M3_SpecialOrbType.OneFly && MetaControllers.Instance.Get<BoostersController>(MetaResourceType.DoubleFlies).GetObject().Selected)
+        if (orbType == M3_SpecialOrbType.Fish && MetaControllers.Instance.Get<BoostersController>(MetaResourceType.DoubleFlies).GetObject().Selected)
         {
             pgPerOrb *= 2;
         }

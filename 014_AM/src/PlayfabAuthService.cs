@@ -1,5 +1,7 @@
 using System;
 using System.Text;
+using PlayFab;
+using PlayFab.ClientModels;
 using UniRx;
 using UniRx.Async;
 using UnityEngine;
@@ -161,6 +163,18 @@ public class PlayfabAuthService : MonoBehaviour, IBackendAuthService {
     private async UniTask<bool> AuthenticateWithAutoLogin() {
         if (!string.IsNullOrWhiteSpace(RememberedLoginID)) {
             var wait = true;
+            // Signs in again with the remembered custom ID; no new account is made for it.
+            PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest {
+                CustomId = RememberedLoginID,
+                CreateAccount = false
+            }, result => {
+                PlayfabID = result.PlayFabId;
+                SessionTicket = result.SessionTicket;
+                wait = false;
+            }, error => {
+                Backend.Development.LogWarning("Failed to login with remembered login ID: " + error.GenerateErrorReport());
+                wait = false;
+            });
             await UniTask.WaitUntil(() => !wait);
 
             if (IsAuthenticated()) {
@@ -218,6 +232,25 @@ public class PlayfabAuthService : MonoBehaviour, IBackendAuthService {
         var waiting = true;
         var success = false;
 
+        // The device ID is the custom ID of the device's account, made on the first sign-in. It is
+        // remembered as the login ID, so auto-login and the session refresh sign in with it again.
+        var deviceId = SystemInfo.deviceUniqueIdentifier;
+        PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest {
+            CustomId = deviceId,
+            CreateAccount = true
+        }, result => {
+            PlayfabID = result.PlayFabId;
+            SessionTicket = result.SessionTicket;
+            if (m_rememberLogin) {
+                RememberedLoginID = deviceId;
+            }
+            success = true;
+            waiting = false;
+        }, error => {
+            Backend.Development.LogError("Failed to login with device ID: " + error.GenerateErrorReport());
+            waiting = false;
+        });
+
         while (waiting) {
             await UniTask.Yield();
         }
@@ -272,6 +305,17 @@ public class PlayfabAuthService : MonoBehaviour, IBackendAuthService {
 
         var wait = true;
         var success = false;
+        // Removes the remembered custom ID from the account, so this device no longer signs in to
+        // it.
+        PlayFabClientAPI.UnlinkCustomID(new UnlinkCustomIDRequest {
+            CustomId = RememberedLoginID
+        }, result => {
+            success = true;
+            wait = false;
+        }, error => {
+            Backend.Development.LogError("Failed to unlink account: " + error.GenerateErrorReport());
+            wait = false;
+        });
         await UniTask.WaitUntil(() => !wait);
 
         // On failure the method returns with Authenticating still set to true.

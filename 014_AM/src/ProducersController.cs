@@ -4,14 +4,12 @@ using AM;
 using AM.MetaSystem;
 using JetBrains.Annotations;
 using MetaModel;
-using MetaModel.Conditions;
 using System.Linq;
 using System.Collections.Generic;
 using AM.Extensions;
 using AM.WindowSystem;
 using UnityEngine;
 using UniRx;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Runs timed producers: while conditions fail a producer stays locked, and the Locked property

@@ -34,6 +34,10 @@ public class ProductsController : Singleton<ProductsController>
         {
             iapProduct.Active = false;
         }
+
+        // Accessing the store listener creates it; it initializes the store once this controller is
+        // ready.
+        _ = IAPStoreListener.EarlyInstance;
     }
 
     /// <summary>
@@ -64,6 +68,10 @@ public class ProductsController : Singleton<ProductsController>
         if (!(metaProduct is MetaIAPProduct))
         {
             HandlePurchaseSucceeded(metaProduct, multiplier, owner);
+        }
+        else
+        {
+            IAPStoreListener.Instance.InitiatePurchase((MetaIAPProduct)metaProduct);
         }
     }
 
@@ -125,6 +133,13 @@ public class ProductsController : Singleton<ProductsController>
         SendIAPTransactionEvent(product, metaIAPProduct);
         MetaPreferences.Instance.SaveIAPInfo(metaIAPProduct);
         SeedController.RememberMonetizationInSession();
+
+        // The store has been paid: the product's content is granted and Succeeded is sent as for
+        // any other product.
+        if (metaIAPProduct != null)
+        {
+            HandlePurchaseSucceeded(metaIAPProduct);
+        }
     }
 
     internal void HandlePurchaseFailed(MetaProduct metaProduct, PurchaseFailureReason reason = PurchaseFailureReason.Unknown)

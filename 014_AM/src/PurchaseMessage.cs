@@ -35,5 +35,10 @@ public struct PurchaseMessage
         Performed,
         Succeeded,
         Failed,
+
+        // Other names callers use for the states above.
+        Start = Performed,
+        Success = Succeeded,
+        Failure = Failed,
     }
 }

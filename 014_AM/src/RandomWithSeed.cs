@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -9,14 +10,40 @@ public class RandomWithSeed
 {
     private uint m_z;
     private uint m_w;
+    private int m_seed;
+
+    /// <summary>
+    /// Starts from a seed taken from the clock; read it from seed to replay the sequence.
+    /// </summary>
+    public RandomWithSeed() : this((uint)Environment.TickCount)
+    {
+    }
 
     public RandomWithSeed(uint seed)
     {
         Initialize(seed);
     }
 
+    /// <summary>
+    /// The seed the sequence was last started from. Setting it restarts the sequence.
+    /// </summary>
+    public int seed
+    {
+        get { return m_seed; }
+        set { Initialize((uint)value); }
+    }
+
+    /// <summary>
+    /// A value between 0 and 1.
+    /// </summary>
+    public float uniform
+    {
+        get { return (float)GetDouble(); }
+    }
+
     private void Initialize(uint seed)
     {
+        m_seed = (int)seed;
         m_w = seed;
         m_z = m_w % 434234u;
 
@@ -69,5 +96,28 @@ public class RandomWithSeed
     public float Range(float min, float max)
     {
         return min + (float)((max - min) * GetDouble());
+    }
+
+    /// <summary>
+    /// An integer in [min, max); max is exclusive, so UniformRangeInt(0, list.Count) is a valid
+    /// index.
+    /// </summary>
+    public int UniformRangeInt(int min, int max)
+    {
+        return Range(min, max);
+    }
+
+    /// <summary>
+    /// Shuffles the list in place (Fisher-Yates).
+    /// </summary>
+    public void Shuffle<T>(IList<T> list)
+    {
+        for (int i = list.Count - 1; i > 0; i--)
+        {
+            int j = Range(0, i + 1);
+            T tmp = list[i];
+            list[i] = list[j];
+            list[j] = tmp;
+        }
     }
 }

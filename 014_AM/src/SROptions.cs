@@ -427,7 +427,7 @@ public class SROptions
             List<string> paths = m_paths = new List<string>{ "result" };
             foreach (var path in MetaManager.Instance.FindObjects<MetaLevelPath>())
             {
-                if (path.PathType == PathType.Main)
+                if (path.PathType == MetaLevelPathType.Main)
                     paths.Insert(1, path.DisplayName);
                 else
                     paths.Add(path.DisplayName);
@@ -1031,7 +1031,7 @@ public class SROptions
         {
             // Prefabs are selected without listening for changes. The manager is then refreshed,
             // but only if it is initialized.
-            offer.SelectCurrentPrefabs(listen: false);
+            offer.SelectCurrentPrefabs(false);
         }
 
         if (MetaSpecialOfferManager.Initialized)
@@ -1179,8 +1179,8 @@ public class SROptions
     [Category("Cheats - utility")]
     public void ShowVideoAdvert()
     {
-        if (ValvalioHub.IsRewardVideoAvailable())
-            ValvalioHub.ShowRewardVideo();
+        if (AppicHub.IsRewardVideoAvailable())
+            AppicHub.ShowRewardVideo();
     }
 
     [Category("Cheats - utility")]
@@ -1549,22 +1549,22 @@ public class SROptions
     {
         // This scans every active component, so it is slow on large scenes. An element that is
         // both loading and unloading is logged twice.
-        var elements = GameObject.FindObjectsOfType<Component>();
+        var elements = GameObject.FindObjectsOfType<UnityEngine.Component>();
 
         for (int i = 0; i < elements.Length; i++)
         {
-            Component comp = elements[i];
+            UnityEngine.Component comp = elements[i];
 
             if (elements[i] is ISceneLoadingElement loadingElem &&
                 loadingElem.IsLoading())
             {
-                Debug.Log($"Loading element: {comp.gameObject.GetPath()} ({comp.GetType().AssemblyQualifiedName})");
+                Debug.Log($"Loading element: {comp.transform.GetPath()} ({comp.GetType().AssemblyQualifiedName})");
             }
 
             if (elements[i] is ISceneUnloadingElement unloadingElem &&
                 unloadingElem.IsUnloading())
             {
-                Debug.Log($"Unloading element: {comp.gameObject.GetPath()} ({comp.GetType().AssemblyQualifiedName})");
+                Debug.Log($"Unloading element: {comp.transform.GetPath()} ({comp.GetType().AssemblyQualifiedName})");
             }
         }
     }

@@ -93,7 +93,7 @@ public static class SeedController
             }
         }
 
-        seed = new RandomGenerator().seed;
+        seed = new RandomWithSeed().seed;
         SeedDebugInfo += seed;
         UnityEngine.Debug.Log($"SeedController: standard random seed");
         SeedCategoryDebugInfo = "NORMAL random";

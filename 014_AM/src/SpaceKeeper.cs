@@ -2,14 +2,11 @@ using AM;
 using AM.Android;
 using AM.BundleSystem;
 using AM.LocaleSystem;
-using NotchSolution;
 using System;
 using System.Collections;
 using UniRx;
 using UniRx.Async;
 using UnityEngine;
-using VoxelBusters.CoreLibrary;
-using VoxelBusters.NativePlugins.UI;
 
 [StaticPrefab("Assets/_Prefabs/Singletons/(Singleton)SpaceKeeper.prefab")]
 public sealed class SpaceKeeper : Singleton<SpaceKeeper>

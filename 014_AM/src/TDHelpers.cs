@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UniRx;
 using UnityEngine;
-using VoxelBusters.CoreLibrary.NativePlugins.Common;
 
 public static class TDHelpers
 {

@@ -154,14 +154,14 @@ public class ToolsController : PowerUpsController
 
         switch(Type)
         {
-            case MetaResourceType.Bombs:
+            case MetaResourceType.Wand:
             {
                 // Bombs need an orb with a non-negative color on the cell.
                 if(field.Orb == null || field.Orb.Color < 0)
                     return false;
                 break;
             }
-            case MetaResourceType.Hammers:
+            case MetaResourceType.Parrot:
             {
                 if(!field.IsHammerTarget())
                     return false;

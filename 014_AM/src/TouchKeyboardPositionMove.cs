@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using DG.Tweening;
 using Sirenix.OdinInspector;
 using Unity.Linq;

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using AM;
 using AM.CameraSystem;
+using AM.Extensions;
 using DG.Tweening;
 using Sirenix.OdinInspector;
 using ToJ;
@@ -298,7 +299,7 @@ public class TutorialHelperManager : Singleton<TutorialHelperManager>
 
         var sourceCamera = CameraManager.Instance.GetCamera(AMCameraType.Main).CameraObject;
         var targetCamera = sourceCamera;
-        var targetPos = WorldToCanvasPosition(MainCanvas, sourceCamera, targetCamera, targetPosition);
+        var targetPos = MainCanvas.WorldToCanvasPosition(sourceCamera, targetCamera, targetPosition);
         elementRect.anchoredPosition = targetPos;
 
         //adjust pivot by sprite pivot
@@ -331,22 +332,6 @@ public class TutorialHelperManager : Singleton<TutorialHelperManager>
             elementRect.sizeDelta = new Vector2(size.Value.x, size.Value.y);
         }
         AdjustFaderMaterial();
-    }
-
-    /// <summary>
-    /// Converts world to screen to the canvas's local rect and back to world space; an overlay
-    /// canvas needs a null camera for the screen-to-local step.
-    /// </summary>
-    private static Vector3 WorldToCanvasPosition(Canvas canvas, Camera sourceCamera, Camera targetCamera, Vector3 position)
-    {
-        var canvasRect = canvas.GetComponent<RectTransform>();
-        var viewportPosition = RectTransformUtility.WorldToScreenPoint(sourceCamera, position);
-        Vector2 canvasPosition;
-
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRect, viewportPosition,
-            canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : targetCamera, out canvasPosition);
-        var worldPos = canvas.transform.TransformPoint(canvasPosition);
-        return worldPos;
     }
 
     public void SetMaskSize(Vector2 size)

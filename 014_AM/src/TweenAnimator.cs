@@ -237,12 +237,12 @@ public class TweenAnimator : MonoBehaviour, IPlayable
         // tween must not loop as well.
         if (m_loopCount == 1 || IsSequenceRequired)
             return;
-        tweener.SetLoops(m_loopCount, m_loopType);
+        tweener.SetLoops(m_loopCount, (LoopType)m_loopType);
     }
     
     private void ApplyAnimationTypeOptions(Tweener tweener)
     {
-        if (m_easeType == EaseType.AnimationCurve)
+        if (m_easeType == EaseType.Ease)
             tweener.SetEase(m_ease);
         else if (m_easeType == EaseType.Curve)
             tweener.SetEase(m_animationCurve);

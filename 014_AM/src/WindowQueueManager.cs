@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using UniRx;
 using UniRx.Async;
-using Logger = AM.Logger;
 using AM.WindowSystem;
 using AM.ActionSystem;
 using Sirenix.OdinInspector;

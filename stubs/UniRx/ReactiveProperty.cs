@@ -47,6 +47,13 @@ namespace UniRx
 		public FloatReactiveProperty(float initialValue) : base(initialValue) { }
 	}
 
+	[Serializable]
+	public class AnimationCurveReactiveProperty : ReactiveProperty<UnityEngine.AnimationCurve>
+	{
+		public AnimationCurveReactiveProperty() { }
+		public AnimationCurveReactiveProperty(UnityEngine.AnimationCurve initialValue) : base(initialValue) { }
+	}
+
 	/// <summary>Follows a source (subscribed at once): holds its latest item and passes on changes; a subscriber gets
 	/// the latest item first, once there is one.</summary>
 	public class ReadOnlyReactiveProperty<T> : IObservable<T>

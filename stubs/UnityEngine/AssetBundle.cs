@@ -156,6 +156,13 @@ namespace UnityEngine
 			File.WriteAllBytes(file, data);
 		}
 
+		public static bool ready { get { return true; } }
+		public static bool compressionEnabled { get; set; } = true;
+		public static int cacheCount { get { return 1; } }
+		/// <summary>The one cache: the folder in the data folder where downloaded bundle versions are kept.</summary>
+		public static Cache defaultCache { get { return new Cache(Root); } }
+		public static Cache currentCacheForWriting { get { return defaultCache; } set { } }
+		public static Cache GetCacheAt(int cacheIndex) { return defaultCache; }
 		public static bool IsVersionCached(CachedAssetBundle cachedBundle) { return File.Exists(DataPath(cachedBundle.name, cachedBundle.hash)); }
 		public static bool MarkAsUsed(CachedAssetBundle cachedBundle)
 		{

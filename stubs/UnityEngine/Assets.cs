@@ -36,7 +36,7 @@ namespace UnityEngine
 		public byte[] bytes { get { return m_bytes; } }
 	}
 
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, ETC_RGB4 = 34, ETC2_RGBA8 = 47, ASTC_4x4 = 48 }
+	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, PVRTC_RGB2 = 30, PVRTC_RGBA2 = 31, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC_RGB4 = 34, ETC_RGB4_3DS = 60, ETC_RGBA8_3DS = 61, ETC2_RGB = 45, ETC2_RGBA1 = 46, ETC2_RGBA8 = 47, ASTC_4x4 = 48, ASTC_5x5 = 49, ASTC_6x6 = 50, ASTC_8x8 = 51, ASTC_10x10 = 52, ASTC_12x12 = 53, ASTC_RGBA_4x4 = 54, ASTC_RGBA_5x5 = 55, ASTC_RGBA_6x6 = 56, ASTC_RGBA_8x8 = 57, ASTC_RGBA_10x10 = 58, ASTC_RGBA_12x12 = 59, DXT1Crunched = 28, DXT5Crunched = 29, ETC_RGB4Crunched = 64, ETC2_RGBA8Crunched = 65 }
 	public enum FilterMode { Point, Bilinear, Trilinear }
 	public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
 	public class Texture : Object
@@ -102,6 +102,17 @@ namespace UnityEngine
 		public void SetVector(string n, Vector4 v) { m_values[n] = v; }
 		public void SetMatrix(string n, Matrix4x4 v) { m_values[n] = v; }
 		public void SetTexture(string n, Texture v) { m_values[n] = v; }
+		public Texture GetTexture(string n) { return m_values.TryGetValue(n, out var v) ? v as Texture : null; }
+		public Vector4 GetVector(string n) { return m_values.TryGetValue(n, out var v) && v is Vector4 x ? x : default(Vector4); }
+		public void SetTextureOffset(string n, Vector2 v) { m_values[n + "_ST_offset"] = v; }
+		public Vector2 GetTextureOffset(string n) { return m_values.TryGetValue(n + "_ST_offset", out var v) ? (Vector2)v : Vector2.zero; }
+		public void SetTextureScale(string n, Vector2 v) { m_values[n + "_ST_scale"] = v; }
+		public Vector2 GetTextureScale(string n) { return m_values.TryGetValue(n + "_ST_scale", out var v) ? (Vector2)v : Vector2.one; }
+		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
+		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
+		public int renderQueue { get; set; } = -1;
+		public void CopyPropertiesFromMaterial(Material mat) { foreach (var kv in mat.m_values) m_values[kv.Key] = kv.Value; }
 		public bool HasProperty(string n) { return m_values.ContainsKey(n); }
 		public void EnableKeyword(string k) { m_values["kw:" + k] = true; }
 		public void DisableKeyword(string k) { m_values.Remove("kw:" + k); }

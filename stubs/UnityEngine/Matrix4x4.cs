@@ -1,7 +1,167 @@
-// Stand-in for Unity's Matrix4x4: a plain value that materials hold.
+// Stand-in for Unity's Matrix4x4: a 4x4 matrix (column vectors, m<row><column>) with real maths: TRS, translate,
+// rotate, scale, orthographic and perspective projections, products, inverse, and transforming points and vectors.
+using System;
+
 namespace UnityEngine
 {
-	public struct Matrix4x4
+	public struct Matrix4x4 : IEquatable<Matrix4x4>
 	{
+		public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
+
+		public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
+		{
+			m00 = column0.x; m10 = column0.y; m20 = column0.z; m30 = column0.w;
+			m01 = column1.x; m11 = column1.y; m21 = column1.z; m31 = column1.w;
+			m02 = column2.x; m12 = column2.y; m22 = column2.z; m32 = column2.w;
+			m03 = column3.x; m13 = column3.y; m23 = column3.z; m33 = column3.w;
+		}
+
+		public float this[int row, int column] { get { return this[row + column * 4]; } set { this[row + column * 4] = value; } }
+		public float this[int index]
+		{
+			get
+			{
+				switch (index)
+				{
+					case 0: return m00; case 1: return m10; case 2: return m20; case 3: return m30;
+					case 4: return m01; case 5: return m11; case 6: return m21; case 7: return m31;
+					case 8: return m02; case 9: return m12; case 10: return m22; case 11: return m32;
+					case 12: return m03; case 13: return m13; case 14: return m23; case 15: return m33;
+					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+				}
+			}
+			set
+			{
+				switch (index)
+				{
+					case 0: m00 = value; break; case 1: m10 = value; break; case 2: m20 = value; break; case 3: m30 = value; break;
+					case 4: m01 = value; break; case 5: m11 = value; break; case 6: m21 = value; break; case 7: m31 = value; break;
+					case 8: m02 = value; break; case 9: m12 = value; break; case 10: m22 = value; break; case 11: m32 = value; break;
+					case 12: m03 = value; break; case 13: m13 = value; break; case 14: m23 = value; break; case 15: m33 = value; break;
+					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+				}
+			}
+		}
+
+		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
+		public static Matrix4x4 identity { get { return new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 }; } }
+
+		public Vector4 GetColumn(int i) { return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]); }
+		public Vector4 GetRow(int i) { return new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]); }
+		public void SetColumn(int i, Vector4 v) { this[0, i] = v.x; this[1, i] = v.y; this[2, i] = v.z; this[3, i] = v.w; }
+		public void SetRow(int i, Vector4 v) { this[i, 0] = v.x; this[i, 1] = v.y; this[i, 2] = v.z; this[i, 3] = v.w; }
+
+		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+		{
+			var r = new Matrix4x4();
+			for (int i = 0; i < 4; i++)
+				for (int j = 0; j < 4; j++)
+					r[i, j] = a[i, 0] * b[0, j] + a[i, 1] * b[1, j] + a[i, 2] * b[2, j] + a[i, 3] * b[3, j];
+			return r;
+		}
+		public static Vector4 operator *(Matrix4x4 m, Vector4 v)
+		{
+			return new Vector4(
+				m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
+				m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
+				m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
+				m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
+		}
+		public static bool operator ==(Matrix4x4 a, Matrix4x4 b) { return a.Equals(b); }
+		public static bool operator !=(Matrix4x4 a, Matrix4x4 b) { return !a.Equals(b); }
+		public bool Equals(Matrix4x4 o) { for (int i = 0; i < 16; i++) if (this[i] != o[i]) return false; return true; }
+		public override bool Equals(object other) { return other is Matrix4x4 m && Equals(m); }
+		public override int GetHashCode() { int h = 17; for (int i = 0; i < 16; i++) h = h * 31 + this[i].GetHashCode(); return h; }
+
+		/// <summary>The point transformed, with the projective divide.</summary>
+		public Vector3 MultiplyPoint(Vector3 p)
+		{
+			var v = this * new Vector4(p.x, p.y, p.z, 1f);
+			float w = v.w == 0 ? 1f : 1f / v.w;
+			return new Vector3(v.x * w, v.y * w, v.z * w);
+		}
+		/// <summary>The point transformed by the affine part (rotation, scale and translation) only.</summary>
+		public Vector3 MultiplyPoint3x4(Vector3 p)
+		{
+			return new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
+		}
+		public Vector3 MultiplyVector(Vector3 v)
+		{
+			return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
+		}
+
+		public static Matrix4x4 Translate(Vector3 v) { var m = identity; m.m03 = v.x; m.m13 = v.y; m.m23 = v.z; return m; }
+		public static Matrix4x4 Scale(Vector3 v) { return new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1 }; }
+		public static Matrix4x4 Rotate(Quaternion q)
+		{
+			float x = q.x * 2f, y = q.y * 2f, z = q.z * 2f;
+			float xx = q.x * x, yy = q.y * y, zz = q.z * z, xy = q.x * y, xz = q.x * z, yz = q.y * z, wx = q.w * x, wy = q.w * y, wz = q.w * z;
+			return new Matrix4x4
+			{
+				m00 = 1f - (yy + zz), m10 = xy + wz, m20 = xz - wy,
+				m01 = xy - wz, m11 = 1f - (xx + zz), m21 = yz + wx,
+				m02 = xz + wy, m12 = yz - wx, m22 = 1f - (xx + yy),
+				m33 = 1f
+			};
+		}
+		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) { return Translate(pos) * Rotate(q) * Scale(s); }
+		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
+
+		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
+		{
+			var m = identity;
+			m.m00 = 2f / (right - left); m.m11 = 2f / (top - bottom); m.m22 = -2f / (zFar - zNear);
+			m.m03 = -(right + left) / (right - left); m.m13 = -(top + bottom) / (top - bottom); m.m23 = -(zFar + zNear) / (zFar - zNear);
+			return m;
+		}
+		public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
+		{
+			float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad / 2f);
+			return new Matrix4x4
+			{
+				m00 = f / aspect, m11 = f,
+				m22 = (zFar + zNear) / (zNear - zFar), m23 = 2f * zFar * zNear / (zNear - zFar),
+				m32 = -1f
+			};
+		}
+
+		public Matrix4x4 transpose
+		{
+			get { var r = new Matrix4x4(); for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i, j] = this[j, i]; return r; }
+		}
+		public static Matrix4x4 Transpose(Matrix4x4 m) { return m.transpose; }
+		public Matrix4x4 inverse { get { return Inverse(this); } }
+		/// <summary>The inverse by Gauss-Jordan elimination (zero if the matrix is singular).</summary>
+		public static Matrix4x4 Inverse(Matrix4x4 m)
+		{
+			var a = new double[4, 8];
+			for (int i = 0; i < 4; i++) { for (int j = 0; j < 4; j++) a[i, j] = m[i, j]; a[i, 4 + i] = 1; }
+			for (int c = 0; c < 4; c++)
+			{
+				int p = c;
+				for (int r = c + 1; r < 4; r++) if (Math.Abs(a[r, c]) > Math.Abs(a[p, c])) p = r;
+				if (Math.Abs(a[p, c]) < 1e-12) return zero;
+				if (p != c) for (int k = 0; k < 8; k++) { var t = a[c, k]; a[c, k] = a[p, k]; a[p, k] = t; }
+				double d = a[c, c];
+				for (int k = 0; k < 8; k++) a[c, k] /= d;
+				for (int r = 0; r < 4; r++)
+				{
+					if (r == c) continue;
+					double f = a[r, c];
+					if (f != 0) for (int k = 0; k < 8; k++) a[r, k] -= f * a[c, k];
+				}
+			}
+			var inv = new Matrix4x4();
+			for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) inv[i, j] = (float)a[i, 4 + j];
+			return inv;
+		}
+		public bool isIdentity { get { return Equals(identity); } }
+		public Vector3 lossyScale { get { return new Vector3(new Vector3(m00, m10, m20).magnitude, new Vector3(m01, m11, m21).magnitude, new Vector3(m02, m12, m22).magnitude); } }
+		public Quaternion rotation { get { return Quaternion.LookRotation(new Vector3(m02, m12, m22), new Vector3(m01, m11, m21)); } }
+		public override string ToString()
+		{
+			return string.Format("{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n{4:F5}\t{5:F5}\t{6:F5}\t{7:F5}\n{8:F5}\t{9:F5}\t{10:F5}\t{11:F5}\n{12:F5}\t{13:F5}\t{14:F5}\t{15:F5}\n",
+				m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33);
+		}
 	}
 }

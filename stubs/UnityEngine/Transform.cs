@@ -90,6 +90,8 @@ namespace UnityEngine
 		public Vector3 right { get { return rotation * Vector3.right; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
 		public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
+		public Matrix4x4 localToWorldMatrix { get { var local = Matrix4x4.TRS(m_localPosition, m_localRotation, m_localScale); return m_parent == null ? local : m_parent.localToWorldMatrix * local; } }
+		public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
 
 		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
 		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }

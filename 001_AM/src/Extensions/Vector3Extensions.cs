@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 // ReSharper disable InconsistentNaming
@@ -28,6 +29,14 @@ namespace AM.Extensions
 		public static Vector3 DivideComponents(this Vector3 self, Vector3 obj)
 		{
 			return new Vector3(self.x / obj.x, self.y / obj.y, self.z / obj.z);
+		}
+
+		/// <summary>
+		/// Like ToString, but with every digit of the components instead of two decimals.
+		/// </summary>
+		public static string ToStringExact(this Vector3 self)
+		{
+			return string.Format(CultureInfo.InvariantCulture, "({0:R}, {1:R}, {2:R})", self.x, self.y, self.z);
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using System.Linq;
 using AM.BundleSystem;
 using AM.LazySystem;
-using AM.PreferencesSystem;
 using AM.Utils;
 using UnityEngine;
 using System.Collections;

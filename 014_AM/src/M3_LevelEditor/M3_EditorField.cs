@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DevelopmentCore;
 using UnityEngine;
 using M3_Utils;
 

@@ -135,9 +135,26 @@ namespace M3_LevelEditor
             return (MetaMatch3LevelDifficulty)m_difficultyDropdown.value;
         }
 
+        /// <summary>
+        /// Fills the task dropdowns with the game's tasks plus a last "-" option for no task
+        /// (index tasks.Count), and the difficulty dropdown with the difficulty names in enum order.
+        /// </summary>
         private void PopulateDropdowns()
         {
-            return;
+            var meta = Singleton<MetaManager>.EarlyInstance;
+            paths = meta.FindObjects<MetaLevelPath>().OrderBy(x => x.name).ToList();
+            tasks = meta.FindObjects<MetaMatch3Task>().OrderBy(x => x.name).ToList();
+
+            List<string> taskOptions = tasks.Select(x => x.name).ToList();
+            taskOptions.Add("-");
+            foreach (Dropdown dropdown in m_tasksDropdowns)
+            {
+                dropdown.ClearOptions();
+                dropdown.AddOptions(taskOptions);
+            }
+
+            m_difficultyDropdown.ClearOptions();
+            m_difficultyDropdown.AddOptions(Enum.GetNames(typeof(MetaMatch3LevelDifficulty)).ToList());
         }
 
         private int GetIntFromInputField(InputField field)

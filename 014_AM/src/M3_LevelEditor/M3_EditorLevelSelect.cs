@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using AM;
+using AM.MetaSystem;
+using AM.SaveSystem;
 using TMPro;
 using UnityEngine;
 
@@ -120,9 +124,64 @@ namespace M3_LevelEditor
             levelDropdown.RefreshShownValue();
         }
 
+        /// <summary>
+        /// Folder of the levels saved by the editor, one JSON file per level named after it.
+        /// </summary>
+        public static string SavedLevelsFolder => Path.Combine(Application.persistentDataPath, "M3_Levels");
+
+        /// <summary>
+        /// Lists the game's levels, ordered by path and number as "5 Forest (L_005)", then the
+        /// levels saved by the editor (a saved level replaces a game level of the same name). The
+        /// levels are read once, and again on forceRefresh; only options containing the typed filter
+        /// are shown.
+        /// </summary>
         public void PopulateDropdown(bool forceRefresh = false)
         {
-            return;
+            if (m_FullLevelList == null || forceRefresh)
+            {
+                m_FullLevelList = new List<M3_LevelData>();
+                m_LevelOrderData = new Dictionary<string, System.Tuple<string, int>>();
+
+                var meta = Singleton<MetaManager>.EarlyInstance;
+                foreach (MetaMatch3Level level in meta.FindObjects<MetaMatch3Level>())
+                {
+                    if (level.m_levelData == null || m_LevelOrderData.ContainsKey(level.m_levelData.name))
+                        continue;
+
+                    m_FullLevelList.Add(level.m_levelData);
+                    m_LevelOrderData.Add(level.m_levelData.name,
+                        System.Tuple.Create(level.Path != null ? level.Path.name : string.Empty, level.Number));
+                }
+
+                if (Directory.Exists(SavedLevelsFolder))
+                {
+                    foreach (string file in Directory.GetFiles(SavedLevelsFolder, "*.json"))
+                    {
+                        var level = ScriptableObject.CreateInstance<M3_LevelData>();
+                        level.name = Path.GetFileNameWithoutExtension(file);
+                        using (var archive = new JsonNetLoadingArchive(new StreamReader(file), meta.MetaCollection))
+                        {
+                            archive.Load(level.SerializeAsset);
+                        }
+
+                        m_FullLevelList.RemoveAll(x => x.name == level.name);
+                        m_FullLevelList.Add(level);
+                    }
+                }
+            }
+
+            List<string> options = m_FullLevelList
+                .OrderBy(x => m_LevelOrderData.ContainsKey(x.name) ? 0 : 1)
+                .ThenBy(x => m_LevelOrderData.ContainsKey(x.name) ? m_LevelOrderData[x.name].Item1 : x.name)
+                .ThenBy(x => m_LevelOrderData.ContainsKey(x.name) ? m_LevelOrderData[x.name].Item2 : 0)
+                .Select(x => m_LevelOrderData.ContainsKey(x.name)
+                    ? $"{m_LevelOrderData[x.name].Item2} {m_LevelOrderData[x.name].Item1} ({x.name})"
+                    : $"({x.name})")
+                .Where(text => text.IndexOf(m_Filter, StringComparison.OrdinalIgnoreCase) >= 0)
+                .ToList();
+
+            levelDropdown.ClearOptions();
+            levelDropdown.AddOptions(options);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using DG.Tweening;
 using UnityEngine;
@@ -8,6 +9,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Newtonsoft.Json;
 using AM;
+using AM.MetaSystem;
+using AM.SaveSystem;
 
 namespace M3_LevelEditor
 {
@@ -740,8 +743,33 @@ namespace M3_LevelEditor
             levelEdited.m_predefinedOrbs = m_predefinedOrbsParameters.GetPredefinedOrbsList();
         }
 
+        /// <summary>
+        /// Writes the edited level (its asset fields, with tasks and power-ups by MetaID) as JSON to
+        /// M3_EditorLevelSelect.SavedLevelsFolder, named by the filename field or, when that is
+        /// empty, by the generated name; then reloads the level list and selects the saved level.
+        /// </summary>
         public void Save()
         {
+            Prepare();
+
+            string levelName = string.IsNullOrEmpty(m_filenameInput.text) ? GenerateLevelName() : m_filenameInput.text;
+            levelEdited.name = levelName;
+
+            string folder = M3_EditorLevelSelect.SavedLevelsFolder;
+            if (!Directory.Exists(folder))
+                Directory.CreateDirectory(folder);
+
+            var meta = Singleton<MetaManager>.EarlyInstance;
+            // Disposing the archive closes the JSON writer and with it the file.
+            using (var archive = new JsonNetSavingArchive(new StreamWriter(Path.Combine(folder, levelName + ".json")), meta.SaveVersion, meta.MetaCollection))
+            {
+                archive.Save(levelEdited.SerializeAsset);
+            }
+
+            m_CurrentAssetName = levelName;
+            m_filenameInput.text = levelName;
+            m_levelSelector.PopulateDropdown(true);
+            m_levelSelector.SetSelectedLevel(levelName);
         }
 
         /// <summary>

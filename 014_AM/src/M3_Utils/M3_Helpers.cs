@@ -1,4 +1,3 @@
-using AM.PoolSystem;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +19,7 @@ namespace M3_Utils
         /// </summary>
         private static readonly Vector2Int[] m_roseVectors = new Vector2Int[] { new Vector2Int(0, 1), new Vector2Int(-1, 0), new Vector2Int(0, -1), new Vector2Int(1, 0), new Vector2Int(1, 1), new Vector2Int(-1, -1), new Vector2Int(1, -1), new Vector2Int(-1, 1) };
 
-        public static Vector2Int DirToVec(Direction dir)
+        public static Vector2Int DirToVec(this Direction dir)
         {
             return m_dirVectors[(int)dir];
         }
@@ -37,18 +36,18 @@ namespace M3_Utils
             }
         }
 
-        public static Direction OppositeDir(Direction dir)
+        public static Direction OppositeDir(this Direction dir)
         {
             // Masking with 3 wraps the result in range 0..3, e.g. 3 + 2 = 5 gives 1.
             return (Direction)(((int)dir + 2) & 3);
         }
 
-        public static Direction DirToLeft(Direction dir)
+        public static Direction DirToLeft(this Direction dir)
         {
             return (Direction)(((int)dir + 1) & 3);
         }
 
-        public static Direction DirToRight(Direction dir)
+        public static Direction DirToRight(this Direction dir)
         {
             // Also wraps below zero: 0 - 1 = -1, and -1 & 3 gives 3.
             return (Direction)(((int)dir - 1) & 3);
@@ -61,13 +60,13 @@ namespace M3_Utils
             rhs = temp;
         }
 
-        public static Vector2Int Min(Vector2Int v1, Vector2Int v2)
+        public static Vector2Int Min(this Vector2Int v1, Vector2Int v2)
         {
             return new Vector2Int(Mathf.Min(v1.x, v2.x), Mathf.Min(v1.y, v2.y));
         }
 
 
-        public static Vector2Int Max(Vector2Int v1, Vector2Int v2)
+        public static Vector2Int Max(this Vector2Int v1, Vector2Int v2)
         {
             return new Vector2Int(Mathf.Max(v1.x, v2.x), Mathf.Max(v1.y, v2.y));
         }
@@ -80,7 +79,7 @@ namespace M3_Utils
         /// <summary>
         /// Decrements by the frame time and clamps at 0, so it never goes negative and stays 0.
         /// </summary>
-        public static void CountDown(ref float timeCounter)
+        public static void CountDown(ref this float timeCounter)
         {
             if (timeCounter > 0)
             {
@@ -229,7 +228,7 @@ namespace M3_Utils
             }
         }
 
-        public static void SetParticlesActive(GameObject parent, bool active)
+        public static void SetParticlesActive(this GameObject parent, bool active)
         {
             if (parent == null)
                 return;
@@ -254,7 +253,7 @@ namespace M3_Utils
             }
         }
 
-        public static IEnumerator WaitForParticlesComplete(GameObject parent)
+        public static IEnumerator WaitForParticlesComplete(this GameObject parent)
         {
             if (parent == null)
                 yield break;
@@ -305,7 +304,7 @@ namespace M3_Utils
             return M3_Board.Instance.OrbIsGoal(orb);
         }
 
-        public static bool IsSpecifiedColor(int colorId)
+        public static bool IsSpecifiedColor(this int colorId)
         {
             // Negative ids stand for no specific color.
             return colorId >= 0;

@@ -1,4 +1,5 @@
 using AM.ActionSystem;
+using LandaBex;
 using LazyUtils;
 using Sirenix.OdinInspector;
 using UnityEngine;

@@ -10,6 +10,11 @@ namespace AM.ActionSystem
     /// </summary>
     public abstract class ActionStep : MonoBehaviour
     {
+        /// <summary>
+        /// Inspector group of the settings each step adds (BoxGroup name).
+        /// </summary>
+        protected const string STEP_GROUP_NAME = "Action";
+
         private ActionStepState m_state;
         /// <summary>
         /// Checked once at start; if false, the step exits without changing state.

@@ -11,13 +11,6 @@ namespace AM.ActionSystem
 	/// </summary>
 	public class ActionStepWaitForConversation : ActionStep
 	{
-		private enum ActionTriggerConversationMode
-		{
-			OnStart,
-			OnStepStart,
-			OnEnd
-		}
-
 		[BoxGroup( STEP_GROUP_NAME )]
 		[SerializeField]
 		private ActionTriggerConversationMode m_mode;

@@ -5,10 +5,6 @@ namespace AM.ActionSystem
 {
     public class ActionTriggerConversation : ActionTrigger
     {
-        /// <summary>
-        /// Chooses which single EventsManager event this trigger listens to.
-        /// </summary>
-        enum ActionTriggerConversationMode { OnStart, OnStepStart, OnEnd }
         [SerializeField, BoxGroup("Trigger")]
         ActionTriggerConversationMode m_mode;
         [SerializeField, BoxGroup("Trigger")]
