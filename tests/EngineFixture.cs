@@ -20,6 +20,7 @@ namespace Game.Tests
 			Environment.SetEnvironmentVariable("UNITY_DATA_PATH", DataPath);
 			Environment.SetEnvironmentVariable("UNITY_ASSETS_PATH", RepositoryRoot);
 			PlayerPrefs.Reload();
+			Resources.Clear();
 			UnityEngine.SceneManagement.SceneManager.SetBuildScenes();
 			EngineLoop.Reset();
 		}

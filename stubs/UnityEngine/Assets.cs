@@ -132,6 +132,17 @@ namespace UnityEngine
 
 		/// <summary>Stand-in only: an object served under a resources path (what the project's Resources folders hold, such as prefabs).</summary>
 		public static void Add(string path, Object obj) { s_added[path] = obj; }
+		/// <summary>
+		/// Stand-in only: a prefab asset served under a resources path (prefabs are Unity's and not written, so the start
+		/// and tests assemble them). It lies in no scene and its scripts get no messages; add children by parenting them to
+		/// it before adding their components. Instantiate makes live copies.
+		/// </summary>
+		public static GameObject AddPrefab(string path)
+		{
+			var go = new GameObject(Path.GetFileName(path), false, false) { m_isAsset = true };
+			s_added[path] = go;
+			return go;
+		}
 		/// <summary>Stand-in only: forgets added and loaded resources.</summary>
 		public static void Clear() { s_added.Clear(); s_loaded.Clear(); }
 		internal static void ForgetLoaded() { s_loaded.Clear(); }

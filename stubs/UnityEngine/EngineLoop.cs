@@ -191,6 +191,7 @@ namespace UnityEngine
 		/// <summary>Brings every MonoBehaviour under go to the state its activation asks for: Awake, OnEnable, OnDisable.</summary>
 		internal static void RefreshState(GameObject go)
 		{
+			if (go.transform.root.gameObject.m_isAsset) return;
 			foreach (var g in go.SelfAndDescendants(true).ToList())
 			{
 				foreach (var c in g.m_components.ToList())

@@ -24,6 +24,8 @@ namespace UnityEngine
 		[NonSerialized] internal bool m_activeSelf = true;
 		[NonSerialized] internal Transform m_transform;
 		[NonSerialized] internal int m_scene;
+		/// <summary>A prefab asset: in no scene, its scripts get no messages; Instantiate makes live copies.</summary>
+		[NonSerialized] internal bool m_isAsset;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, new Type[0]) { }
