@@ -68,7 +68,7 @@ namespace UnityEngine.UI
 	{
 		public Texture texture { get; set; }
 		public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
-		public Texture mainTexture { get { return texture; } }
+		public override Texture mainTexture { get { return texture; } }
 		public override void SetNativeSize() { if (texture != null) rectTransform.sizeDelta = new Vector2(texture.width * uvRect.width, texture.height * uvRect.height); }
 	}
 

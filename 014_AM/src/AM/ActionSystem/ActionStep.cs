@@ -17,7 +17,7 @@ namespace AM.ActionSystem
 
         private ActionStepState m_state;
         /// <summary>
-        /// Checked once at start; if false, the step exits without changing state.
+        /// Checked once at start; if false, the step is skipped (marked Finished without running).
         /// </summary>
         [BoxGroup("Conditions")] [InfoBox("The condition below is not blocking. If test fails, action will be skipped.")] [SerializeField]
         private ActionCondition m_executionCondition;
@@ -52,7 +52,10 @@ namespace AM.ActionSystem
             }
 
             if (m_executionCondition != null && !m_executionCondition.GetConditionResult())
+            {
+                m_state = ActionStepState.Finished;
                 yield break;
+            }
             
             m_state = ActionStepState.Initializing;
             yield return DoInitialize();
