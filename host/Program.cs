@@ -7,9 +7,11 @@ using UnityEngine.SceneManagement;
 namespace GameHost
 {
 	/// <summary>
-	/// Unity's part of the start: point the data folder at a folder of the start's own, load build scene 0 as the game's
-	/// scene holds it (one GameObject with AM.Bootstrap and its bootstrap elements, in order), and run frames until the
-	/// bootstrap has switched to the next scene.
+	/// Unity's part of the start: point the data folder at a folder of the start's own and the servers the game reaches
+	/// at this machine (the bundle folder served on 127.0.0.1, the connection pings), load build scene 0 as the game's
+	/// scene holds it (see StartScene), and run frames until the bootstrap's chain has switched scenes and the scene
+	/// loader has finished the switch the first-start flow asked for. `-- --write-bundle-manifest` writes the bundle
+	/// folder's manifest again instead (see BundleFolder).
 	/// </summary>
 	public static class Program
 	{
@@ -31,27 +33,57 @@ namespace GameHost
 			DevelopmentBase.SetEnabledChannels(settings, null, true);
 		}
 
+		static void SetDefault(string variable, string value)
+		{
+			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(variable))) Environment.SetEnvironmentVariable(variable, value);
+		}
+
 		public static int Main(string[] args)
 		{
-			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_DATA_PATH")))
-				Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.Combine(AppContext.BaseDirectory, "data"));
-			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_ASSETS_PATH")))
-				Environment.SetEnvironmentVariable("UNITY_ASSETS_PATH", FindRoot());
+			var root = FindRoot();
+			if (args.Contains("--write-bundle-manifest"))
+			{
+				BundleFolder.WriteManifest(BundleFolder.Path(root));
+				Console.WriteLine("Wrote " + Path.Combine(BundleFolder.Path(root), AM.BundleSystem.BundleManager.BundleVersionFile));
+				return 0;
+			}
+
+			SetDefault("UNITY_DATA_PATH", Path.Combine(AppContext.BaseDirectory, "data"));
+			SetDefault("UNITY_ASSETS_PATH", root);
+			// The connection test pings this machine (InternetManager's app property).
+			SetDefault(InternetManager.PingAddressesProperty, "127.0.0.1");
 			int maxFrames = args.Length > 0 ? int.Parse(args[0]) : 20000;
 
-			var switched = false;
-			SceneManager.sceneLoaded += (scene, mode) =>
+			using (var server = new BundleServer(BundleFolder.Path(root)))
+			using (var watch = new BootWatch())
 			{
-				Debug.Log($"[Host] Scene loaded: {scene.name} (build index {scene.buildIndex})");
-				if (scene.buildIndex > 0) switched = true;
-			};
-			EnableLogChannels();
-			StartScene.Register();
-			EngineLoop.Reset();
-			EngineLoop.RunUntil(() => switched || EngineLoop.HasQuit, maxFrames, 1);
-			Debug.Log(switched ? $"[Host] Bootstrap switched to scene {SceneManager.GetActiveScene().name} after {Time.frameCount} frames" : $"[Host] No scene switch after {Time.frameCount} frames");
-			Application.Quit();
-			return switched ? 0 : 1;
+				Debug.Log("[Host] Data folder " + Application.persistentDataPath + "; bundles served from " + BundleFolder.Path(root) + " at " + server.Url);
+				StartScene.SetBundleUrl(server.Url);
+
+				// The bootstrap's switch: the first scene loaded after scene 0.
+				string switchedTo = null;
+				SceneManager.sceneLoaded += (scene, mode) =>
+				{
+					Debug.Log($"[Host] Scene loaded: {scene.name} (build index {scene.buildIndex}, {scene.path})");
+					if (scene.name != StartScene.Name && switchedTo == null) switchedTo = scene.name;
+				};
+				EnableLogChannels();
+				StartScene.Register();
+				EngineLoop.Reset();
+				// Frames run until the bootstrap has switched scenes, then on while the scene loader is still switching to
+				// the scene the first-start flow asked for.
+				EngineLoop.RunUntil(() =>
+				{
+					watch.Check();
+					return switchedTo != null && !(SceneLoader.Initialized && SceneLoader.Instance.IsLoading) || EngineLoop.HasQuit;
+				}, maxFrames, 1);
+				Debug.Log(switchedTo != null
+					? $"[Host] Bootstrap switched to scene {switchedTo}; scene {SceneManager.GetActiveScene().name} after {Time.frameCount} frames"
+					: $"[Host] No scene switch after {Time.frameCount} frames");
+				if (!watch.ChainFinished) Debug.Log("[Host] The bootstrap chain did not finish");
+				Application.Quit();
+				return switchedTo != null && watch.ChainFinished ? 0 : 1;
+			}
 		}
 	}
 }

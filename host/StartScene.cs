@@ -24,12 +24,11 @@ namespace GameHost
 		/// <summary>Where MetaResourcesBucket reads the meta objects (Resources folders' "Meta").</summary>
 		public const string MetaResourcesPath = "Assets/Resources/Meta";
 
-		/// <summary>Registers scene 0 (the build settings hold only it) and the singletons' prefabs.</summary>
+		/// <summary>Registers scene 0: the build settings hold only it.</summary>
 		public static void Register()
 		{
 			SceneManager.SetBuildScenes(Name);
 			SceneManager.SetSceneBuilder(Name, Build);
-			AddPrefabs();
 		}
 
 		/// <summary>Points the bundle setting at a bundle folder served at url.</summary>
@@ -40,6 +39,9 @@ namespace GameHost
 
 		static void Build()
 		{
+			// The project's prefabs are there before the first scene's scripts wake (added again when the scene reloads).
+			AddPrefabs();
+
 			// The singletons the scene sets up itself; each moves to the persistent container when it wakes.
 			var bundles = Inactive("BundleManager");
 			Set(bundles.AddComponent<BundleManager>(), "{\"m_onlyBuiltInBundlesMode\": false}");
@@ -47,7 +49,11 @@ namespace GameHost
 
 			var meta = Inactive("Meta");
 			Set(meta.AddComponent<MetaResourcesBucket>(), "{\"m_resourcesPath\": \"" + MetaResourcesPath + "\"}");
+			// The save readers in the order MetaManager tries them: the legacy tools converter only reads (it never
+			// loads, so it comes first), then the save this game writes, then the previous game's save.
+			meta.AddComponent<MetaLegacyObjectsSaveConverter>();
 			meta.AddComponent<MetaLocalSaveReader>();
+			meta.AddComponent<MetaLegacySaveReader>();
 			meta.AddComponent<MetaLocalSaveWriter>();
 			meta.AddComponent<Meta>();
 			meta.SetActive(true);
@@ -66,8 +72,9 @@ namespace GameHost
 			go.AddComponent<AndroidBootstrap>();
 			Set(go.AddComponent<BundleBootstrap>(), "{\"m_bundlesToLoad\": [\"" + SyncBundle + "\"]}");
 			go.AddComponent<ShaderBootstrap>();
-			Set(go.AddComponent<LoadSceneFromBundleBoostrap>(), "{\"m_sceneName\": \"" + SyncScene + "\"}");
 			go.AddComponent<SyncBootstrap>();
+			// Last: its scene load unloads this scene on the next frame, ending any element still running.
+			Set(go.AddComponent<LoadSceneFromBundleBoostrap>(), "{\"m_sceneName\": \"" + SyncScene + "\"}");
 			go.SetActive(true);
 		}
 
@@ -110,7 +117,7 @@ namespace GameHost
 				field.SetValue(target, value);
 				return;
 			}
-			throw new MissingFieldException(target.GetType().Name, name);
+			throw new System.MissingFieldException(target.GetType().Name, name);
 		}
 	}
 }

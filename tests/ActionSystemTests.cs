@@ -6,6 +6,7 @@ using AM.MetaSystem;
 using AM.WindowSystem;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -17,6 +18,12 @@ namespace Game.Tests
 	/// </summary>
 	public abstract class GameObjectsTest : EngineTest
 	{
+		/// <summary>Resources come from the game's Resources folders under the checkout.</summary>
+		protected GameObjectsTest()
+		{
+			Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", null);
+		}
+
 		/// <summary>Sets a serialized (private) field, looked up through the base classes; an int sets an enum field (private enums).</summary>
 		protected static T Set<T>(T target, string field, object value)
 		{
@@ -59,20 +66,72 @@ namespace Game.Tests
 		/// <summary>A player's click: reaches onClick only on an active, interactable button.</summary>
 		protected static void Click(Button button) { button.OnPointerClick(new PointerEventData(EventSystem.current)); }
 
+		/// <summary>The meta data folders the tests load: the game's base data, the services' objects and the ads feature.</summary>
+		protected static readonly string[] MetaFolders = { "Base", "Services", "Features/Ads" };
+
 		/// <summary>
-		/// The meta scene's MetaManager (the game's Meta) on the meta data shipped in the Resources folders under "Meta",
-		/// with the local save; Meta.Instance once initialized.
+		/// The meta scene's MetaManager (the game's Meta) with a resources bucket for each of the meta data folders under
+		/// Resources/Meta, and the local save; Meta.Instance once initialized.
 		/// </summary>
 		protected static Meta StartMeta()
 		{
+			BuildMeta();
+			Assert.True(RunUntil(() => MetaManager.Initialized));
+			return Meta.Instance;
+		}
+
+		static void BuildMeta()
+		{
 			var go = Inactive("Meta");
-			Set(go.AddComponent<MetaResourcesBucket>(), "m_resourcesPath", "Assets/014_AM/Resources/Meta");
+			foreach (var folder in MetaFolders)
+				Set(Child(folder, go.transform).AddComponent<MetaResourcesBucket>(), "m_resourcesPath", "Assets/014_AM/Resources/Meta/" + folder);
 			go.AddComponent<MetaLocalSaveReader>();
 			go.AddComponent<MetaLocalSaveWriter>();
 			go.AddComponent<Meta>();
 			go.SetActive(true);
-			Assert.True(RunUntil(() => MetaManager.Initialized));
-			return Meta.Instance;
+		}
+
+		bool m_metaScene;
+
+		/// <summary>
+		/// The game started in its meta scene (build scene 0): the SceneLoader (its prefab, loading on start), the Meta
+		/// and the CanvasScreenManager with the map screen.
+		/// </summary>
+		protected void BuildMetaScene()
+		{
+			m_metaScene = true;
+			SceneManager.SetBuildScenes("Meta");
+			SceneManager.SetSceneBuilder("Meta", () =>
+			{
+				var loader = Resources.AddPrefab("Assets/Bundles/Sync/Prefabs/Singletons/(Singleton)SceneLoader").AddComponent<SceneLoader>();
+				Set(loader, "m_metaScene", "Meta");
+				Set(loader, "m_loadingCanvas", Child("Loading canvas", loader.transform).AddComponent<Canvas>());
+				SceneLoader.EarlyInstance.ToString();
+				BuildMeta();
+				var map = Inactive("CanvasScreenMap");
+				map.AddComponent<Canvas>();
+				map.AddComponent<CanvasScreenHUDConfig>();
+				var screens = Inactive("CanvasScreenManager").AddComponent<CanvasScreenManager>();
+				Set(screens, "m_ScreenPrefabs", new AM.ScreenSystem.Screen[] { map.AddComponent<CanvasScreenMap>() });
+				screens.gameObject.SetActive(true);
+			});
+			EngineLoop.Reset();
+		}
+
+		/// <summary>The loader's first loading done in the meta scene, its map screen idle.</summary>
+		protected static void WaitForMap()
+		{
+			Assert.True(RunUntil(() => MetaManager.Initialized && SceneLoader.Initialized && !SceneLoader.Instance.IsLoading && SceneLoader.Instance.InMeta
+				&& CanvasScreenManager.Initialized && CanvasScreenManager.Instance.Current is CanvasScreenMap
+				&& CanvasScreenManager.Instance.Current.state == AM.ScreenSystem.Screen.State.Idle));
+		}
+
+		public override void Dispose()
+		{
+			if (m_metaScene) SceneManager.SetSceneBuilder("Meta", null);
+			base.Dispose();
+			// A loading screen still up when the world is cleared would leave the music held for the next test.
+			AM.AudioSystem.AudioManager.HoldMusic = false;
 		}
 
 		protected static ActionSequence Sequence(string name, ActionSequence.Type type = ActionSequence.Type.Unspecified)
@@ -126,7 +185,7 @@ namespace Game.Tests
 			var banner = new GameObject("banner");
 			banner.SetActive(false);
 			var show = Step<ActionStepActivate>(sequence, "show banner", waitForPrevious: false);
-			show.GetType().GetField("m_elements", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(show, new List<GameObject> { banner });
+			Set(show, "m_elements", new List<GameObject> { banner });
 			LogStep(sequence, m_log, "bye");
 			sequence.gameObject.SetActive(true);
 
@@ -187,6 +246,49 @@ namespace Game.Tests
 			wait.Skip();
 			Assert.True(RunUntil(() => sequence.SequenceState == ActionSequence.State.Finished, 30));
 			Assert.Equal(new[] { "after" }, m_log);
+		}
+
+		/// <summary>A reference to a meta object by its asset path, resolved through the meta manager, as the scenes hold them.</summary>
+		static LazyMetaObject Lazy(string assetPath)
+		{
+			var lazy = ScriptableObject.CreateInstance<LazyMetaObject>();
+			Set(lazy, "m_loader", ScriptableObject.CreateInstance<LazyMetaObjectLoader>());
+			return Set(lazy, "m_path", assetPath);
+		}
+
+		static ActionConditionResourceCount ResourceCount(Transform parent, string resource, Operators op, int count, bool not = false)
+		{
+			var condition = Child(resource + " " + op + " " + count, parent).AddComponent<ActionConditionResourceCount>();
+			Set(condition, "m_resourceLazy", Lazy("Assets/014_AM/Resources/Meta/Base/Currencies/" + resource + ".asset"));
+			Set(condition, "m_operator", op);
+			Set(condition, "m_count", count);
+			return Set(condition, "m_not", not);
+		}
+
+		[Fact]
+		public void Sequence_WaitsForItsConditions_AResourceCountReachingItsGoal_AMissingResourceCountsAsFalse()
+		{
+			StartMeta();
+			var coins = Find<MetaModel.MetaResource>("Coins");
+			var sequence = Sequence("Coin chest");
+			Set(sequence, "m_conditions", new List<ActionCondition>
+			{
+				ResourceCount(sequence.transform, "Coins", Operators.GreaterOrEqual, 1000),
+				ResourceCount(sequence.transform, "Coins", Operators.Equal, 1500, not: true),
+				ResourceCount(sequence.transform, "Gems", Operators.Less, 1, not: true),
+			});
+			LogStep(sequence, m_log, "open the chest");
+			sequence.gameObject.SetActive(true);
+
+			Manager().CallAction(sequence);
+			EngineLoop.RunFrames(10);
+			Assert.Equal(ActionSequence.State.Waiting, sequence.SequenceState);
+			coins.Count = 1500;
+			EngineLoop.RunFrames(10);
+			Assert.Equal(ActionSequence.State.Waiting, sequence.SequenceState);
+			coins.Count = 1000;
+			Assert.True(RunUntil(() => sequence.SequenceState == ActionSequence.State.Finished, 30));
+			Assert.Equal(new[] { "open the chest" }, m_log);
 		}
 	}
 }

@@ -27,11 +27,11 @@ namespace Game.Tests
 
 		/// <summary>The checkout's root: the game's Resources folders are found under it, as Unity finds them under Assets.</summary>
 		public static readonly string RepositoryRoot = FindRoot();
-		static string FindRoot()
+		static string FindRoot([System.Runtime.CompilerServices.CallerFilePath] string sourceFile = "")
 		{
 			var dir = new DirectoryInfo(AppContext.BaseDirectory);
 			while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Game.sln"))) dir = dir.Parent;
-			return dir?.FullName ?? AppContext.BaseDirectory;
+			return dir?.FullName ?? Path.GetDirectoryName(Path.GetDirectoryName(sourceFile));
 		}
 
 		protected static bool RunUntil(Func<bool> condition, int maxFrames = 3000) { return EngineLoop.RunUntil(condition, maxFrames, 1); }

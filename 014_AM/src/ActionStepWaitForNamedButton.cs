@@ -21,7 +21,7 @@ public class ActionStepWaitForNamedButton : ActionStep
     protected override IEnumerator OnRun()
     {
         // With no name set, the step finishes right away.
-        if (m_objGlobalName != null)
+        if (!string.IsNullOrEmpty(m_objGlobalName))
         {
             var go = AM.Utils.NamedObjectsManager.Instance.Find(m_objGlobalName);
             var btn = go.GetComponent<Button>();

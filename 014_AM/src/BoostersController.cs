@@ -9,15 +9,10 @@ using Object = UnityEngine.Object;
 public class BoostersController : PowerUpsController
 {
     /// <summary>
-    /// Filled once in the static constructor, so Meta.EarlyInstance must exist before the class is
-    /// first used.
+    /// Read from the current meta data on each use, so boosters reloaded by a restart are the ones
+    /// seen.
     /// </summary>
-    private static readonly IEnumerable<MetaBooster> s_boosters;
-
-    static BoostersController()
-    {
-	    s_boosters = Meta.EarlyInstance.FindObjects<MetaBooster>();
-    }
+    private static IEnumerable<MetaBooster> s_boosters => Meta.EarlyInstance.FindObjects<MetaBooster>();
 
     public MetaBooster GetObject()
     {

@@ -51,7 +51,8 @@ public class CutSceneQueueManager : Singleton<CutSceneQueueManager>
     {
         if (m_cutScenesQueue == null)
         {
-            m_cutScenesQueue = new SortedList<int, MetaQueueableCutScene>();
+            // Never reports equal priorities, so they can share the queue; a later one sorts below the earlier ones.
+            m_cutScenesQueue = new SortedList<int, MetaQueueableCutScene>(Comparer<int>.Create((a, b) => a < b ? -1 : 1));
         }
 
         if (m_cutScenesQueue.Any(pair => pair.Value == cutScene))

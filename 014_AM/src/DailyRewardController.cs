@@ -236,6 +236,7 @@ public class DailyRewardController : MetaComponent<DailyRewardController>
 
 	    ProductsController.Instance.PurchaseAsObservable(currentReward, rewardMultiplier)
 		    .Where(msg => msg == PurchaseMessage.PurchaseState.Succeeded)
+		    .Take(1)
 		    .Subscribe(_ => OpenRewardWindow(currentReward, rewardMultiplier));
     }
 

@@ -1129,6 +1129,7 @@ public class M3_Board : MonoBehaviour {
     {
         // Once the game has ended, any further input does nothing.
         if (m_metaGameEnd) return;
+        StopCoroutine(m_finalCascadeCoroutine);
 
         // The skip pays everything at once: one coin per special orb on the board, one per move
         // left, and 0 to 5 bonus coins. Moves left are set to zero.

@@ -49,14 +49,15 @@ public class M3_Cage : M3_FieldComponent
 
     public bool Hit(bool hitCenter)
     {
-        // On the break, unsubscribe, then unlock the orb. A cloud orb stays locked. An orb with an
-        // overlay of its own stays non-interactable.
+        // On the break, unsubscribe, then unlock the orb. Pieces that never move (cloud, grass,
+        // rabbit grass, spawner) stay locked. An orb with an overlay of its own stays
+        // non-interactable.
         if (--m_stage < 0)
         {
             M3_EventSystem.OnOrbConverted -= OrbConverted;
             m_view.AnimAndDestroyView();
 
-            if (Field.Orb != null && !(Field.Orb is M3_CloudOrb))
+            if (Field.Orb != null && !(Field.Orb is M3_CloudOrb || Field.Orb is M3_GrassOrb || Field.Orb is M3_RabbitGrassOrb || Field.Orb is M3_SpawnerOrb))
             {
                 Field.Orb.Moveable = true;
                 if (Field.Orb.Overlay == null)

@@ -184,7 +184,7 @@ public class M3_Field
     /// Components are hit from overlay down; the first one that takes the hit stops it reaching the
     /// ones below.
     /// </summary>
-    public void Hit(bool hitCenter = false)
+    public void Hit(bool hitCenter = true)
     {
         foreach (var component in m_components)
         {

@@ -7,11 +7,7 @@ public class M3_LineOrb : M3_SpecialOrb
 {
     private bool m_vertical;
 
-    /// <summary>
-    /// Each read of Type draws from the board's random controller, so it can differ between reads
-    /// and from the prefab chosen by m_vertical.
-    /// </summary>
-    public override M3_SpecialOrbType Type => M3_Board.Instance.RandomController.rand.uniform < 0.5f
+    public override M3_SpecialOrbType Type => m_vertical
         ? M3_SpecialOrbType.Line_Vertical
         : M3_SpecialOrbType.Line_Horizontal;
 

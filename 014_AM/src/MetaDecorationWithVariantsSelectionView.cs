@@ -37,7 +37,7 @@ public class MetaDecorationWithVariantsSelectionView : MetaView<MetaDecorationWi
 
         // For the skipped decoration with nothing bought, selection is cancelled and nothing is
         // highlighted.
-        if (m_metaDecoration == SkippedDecoration && !m_metaDecoration.AnyVariantBought)
+        if (m_metaDecoration != null && m_metaDecoration == SkippedDecoration && !m_metaDecoration.AnyVariantBought)
         {
             m_metaDecoration.CancelVariantSelection();
             VariantHighlighted(null);
@@ -93,7 +93,7 @@ public class MetaDecorationWithVariantsSelectionView : MetaView<MetaDecorationWi
 
     private void ReleaseVariants()
     {
-        m_variantsViews.Clear();
+        m_variantsViews?.Clear();
         m_variantsContainer.Clear();
     }
 

@@ -17,6 +17,11 @@ public class MetaProducerView : MetaView<MetaProducer>
     [SerializeField]
     private Button m_interactionButton = default;
 
+    protected override void OnInitialize()
+    {
+        Helpers.AddListenerOnClick(m_interactionButton, OnInteract);
+    }
+
     /// <summary>
     /// React to a button interaction.
     /// </summary>

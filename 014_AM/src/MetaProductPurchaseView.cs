@@ -17,6 +17,11 @@ public class MetaProductPurchaseView : MetaView<MetaProduct>
 
     [SerializeField] bool m_disableIfAnyPurchasing;
 
+    protected override void OnInitialize()
+    {
+        Helpers.AddListenerOnClick(m_purchaseButton, OnPurchaseClick);
+    }
+
 
     /// <summary>
     /// Any state other than Start re-enables the button, so finish and failure both unlock it.

@@ -54,7 +54,7 @@ public class MetaTLECake : MetaTLEWinLevels
             
             WindowQueueManager.EarlyInstance
                 .AddAsObservable<MetaWindow_TLECake>(new MetaWindow_TLECake.TLECakeContext(MetaWindow_TLECake.OpenFrom.Map), true)
-                .Where(ctx => ctx.State == Window.State.Closing)
+                .Where(ctx => ctx.State == Window.State.Closed)
                 .Take(1)
                 .Subscribe(_ => CurrentStatus = Status.OnUpToDate);
         }

@@ -11,6 +11,13 @@ public class MetaWindow_DailyReward : LandaBexWindow
     [SerializeField] private Button m_claimButton;
     [SerializeField] private Button m_advertButton;
 
+    protected override void Start()
+    {
+        base.Start();
+        Utils.Helpers.AddListenerOnClick(m_claimButton, Claim);
+        Utils.Helpers.AddListenerOnClick(m_advertButton, ClaimWithAd);
+    }
+
     private void Claim()
     {
         // Without the controller nothing is claimed and the window stays open.

@@ -24,6 +24,13 @@ public class MetaWindow_EnjoyGame : LandaBexWindow
 	[SerializeField]
 	private LocaleString m_feedbackURL;
 
+	protected override void Start()
+	{
+		base.Start();
+		m_rateButton.OnClickAsObservable().Subscribe(OnRateButtonClicked).AddTo(this);
+		foreach (var button in m_noButtons) button.OnClickAsObservable().Subscribe(OnNoButtonClicked).AddTo(this);
+	}
+
 	/// <summary>
 	/// Handles rate button clicked.
 	/// </summary>

@@ -106,6 +106,19 @@ public class MetaWindow_Settings : LandaBexWindow
         Application.OpenURL(AndroidMarketURL + Application.identifier);
     }
 
+    protected override void Start()
+    {
+        base.Start();
+        m_musicButton?.onValueChanged.AddListener(_ => ToggleMusic());
+        m_sfxButton?.onValueChanged.AddListener(_ => ToggleSfx());
+        m_notificationButton?.onValueChanged.AddListener(_ => ToggleNotifications());
+        m_openPrivacySettingsButton?.onClick.AddListener(OnOpenPrivacySettings);
+        m_supportButton?.onClick.AddListener(OnFeedback);
+        m_rateButton?.onClick.AddListener(OnRate);
+        m_changeNameButton?.onClick.AddListener(OpenChangeNameWindow);
+        m_changeLanguageButton?.onClick.AddListener(ChangeLanguage);
+    }
+
     /// <inheritdoc/>
     public override void OnWindowClosing()
     {

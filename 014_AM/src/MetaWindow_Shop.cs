@@ -102,7 +102,7 @@ public partial class MetaWindow_Shop : LandaBexPurchaseWindow
         OpenedByUser = context == null || context.Resource == null || context.Resource.Type != MetaResourceType.Coins;
 
         // Runs alongside the rest of the open; it hides what AcquireIAPs just filled, clears the
-        // containers and shows the expanded layout a frame later.
+        // containers, fills them again expanded and shows the expanded layout a frame later.
         StartCoroutine(ExpandOffers());
         ObservePurchaseAction();
 
@@ -165,6 +165,10 @@ public partial class MetaWindow_Shop : LandaBexPurchaseWindow
         // waits one frame.
         yield return hideSequence != null ? hideSequence.WaitForCompletion() : null;
         ReleaseContainers();
+        // Set before refreshes and animations read it: from here on every product is listed with
+        // no preview limit.
+        m_isExpanded = true;
+        AcquireIAPs();
         // A left pivot keeps the content anchored at its left edge as it grows, so added items
         // extend to the right.
         Vector2 pivot = m_scrollContent.pivot;
@@ -182,9 +186,6 @@ public partial class MetaWindow_Shop : LandaBexPurchaseWindow
             }
         }
 
-        // Set before refreshes and animations read it: from here on every product is listed with
-        // no preview limit.
-        m_isExpanded = true;
         InitScrollArrows();
         // One frame lets the layout place the new children before their scale and position are
         // tweened.

@@ -36,6 +36,13 @@ public class MetaWindow_SimpleInformation : LandaBexWindow
 
     #endregion
 
+    protected override void Start()
+    {
+        base.Start();
+        foreach (var button in m_positiveCloseButtons) button.OnClickAsObservable().Subscribe(CloseBtnPositive).AddTo(this);
+        foreach (var button in m_negativeCloseButtons) button.OnClickAsObservable().Subscribe(CloseBtnNegative).AddTo(this);
+    }
+
     #region Private declarations
 
     /// <summary>

@@ -62,6 +62,8 @@ public class PiggyBankController : Singleton<PiggyBankController>
         }
         
         this.CheckConditionsAndSubscribe();
+
+        this.SetTimer();
     }
 
     private void CheckConditionsAndSubscribe()

@@ -318,8 +318,8 @@ public class PlayfabAuthService : MonoBehaviour, IBackendAuthService {
         });
         await UniTask.WaitUntil(() => !wait);
 
-        // On failure the method returns with Authenticating still set to true.
         if (!success) {
+            Authenticating = false;
             return false;
         }
 

@@ -465,11 +465,9 @@ public class SROptions
     #region Controllers
 
     /// <summary>
-    /// This is captured once, when the single instance is created with the type. Controllers
-    /// created later replace EarlyInstance but are not picked up here. Only the PiggyBank and
-    /// power-up window entries use MetaControllers.Instance.
+    /// Read on each use, so controllers created again after a restart are the ones the cheats change.
     /// </summary>
-    private MetaControllers m_mc = MetaControllers.EarlyInstance;
+    private MetaControllers m_mc => MetaControllers.EarlyInstance;
 
     #endregion
 

@@ -10,7 +10,7 @@ static class SaveReaderUtils
 		{
 			// Any exception, such as a non-object value or a failed conversion to T, falls through
 			// to defaultValue.
-			return prop.Value.Value<T>(key);
+			return prop.Value[key] != null ? prop.Value.Value<T>(key) : defaultValue;
 		}
 		catch (System.Exception e)
 		{

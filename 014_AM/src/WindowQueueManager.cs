@@ -86,6 +86,11 @@ public class WindowQueueManager : Singleton<WindowQueueManager>
 		return base.OnInitialize();
 	}
 
+	protected override void OnFinalize()
+	{
+		SceneLoader.EndLoading -= CheckWindowsOpenConditions;
+	}
+
     private void OnApplicationPause(bool pause)
     {
         if (pause == false)
@@ -361,8 +366,8 @@ public class WindowQueueManager : Singleton<WindowQueueManager>
 		else
 			openWindow = WindowManager.Instance.OpenWindow(queueContext.WindowType, queueContext.WindowContext, animate: queueContext.Animate);
 
-		// wait until added window closed
-		while (openWindow.state != Window.State.Closed && openWindow.ignoredByQueue == false
+		// wait until added window closed (or terminated)
+		while (openWindow.state != Window.State.Closed && openWindow.state != Window.State.Terminated && openWindow.ignoredByQueue == false
 			|| (WindowManager.Instance.GetTopWindow() != null && WindowManager.Instance.GetTopWindow().ignoredByQueue == false))
 		{
 			yield return null;

@@ -123,11 +123,12 @@ namespace DG.Tweening
 				onStepComplete?.Invoke();
 				onComplete?.Invoke();
 			}
-			if (m_autoKill && m_owner == null && m_complete) Kill();
+			if (m_autoKill && m_owner == null && m_complete) KillTween();
 		}
 
-		/// <summary>Kills the tween (after sending it to its end if complete is true): it stops for good and fires OnKill.</summary>
-		public void Kill(bool complete = false)
+		/// <summary>Kills the tween (after sending it to its end if complete is true): it stops for good and fires OnKill. Called as
+		/// TweenExtensions.Kill, DOTween's own form.</summary>
+		internal void KillTween(bool complete = false)
 		{
 			if (!m_active) return;
 			if (complete && !m_complete && !Infinite) { m_delayElapsed = m_delay; MoveTo(FullDuration, true); if (!m_active) return; }

@@ -18,6 +18,8 @@ namespace DG.Tweening
 			if (t.m_active && t.m_playing) { t.m_playing = false; t.onPause?.Invoke(); }
 			return t;
 		}
+		/// <summary>Kills the tween (see Tween.KillTween); like DOTween, a null tween is ignored.</summary>
+		public static void Kill(this Tween t, bool complete = false) { if (t != null) t.KillTween(complete); }
 		public static void TogglePause(this Tween t) { if (t.m_playing) t.Pause(); else t.Play(); }
 		public static void PlayForward(this Tween t) { t.Play(); }
 

@@ -196,7 +196,10 @@ namespace UnityEngine
 					var so = (ScriptableObject)ObjectCloner.CreateInstance(t);
 					ObjectCloner.InitSerializedFields(so);
 					so.name = Path.GetFileName(path);
-					JsonUtility.FromJsonOverwrite(json.ToString(), so);
+					// Arrays of references are set by SetReferences below, not read as values (their elements may be abstract).
+					var values = new JObject(json.Properties().Where(p => !(p.Value is JArray a && a.Count > 0 && a.All(i => i is JObject o && o["$resource"] != null))));
+					JsonUtility.FromJsonOverwrite(values.ToString(), so);
+					s_loaded[path] = so; // references back to this asset (a cycle) find it
 					SetReferences(so, json);
 					so.Created();
 					obj = so;
@@ -213,11 +216,21 @@ namespace UnityEngine
 		{
 			foreach (var p in json.Properties())
 			{
-				if (!(p.Value is JObject r) || r["$resource"] == null) continue;
+				var items = p.Value as JArray;
+				if ((!(p.Value is JObject r) || r["$resource"] == null) && (items == null || !items.All(i => i is JObject o && o["$resource"] != null))) continue;
 				System.Reflection.FieldInfo f = null;
 				for (var t = obj.GetType(); f == null && t != null; t = t.BaseType)
 					f = t.GetField(p.Name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-				if (f != null && typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(obj, LoadPath((string)r["$resource"], f.FieldType));
+				// An array (or List) of references ([{"$resource": …}, …]) holds the objects served under those paths.
+				var list = f != null && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>);
+				var element = f?.FieldType.IsArray == true ? f.FieldType.GetElementType() : list ? f.FieldType.GetGenericArguments()[0] : null;
+				if (items != null && element != null && typeof(Object).IsAssignableFrom(element))
+				{
+					var array = Array.CreateInstance(element, items.Count);
+					for (int i = 0; i < items.Count; i++) array.SetValue(LoadPath((string)items[i]["$resource"], element), i);
+					f.SetValue(obj, list ? Activator.CreateInstance(f.FieldType, array) : array);
+				}
+				else if (f != null && p.Value is JObject r2 && typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(obj, LoadPath((string)r2["$resource"], f.FieldType));
 			}
 		}
 

@@ -12,7 +12,9 @@ namespace UnityEngine
 	public class Object
 	{
 		static int s_nextId;
-		[NonSerialized] internal readonly int m_instanceId = ++s_nextId;
+		[NonSerialized] int m_id = ++s_nextId;
+		// An object made without running a constructor (its class has none without arguments) gets its id on first use.
+		internal int m_instanceId { get { return m_id != 0 ? m_id : (m_id = ++s_nextId); } }
 		[NonSerialized] internal bool m_destroyed;
 		[NonSerialized] internal string m_name;
 

@@ -128,6 +128,10 @@ namespace AM.MetaSystem
 
 			eventsDisabled.Dispose();
 			MetaDispatcher.Enabled = true;
+			// Auto save: any change of the meta state asks for a save (written at the end of the frame).
+			MetaDispatcher.OnPropertyChanged += RequestSave;
+			MetaDispatcher.OnObjectCreated += RequestSave;
+			MetaDispatcher.OnObjectDestroyed += RequestSave;
 
 			objects = m_metaCollection.AllObjects.ToArray();
 			CallStaticHooks(objects, type => type.StaticStartHooks);
@@ -166,6 +170,9 @@ namespace AM.MetaSystem
 
 		protected override void OnFinalize()
 		{
+			MetaDispatcher.OnPropertyChanged -= RequestSave;
+			MetaDispatcher.OnObjectCreated -= RequestSave;
+			MetaDispatcher.OnObjectDestroyed -= RequestSave;
 			foreach (var metaObject in m_metaCollection.DynamicObjects.ToArray())
 			{
 				MetaDispatcher.NotifyObjectDestroyed(metaObject);

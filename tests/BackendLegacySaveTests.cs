@@ -1,0 +1,85 @@
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using AM.Android;
+using AM.MetaSystem;
+using MetaModel;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>Saves the old game left on a device, read when the meta starts.</summary>
+	public class BackendLegacySaveTests : BackendTestBase
+	{
+		/// <summary>The old game's meta save: "mdjn", version 1, the compressed flag, the JSON's length, a digest, the LZ4 block, "_end_mdjn".</summary>
+		void WriteSparkSave(JObject entities)
+		{
+			var time = JObject.Parse("{\"year\": 2020, \"month\": 5, \"day\": 1, \"hour\": 10, \"minute\": 0, \"second\": 0}");
+			var save = new JObject(new JProperty("time", time), new JProperty("entities", entities));
+			foreach (var category in new[] { "CSagaMetaLevel", "CVillageMetaQuest", "CVillageMetaDecorationQuest", "CVillageMetaHatchQuest", "CVillageMetaDecoration",
+				"CSagaMetaLevelPowerUp", "CSagaMetaEntryPowerUp", "CVillageMetaDragonSkin", "CSagaMetaEnergy", "CSagaMetaCurrency", "CSagaMetaPlayer", "CVillageMetaDragon" })
+				if (entities[category] == null) entities.Add(category, new JObject());
+			var json = Encoding.ASCII.GetBytes(save.ToString());
+			var block = new byte[K4os.Compression.LZ4.LZ4Codec.MaximumOutputSize(json.Length)];
+			var blockLength = K4os.Compression.LZ4.LZ4Codec.Encode(json, 0, json.Length, block, 0, block.Length);
+			var payload = block.Take(blockLength).ToArray();
+			Directory.CreateDirectory(Path.Combine(Platform.HiddenPersistentDataPath, "metasave"));
+			using (var writer = new BinaryWriter(File.Create(Path.Combine(Platform.HiddenPersistentDataPath, "metasave", "metasave.bin"))))
+			{
+				writer.Write("mdjn".ToCharArray());
+				writer.Write(1);
+				writer.Write((byte)1);
+				writer.Write(json.Length);
+				writer.Write(new byte[20]);
+				writer.Write(payload.Length);
+				writer.Write(payload);
+				writer.Write("_end_mdjn".ToCharArray());
+			}
+		}
+
+		/// <summary>The game starts on this device, with the saves it finds.</summary>
+		static void Launch()
+		{
+			UnityEngine.EngineLoop.Reset();
+			StartMeta();
+		}
+
+		[Fact]
+		public void LegacySave_IsReadAndConverted_TakingTheFirstPlayerEntryWithAName()
+		{
+			WriteSparkSave(JObject.Parse(@"{
+				""CSagaMetaPlayer"": { ""guest"": { }, ""player"": { ""Text!Name"": ""Ann"" } }
+			}"));
+			Launch();
+			Assert.Equal("Ann", MetaPreferences.Instance.ObjectName);
+		}
+
+		[Fact]
+		public void DamagedLegacySave_StartsANewGame()
+		{
+			WriteSparkSave(JObject.Parse(@"{ ""CSagaMetaPlayer"": { ""player"": { ""Text!Name"": ""Ann"" } } }"));
+			var path = Path.Combine(Platform.HiddenPersistentDataPath, "metasave", "metasave.bin");
+			var bytes = File.ReadAllBytes(path);
+			File.WriteAllBytes(path, bytes.Take(bytes.Length - 12).Concat(bytes.Skip(bytes.Length - 9)).ToArray());
+			Launch();
+			Assert.False(MetaPreferences.Instance.HasPlayerName);
+		}
+
+		[Fact]
+		public void LegacyTools_InASave_AreQueuedForConversion_UnlessLockedWithTwoOrFewer()
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(MetaLocalSaveWriter.SaveFileCurrentPath));
+			using (var writer = new StreamWriter(new GZipStream(File.Create(MetaLocalSaveWriter.SaveFileCurrentPath), CompressionMode.Compress)))
+				writer.Write(@"{ ""data"": {
+					""PU_DestroyColumn"": { ""locked"": true, ""count"": 2 },
+					""PU_DestroyRow"": { ""locked"": true, ""count"": 3 },
+					""PU_Shuffle"": { ""count"": 1 } } }");
+			Launch();
+			Assert.Equal(-1, MetaPreferences.Instance.ReadLegacyKey("PU_DestroyColumn"));
+			Assert.Equal(3, MetaPreferences.Instance.ReadLegacyKey("PU_DestroyRow"));
+			Assert.Equal(1, MetaPreferences.Instance.ReadLegacyKey("PU_Shuffle"));
+		}
+	}
+}

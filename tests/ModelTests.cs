@@ -1,0 +1,365 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using AM.MetaSystem;
+using MetaModel;
+using UniRx;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The meta model on the game's base data set (014_AM/Resources/Meta/Base): the start scene holds the 014 Meta with
+	/// its resources bucket on "Assets/Resources/Meta" and the local save reader and writer; the model's controllers
+	/// (MetaControllers, ProductsController, MetaQuestsController, PiggyBankController) are the singletons the game
+	/// makes on first use.
+	/// </summary>
+	public abstract class ModelTest : EngineTest
+	{
+		static readonly List<string> s_log = new List<string>();
+		static ModelTest() { Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) lock (s_log) s_log.Add(t + ": " + m + " " + st); }; }
+		protected static string Log() { lock (s_log) return "\n" + string.Join("\n", s_log.Skip(Math.Max(0, s_log.Count - 20))); }
+
+		/// <summary>Where the bucket reads the meta objects: the game's path holds every data set; the rules' tests read the base set alone.</summary>
+		static string s_metaPath;
+
+		protected ModelTest(string metaPath = "Assets/Resources/Meta/Base")
+		{
+			s_metaPath = metaPath;
+			// The checkout holding this file: EngineTest finds it from the build output, which a separate artifacts folder
+			// puts outside the checkout.
+			Environment.SetEnvironmentVariable("UNITY_ASSETS_PATH", Checkout());
+			Billing.Reset();
+			SceneManager.SetBuildScenes("Start");
+			SceneManager.SetSceneBuilder("Start", BuildStartScene);
+			EngineLoop.Reset();
+		}
+
+		public override void Dispose()
+		{
+			if (MetaTimeManager.Initialized) MetaTimeManager.Instance.cheatOffset = TimeSpan.Zero;
+			SceneManager.SetSceneBuilder("Start", null);
+			Billing.Reset();
+			base.Dispose();
+			Resources.Clear();
+		}
+
+		static string Checkout([CallerFilePath] string file = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..")); }
+
+		static void BuildStartScene()
+		{
+			var meta = new GameObject("Meta");
+			meta.SetActive(false);
+			JsonUtility.FromJsonOverwrite("{\"m_resourcesPath\": \"" + s_metaPath + "\"}", meta.AddComponent<MetaResourcesBucket>());
+			meta.AddComponent<MetaLocalSaveReader>();
+			meta.AddComponent<MetaLocalSaveWriter>();
+			meta.AddComponent<Meta>();
+			meta.SetActive(true);
+		}
+
+		/// <summary>The meta data loaded and the model's controllers initialized on it.</summary>
+		protected static void StartModel()
+		{
+			Assert.True(RunUntil(() => Meta.Initialized));
+			_ = MetaControllers.EarlyInstance;
+			_ = ProductsController.EarlyInstance;
+			_ = MetaQuestsController.EarlyInstance;
+			_ = PiggyBankController.EarlyInstance;
+			Assert.True(RunUntil(() => MetaControllers.Initialized && ProductsController.Initialized && MetaQuestsController.Initialized && PiggyBankController.Initialized));
+		}
+
+		protected static T Find<T>(string metaID) where T : MetaObject
+		{
+			return Meta.Instance.FindObjects<T>().Single(o => o.MetaID == metaID);
+		}
+
+		protected static MetaControllers Controllers => MetaControllers.Instance;
+
+		/// <summary>Moves the game's clock on (MetaTimeManager's cheat offset) and runs a frame.</summary>
+		protected static void TimeTravel(TimeSpan by)
+		{
+			MetaTimeManager.Instance.cheatOffset += by;
+			EngineLoop.RunFrames(1);
+		}
+
+		/// <summary>Buys a product as the shop does and returns the states the purchase went through.</summary>
+		protected static List<PurchaseMessage.PurchaseState> Buy(MetaProduct product)
+		{
+			var states = new List<PurchaseMessage.PurchaseState>();
+			using (ProductsController.Instance.OnPurchaseAsObservable().Where(m => m.Product == product).Subscribe(m => states.Add(m.State)))
+				ProductsController.Instance.Purchase(product);
+			return states;
+		}
+	}
+
+	public class ModelDataTests : ModelTest
+	{
+		public ModelDataTests() : base("Assets/Resources/Meta") { }
+
+		[Fact]
+		public void BaseData_Loads_WithTheObjectsTheGameLooksFor()
+		{
+			StartModel();
+
+			Assert.Equal(500, Controllers.Coins.Count());
+			Assert.Equal(0, Controllers.Flames.Count());
+			Assert.Equal(5, Controllers.Lives.Count());
+			Assert.True(Controllers.Lives.MaxCapacityReached());
+			Assert.Equal(new[] { MetaResourceType.DoubleFlies, MetaResourceType.BombAndLine, MetaResourceType.Cameleon },
+				Controllers.Get<BoostersController>().Select(c => c.Type).OrderBy(t => t));
+			Assert.Equal(new[] { MetaResourceType.Parrot, MetaResourceType.Shuffle }, Controllers.Get<ToolsController>().Select(c => c.Type).OrderBy(t => t));
+
+			var hammer = Find<MetaTool>("Hammer");
+			Assert.Same(hammer, hammer.RefillBundle.Content.Single().ValueObject);
+			Assert.Equal(Controllers.Coins.GetObject(), hammer.RefillBundle.CostResource);
+
+			var path = MetaLevelPath.MainPath;
+			Assert.Equal(new[] { "Level1", "Level2", "Level3" }, path.Levels.Select(l => l.MetaID));
+			Assert.Equal(1, path.CurrLevelNumber);
+			Assert.Equal(3, Find<MetaBooster>("BombAndLine").UnlockOnLevel);
+			Assert.True(Find<MetaBooster>("BombAndLine").Locked);
+			Assert.NotNull(MetaPreferences.Instance);
+			Assert.Equal(1.5f, MetaPreferences.Instance.GetGoldMultiplier(MetaMatch3LevelDifficulty.Hard));
+
+			var group = Find<MetaQuestGroup>("GardenQuests");
+			Assert.Equal(new[] { MetaQuest.QuestState.Pending, MetaQuest.QuestState.NotStarted }, group.QuestsList.Select(q => q.State));
+			Assert.Equal(MetaQuestGroup.QuestGroupState.QuestsActive, group.State);
+			Assert.Subset(new HashSet<MetaQuest>(MetaQuestsController.Instance.Quests), new HashSet<MetaQuest>(group.QuestsList));
+
+			var piggy = PiggyBankController.Instance.Object;
+			Assert.Equal(300, piggy.MaxCapacity);
+			Assert.Equal(5, piggy.PayTableDictionary[M3_SpecialOrbType.Fish]);
+			Assert.Equal("piggy_bank_stage1", piggy.Stages.Single().ProductID);
+			Assert.Equal(MetaOffer.OfferType.SpecialOffer, Find<MetaSpecialOffer>("StarterPack").Type);
+		}
+	}
+
+	public class ModelRulesTests : ModelTest
+	{
+		[Fact]
+		public void Lives_TakenToNone_RefuseMore_AndRefillOnePerPeriodUpToTheCap()
+		{
+			StartModel();
+			var lives = Controllers.Lives;
+			var model = lives.GetObject();
+
+			Assert.True(lives.Take(5));
+			Assert.Equal(0, lives.Count());
+			var firstRefill = model.NextRefillTime.Value;
+			Assert.InRange((firstRefill - MetaTimeManager.Instance.utcNow).TotalSeconds, 1790, 1800);
+			Assert.False(lives.Take(1));
+			Assert.Equal(0, lives.Count());
+
+			TimeTravel(TimeSpan.FromMinutes(31));
+			Assert.True(RunUntil(() => lives.Count() == 1, 90));
+			Assert.Equal(firstRefill.AddMinutes(30), model.NextRefillTime);
+			EngineLoop.RunFrames(60);
+			Assert.Equal(1, lives.Count());
+
+			TimeTravel(TimeSpan.FromHours(5));
+			Assert.True(RunUntil(() => lives.Count() == 5, 90));
+			Assert.Null(model.NextRefillTime);
+			Assert.True(lives.MaxCapacityReached());
+			Assert.False(lives.Add(0));
+			Assert.True(lives.Add(2));
+			Assert.Equal(5, lives.Count());
+		}
+
+		[Fact]
+		public void UnlimitedLives_BoughtWithCoins_CostNothingToTake_UntilTheirHourIsOver()
+		{
+			StartModel();
+			var lives = Controllers.Lives;
+			Controllers.Coins.Add(1000);
+
+			var states = Buy(Find<MetaProduct>("UnlimitedLives1h"));
+			Assert.Equal(new[] { PurchaseMessage.PurchaseState.Performed, PurchaseMessage.PurchaseState.Succeeded }, states);
+			Assert.Equal(0, Controllers.Coins.Count());
+			Assert.True(lives.GetObject().UnlimitedEnergy);
+			Assert.True(lives.Take(1));
+			Assert.Equal(5, lives.Count());
+			Assert.Null(lives.GetObject().NextRefillTime);
+
+			TimeTravel(TimeSpan.FromMinutes(61));
+			Assert.True(RunUntil(() => !lives.GetObject().UnlimitedEnergy, 90));
+			Assert.True(lives.Take(1));
+			Assert.Equal(4, lives.Count());
+		}
+
+		[Fact]
+		public void Product_BoughtWithCoins_PaysItsCostAndGrantsItsContent_NotEnoughCoinsIsRefusedAndOpensTheShop()
+		{
+			StartModel();
+			_ = AM.WindowSystem.WindowManager.Instance;
+			var refill = Find<MetaProduct>("HammerRefill");
+			var hammer = Find<MetaTool>("Hammer");
+
+			Assert.Equal(new[] { PurchaseMessage.PurchaseState.Performed, PurchaseMessage.PurchaseState.Succeeded }, Buy(refill));
+			Assert.Equal(200, Controllers.Coins.Count());
+			Assert.Equal(4, hammer.Count);
+			Assert.True(refill.EverPurchased);
+
+			Assert.Equal(new[] { PurchaseMessage.PurchaseState.Performed, PurchaseMessage.PurchaseState.Failed }, Buy(refill));
+			Assert.Equal(200, Controllers.Coins.Count());
+			Assert.Equal(4, hammer.Count);
+			var shop = AM.WindowSystem.WindowManager.Instance.GetOpenWindow<MetaWindow_Shop>();
+			Assert.NotNull(shop);
+			var context = Assert.IsType<ShopWindowContext>(shop.context);
+			Assert.Same(Controllers.Coins.GetObject(), context.Resource);
+			Assert.Equal(300, context.RequiredCount);
+		}
+
+		[Fact]
+		public void LevelWins_PayTheirRewards_AndWinningTheLevelBeforeABoostersLevelUnlocksIt()
+		{
+			StartModel();
+			var path = MetaLevelPath.MainPath;
+			var bombAndLine = Find<MetaBooster>("BombAndLine");
+
+			Win(path.Levels[0]);
+			Assert.Equal(2, path.CurrLevelNumber);
+			Assert.True(bombAndLine.Locked);
+			Assert.Equal(1, Controllers.Flames.Count());
+			Assert.Equal(510, Controllers.Coins.Count());
+
+			Win(path.Levels[1]);
+			Assert.Equal(3, path.CurrLevelNumber);
+			Assert.False(bombAndLine.Locked);
+			Assert.Equal(2, Controllers.Flames.Count());
+			Assert.Equal(2, MetaPreferences.Instance.LevelsWonInSeries);
+		}
+
+		[Fact]
+		public void Quest_PayAndStartNeedsItsFlames_ThenBuildsItsDecorationAndIsDone_AndFinishingItActivatesTheNext()
+		{
+			StartModel();
+			_ = AM.WindowSystem.WindowManager.Instance;
+			var group = Find<MetaQuestGroup>("GardenQuests");
+			var fountainQuest = Find<MetaQuest>("RepairFountain");
+			var benchQuest = Find<MetaQuest>("PlaceBench");
+			Assert.False(MetaQuestsController.Instance.CanPlayerStartAnyQuest());
+
+			fountainQuest.PayAndStart();
+			Assert.Equal(MetaQuest.QuestState.Pending, fountainQuest.State);
+			Assert.NotNull(AM.WindowSystem.WindowManager.Instance.GetOpenWindow<MetaWindow_NotEnoughFlames>());
+
+			Controllers.Flames.Add(1);
+			Assert.True(MetaQuestsController.Instance.CanPlayerStartAnyQuest());
+			fountainQuest.PayAndStart();
+			Assert.Equal(0, Controllers.Flames.Count());
+			Assert.Equal(MetaDecoration.State.Built, Find<MetaDecoration>("Fountain").DecorationState);
+			Assert.Equal(MetaQuest.QuestState.Done, fountainQuest.State);
+			Assert.Same(fountainQuest, MetaPreferences.Instance.LastFinishedQuest);
+			Assert.Equal(MetaQuest.QuestState.NotStarted, benchQuest.State);
+
+			fountainQuest.Finish();
+			Assert.Equal(MetaQuest.QuestState.Pending, benchQuest.State);
+			Assert.Equal(MetaQuestGroup.QuestGroupState.QuestsActive, group.State);
+			Assert.Equal(0.5f, group.Progress);
+		}
+
+		[Fact]
+		public void Quest_WithItsDecorationOnTheMap_WorksUntilTheDecorationIsBuilt_AndTheLastQuestFinishesTheGroupForItsPrize()
+		{
+			StartModel();
+			var group = Find<MetaQuestGroup>("GardenQuests");
+			var fountainQuest = Find<MetaQuest>("RepairFountain");
+			var benchQuest = Find<MetaQuest>("PlaceBench");
+			var bench = Find<MetaDecoration>("Bench");
+			Controllers.Flames.Add(3);
+			fountainQuest.PayAndStart();
+			fountainQuest.Finish();
+
+			bench.ActiveViewsCount = 1;
+			benchQuest.PayAndStart();
+			Assert.Equal(MetaQuest.QuestState.Working, benchQuest.State);
+			Assert.Equal(MetaDecoration.State.Building, bench.DecorationState);
+			EngineLoop.RunFrames(2);
+			Assert.Equal(MetaQuest.QuestState.Working, benchQuest.State);
+
+			bench.FinishBuilding();
+			Assert.Equal(MetaQuest.QuestState.Done, benchQuest.State);
+			benchQuest.Finish();
+			Assert.Equal(MetaQuestGroup.QuestGroupState.AllQuestsFinished, group.State);
+			Assert.Equal(1f, group.Progress);
+
+			group.Finish();
+			Assert.Equal(MetaQuestGroup.QuestGroupState.Finished, group.State);
+			Assert.Equal(600, Controllers.Coins.Count());
+			Assert.False(group.IsActive);
+		}
+
+		[Fact]
+		public void PiggyBank_FillsWithThePowerGoldOfTheOrbsCollectedInAWonLevel_UpToItsCapacity_AndItsStageUnlocksWhenFull()
+		{
+			StartModel();
+			var piggy = PiggyBankController.Instance;
+			var stage = piggy.Object.Stages.Single();
+			Assert.Null(piggy.GetCurrentUnlockedStage());
+			Assert.Same(stage, piggy.GetStageToUnlock());
+
+			piggy.ResetCollectedPowerGold();
+			piggy.Collect(M3_SpecialOrbType.Bomb);
+			piggy.Collect(M3_SpecialOrbType.Fish);
+			Find<MetaBooster>("DoubleFlies").Selected = true;
+			piggy.Collect(M3_SpecialOrbType.Fish);
+			Assert.Equal(15 + 5 + 10, piggy.Object.CollectedPowerGold.Value);
+			piggy.ApplyCollectedPowerGold();
+			Assert.Equal(30, Controllers.PowerGold.Count());
+			Assert.False(piggy.Object.IsFull);
+
+			piggy.ResetCollectedPowerGold();
+			piggy.Collect(100);
+			piggy.ResetCollectedPowerGold();
+			Assert.Equal(100, piggy.Object.LostPowerGold);
+			Assert.Equal(30, Controllers.PowerGold.Count());
+
+			piggy.Collect(290);
+			piggy.ApplyCollectedPowerGold();
+			Assert.Equal(300, Controllers.PowerGold.Count());
+			Assert.Equal(20, piggy.Object.Overflow);
+			Assert.Equal(30, piggy.Object.LastClaimedPowerGold);
+			Assert.True(piggy.Object.IsFull);
+			Assert.Same(stage, piggy.GetCurrentUnlockedStage());
+			Assert.Null(piggy.GetStageToUnlock());
+			Assert.True(piggy.IsStageUnlocked(stage));
+		}
+
+		[Fact]
+		public void PiggyBankStage_PaidInTheStore_GrantsItsContentAndEmptiesTheBank_UnpaidItKeepsIt()
+		{
+			Billing.AddProduct("piggy_bank_stage1", 4.99m, "EUR");
+			StartModel();
+			_ = IAPStoreListener.EarlyInstance;
+			var piggy = PiggyBankController.Instance;
+			var stage = piggy.Object.Stages.Single();
+			Assert.True(RunUntil(() => stage.Active));
+			Assert.Equal("4.99", stage.PriceText);
+			piggy.Collect(300);
+			piggy.ApplyCollectedPowerGold();
+
+			piggy.TryPurchase();
+			EngineLoop.RunFrames(10);
+			Assert.Equal(300, Controllers.PowerGold.Count());
+			Assert.Equal(500, Controllers.Coins.Count());
+
+			Billing.PaymentsSucceed = true;
+			piggy.TryPurchase();
+			Assert.True(RunUntil(() => Controllers.PowerGold.Count() == 0, 30));
+			Assert.Equal(1500, Controllers.Coins.Count());
+			Assert.Equal(0, piggy.Object.CollectedPowerGold.Value);
+			Assert.Null(piggy.GetCurrentUnlockedStage());
+		}
+
+		/// <summary>Wins a level as the board's end does, for a level entered without its cost.</summary>
+		static void Win(MetaMatch3Level level)
+		{
+			level.Win(new Match3LevelContext { metaLevel = level, enteredFree = true }, true);
+		}
+	}
+}
