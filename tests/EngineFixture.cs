@@ -23,6 +23,8 @@ namespace Game.Tests
 			Resources.Clear();
 			UnityEngine.SceneManagement.SceneManager.SetBuildScenes();
 			EngineLoop.Reset();
+			// Static game state lives as long as the process; each test starts like a fresh launch.
+			AM.AudioSystem.AudioManager.HoldMusic = false;
 		}
 
 		/// <summary>The checkout's root: the game's Resources folders are found under it, as Unity finds them under Assets.</summary>

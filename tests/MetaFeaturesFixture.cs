@@ -85,8 +85,6 @@ namespace Game.Tests
 			canvas.SetActive(false);
 			SetField(loader, "m_loadingCanvas", canvas.AddComponent<Canvas>());
 
-			// Bundles as the build holds them (built in).
-			Prefab<BundleContainer>();
 			new GameObject("BundleManager").AddComponent<AM.BundleSystem.BundleManager>();
 
 			var meta = new GameObject("Meta");
@@ -215,8 +213,7 @@ namespace Game.Tests
 		}
 
 		static readonly System.Collections.Generic.List<string> s_log = new System.Collections.Generic.List<string>();
-		static MetaFeaturesTest() { Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log || Environment.GetEnvironmentVariable("FEATURES_LOG") != null) lock (s_log) s_log.Add(t + ": " + m); }; }
-		protected static string[] Errors() { lock (s_log) return s_log.Where(l => !l.StartsWith("Log:")).ToArray(); }
+		static MetaFeaturesTest() { Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) lock (s_log) s_log.Add(t + ": " + m); }; }
 		protected static string Log() { lock (s_log) return "\n" + string.Join("\n", s_log.Skip(Math.Max(0, s_log.Count - 30))); }
 
 		protected static T Find<T>(string metaID) where T : MetaObject

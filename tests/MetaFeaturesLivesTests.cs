@@ -27,6 +27,21 @@ namespace Game.Tests
 			SetField(window, "m_productView", view);
 		}
 
+		public override void Dispose()
+		{
+			base.Dispose();
+			// The SDK and its hub's handlers outlive this test's world (the hub lives as long as the app): a fresh SDK.
+			AppicPlay.APSDK.Reset();
+			foreach (var e in typeof(AppicPlay.APSDK).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
+				.Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+			{
+				var handlers = (Delegate)e.GetValue(null);
+				foreach (var handler in handlers?.GetInvocationList() ?? new Delegate[0])
+					if (handler.Target is AppicHub hub && !hub) handlers = Delegate.Remove(handlers, handler);
+				e.SetValue(null, handlers);
+			}
+		}
+
 		/// <summary>The ad SDK's hub as the start scene holds it.</summary>
 		static void AdsHub()
 		{

@@ -52,6 +52,8 @@ namespace Game.Tests
 			go.AddComponent<Camera>().orthographic = true;
 			go.AddComponent<MetaCameraController>();
 			go.SetActive(true);
+			// The map camera is there from the scene's start: its Start has run before any window opens.
+			EngineLoop.Frame();
 		}
 
 		static MetaWindow_DecorationSelection Selection()

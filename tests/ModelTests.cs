@@ -21,10 +21,6 @@ namespace Game.Tests
 	/// </summary>
 	public abstract class ModelTest : EngineTest
 	{
-		static readonly List<string> s_log = new List<string>();
-		static ModelTest() { Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) lock (s_log) s_log.Add(t + ": " + m + " " + st); }; }
-		protected static string Log() { lock (s_log) return "\n" + string.Join("\n", s_log.Skip(Math.Max(0, s_log.Count - 20))); }
-
 		/// <summary>Where the bucket reads the meta objects: the game's path holds every data set; the rules' tests read the base set alone.</summary>
 		static string s_metaPath;
 
@@ -168,6 +164,21 @@ namespace Game.Tests
 			Assert.False(lives.Add(0));
 			Assert.True(lives.Add(2));
 			Assert.Equal(5, lives.Count());
+		}
+
+		[Fact]
+		public void Lives_KeepRefillingWhileTheGameIsClosed()
+		{
+			StartModel();
+			Assert.True(Controllers.Lives.Take(3));
+			Meta.Instance.RequestSave();
+			AM.App.Restart("test", AM.RestartMode.Soft);
+			Assert.True(RunUntil(() => AM.App.RestartMode == AM.RestartMode.None && Meta.Initialized));
+
+			MetaTimeManager.Instance.cheatOffset = TimeSpan.FromMinutes(65);
+			StartModel();
+			Assert.True(RunUntil(() => Controllers.Lives.Count() == 4, 90));
+			Assert.InRange((Controllers.Lives.GetObject().NextRefillTime.Value - MetaTimeManager.Instance.utcNow).TotalMinutes, 24.9, 25);
 		}
 
 		[Fact]
@@ -331,29 +342,42 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void PiggyBankStage_PaidInTheStore_GrantsItsContentAndEmptiesTheBank_UnpaidItKeepsIt()
+		public void SpecialOffer_IsShownInTheHudForItsDuration_AndBoughtInTheStoreItGrantsItsContentAndEnds()
 		{
-			Billing.AddProduct("piggy_bank_stage1", 4.99m, "EUR");
+			Billing.AddProduct("starter_pack", 1.99m, "EUR");
+			Resources.AddPrefab("Offers/StarterPackHUD").AddComponent<MetaSpecialOfferHUDPrefab>();
+			Resources.AddPrefab("Offers/StarterPackWindow");
 			StartModel();
+			new GameObject("MetaSpecialOfferManager").AddComponent<MetaSpecialOfferManager>();
 			_ = IAPStoreListener.EarlyInstance;
-			var piggy = PiggyBankController.Instance;
-			var stage = piggy.Object.Stages.Single();
-			Assert.True(RunUntil(() => stage.Active));
-			Assert.Equal("4.99", stage.PriceText);
-			piggy.Collect(300);
-			piggy.ApplyCollectedPowerGold();
+			var offer = Find<MetaSpecialOffer>("StarterPack");
+			var product = offer.IAPProducts.Single();
+			Assert.True(RunUntil(() => MetaSpecialOfferManager.Initialized && product.Active));
+			Assert.Equal(MetaOffer.OfferStatus.ReadyForActivation, offer.Status.Value);
 
-			piggy.TryPurchase();
-			EngineLoop.RunFrames(10);
-			Assert.Equal(300, Controllers.PowerGold.Count());
+			var slot = new GameObject("SpecialOfferSlot");
+			slot.SetActive(false);
+			var view = slot.AddComponent<MetaSpecialOfferHUDView>();
+			var container = new GameObject("Container");
+			container.transform.SetParent(slot.transform, false);
+			typeof(MetaSpecialOfferHUDView).GetField("m_prefabContainer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(view, container);
+			slot.SetActive(true);
+			Assert.True(RunUntil(() => view.GetObject() == offer, 10));
+			Assert.Equal(MetaOffer.OfferStatus.Active, offer.Status.Value);
+			Assert.InRange(offer.RemainingTime.Value, TimeSpan.FromHours(23.9), TimeSpan.FromHours(24));
+
+			Assert.Equal(new[] { PurchaseMessage.PurchaseState.Performed }, Buy(product));
+			EngineLoop.RunFrames(3);
+			Assert.Equal(MetaOffer.OfferStatus.Active, offer.Status.Value);
 			Assert.Equal(500, Controllers.Coins.Count());
 
 			Billing.PaymentsSucceed = true;
-			piggy.TryPurchase();
-			Assert.True(RunUntil(() => Controllers.PowerGold.Count() == 0, 30));
+			ProductsController.Instance.Purchase(product);
+			Assert.True(RunUntil(() => offer.Status.Value == MetaOffer.OfferStatus.Purchased, 10));
+			Assert.True(offer.Purchased);
 			Assert.Equal(1500, Controllers.Coins.Count());
-			Assert.Equal(0, piggy.Object.CollectedPowerGold.Value);
-			Assert.Null(piggy.GetCurrentUnlockedStage());
+			Assert.True(Controllers.Lives.GetObject().UnlimitedEnergy);
+			Assert.True(RunUntil(() => view.GetObject() == null, 10));
 		}
 
 		/// <summary>Wins a level as the board's end does, for a level entered without its cost.</summary>

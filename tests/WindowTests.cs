@@ -58,7 +58,7 @@ namespace Game.Tests
 			object result = null;
 
 			var window = manager.OpenWindow<PromptWindow>("which level?", (w, r) => { resultWindow = w; result = r; });
-			Assert.Equal(Window.State.Initializing, window.state);
+			Assert.Equal(Window.State.Opening, window.state);
 			Assert.True(RunUntil(() => window.state == Window.State.Opened));
 			Assert.Equal("which level?", window.ContextSeenInStart);
 

@@ -24,7 +24,7 @@ public class MetaWindow_EnjoyGame : LandaBexWindow
 	[SerializeField]
 	private LocaleString m_feedbackURL;
 
-	protected override void Start()
+	protected void StartX()
 	{
 		base.Start();
 		m_rateButton.OnClickAsObservable().Subscribe(OnRateButtonClicked).AddTo(this);

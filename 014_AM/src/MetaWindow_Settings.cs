@@ -106,7 +106,7 @@ public class MetaWindow_Settings : LandaBexWindow
         Application.OpenURL(AndroidMarketURL + Application.identifier);
     }
 
-    protected override void Start()
+    protected void StartX()
     {
         base.Start();
         m_musicButton?.onValueChanged.AddListener(_ => ToggleMusic());

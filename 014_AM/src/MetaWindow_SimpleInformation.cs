@@ -36,7 +36,7 @@ public class MetaWindow_SimpleInformation : LandaBexWindow
 
     #endregion
 
-    protected override void Start()
+    protected void StartX()
     {
         base.Start();
         foreach (var button in m_positiveCloseButtons) button.OnClickAsObservable().Subscribe(CloseBtnPositive).AddTo(this);

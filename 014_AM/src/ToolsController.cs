@@ -12,7 +12,7 @@ public class ToolsController : PowerUpsController
 {
     public IObservable<M3_Field> OnToolUsed() { return m_onToolUse ?? (m_onToolUse = new Subject<M3_Field>()); }
 
-    private static readonly System.Collections.Generic.IEnumerable<MetaTool> s_tools = Meta.EarlyInstance.FindObjects<MetaTool>();
+    private static System.Collections.Generic.IEnumerable<MetaTool> s_tools => Meta.EarlyInstance.FindObjects<MetaTool>();
     private readonly ReactiveProperty<ToolState> m_state = new ReactiveProperty<ToolState>(ToolState.Idle);
     private Subject<M3_Field> m_onToolUse;
 

@@ -10,9 +10,8 @@ namespace AM.WindowSystem
 {
 	/// <summary>
 	/// Base of every window. WindowManager makes it, sets its context and drives it through its
-	/// states: Initializing (one frame, so that Awake and Start have run, then WindowBeforeOpen),
-	/// Opening (OnWindowOpening, then WindowOpeningAnim when animated), Opened (OnWindowOpened,
-	/// onOpened), Closing (OnWindowClosing, then WindowClosingAnim when animated) and Closed
+	/// states: Initializing (WindowBeforeOpen, before the window's Start), Opening (OnWindowOpening,
+	/// then WindowOpeningAnim when animated), Opened (OnWindowOpened, onOpened, once Start has run), Closing (OnWindowClosing, then WindowClosingAnim when animated) and Closed
 	/// (OnWindowClosed), after which the window is destroyed. A window destroyed before it has
 	/// closed ends Terminated, without OnWindowClosed. The hooks do nothing here, so an override
 	/// need not call its base.

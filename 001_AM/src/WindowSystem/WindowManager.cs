@@ -217,10 +217,9 @@ namespace AM.WindowSystem
 		private IEnumerator OpenRoutine(Entry entry, bool animate)
 		{
 			var window = entry.Window;
-
-			// One frame first, so that the window's Awake and Start have run before its hooks.
-			yield return null;
-			if (!IsOnStack(entry)) yield break;
+			// WindowBeforeOpen and OnWindowOpening run before the window's Start (the next frame, as
+			// Unity starts a new object), OnWindowOpened after it.
+			var madeInFrame = Time.frameCount;
 
 			var beforeOpen = window.WindowBeforeOpen();
 			if (beforeOpen != null)
@@ -241,6 +240,12 @@ namespace AM.WindowSystem
 					yield return anim;
 					if (!IsOnStack(entry)) yield break;
 				}
+			}
+
+			if (Time.frameCount == madeInFrame)
+			{
+				yield return null;
+				if (!IsOnStack(entry)) yield break;
 			}
 
 			window.state = Window.State.Opened;
