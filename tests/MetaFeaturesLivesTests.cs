@@ -89,9 +89,8 @@ namespace Game.Tests
 			lives.OnInteract();
 			var window = WindowManager.Instance.GetOpenWindow<MetaWindow_NoMoreLives>();
 			Assert.True(RunUntil(() => window.state == Window.State.Opened));
-			var product = window.GetComponentInChildren<MetaProductPurchaseView>().GetObject();
-			Assert.Same(refill, product);
-			ProductsController.Instance.Purchase(product);
+			Assert.Same(refill, window.GetComponentInChildren<MetaProductPurchaseView>().GetObject());
+			window.GetComponentInChildren<Button>().onClick.Invoke();
 			Assert.Equal(lives.GetObject().Limit, lives.Count());
 			Assert.Equal(coinsBefore - refill.ClaimCost, coins.Count());
 			Assert.True(RunUntil(() => window.state == Window.State.Closed));

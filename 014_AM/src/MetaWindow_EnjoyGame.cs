@@ -24,7 +24,7 @@ public class MetaWindow_EnjoyGame : LandaBexWindow
 	[SerializeField]
 	private LocaleString m_feedbackURL;
 
-	protected void StartX()
+	protected override void Start()
 	{
 		base.Start();
 		m_rateButton.OnClickAsObservable().Subscribe(OnRateButtonClicked).AddTo(this);

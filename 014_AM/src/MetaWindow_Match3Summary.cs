@@ -171,7 +171,7 @@ public class MetaWindow_Match3Summary : MetaWindow_LevelBase
 		}
 		else
 		{
-			if (m_tleCake.IsRewardPending != null)
+			if (m_tleCake != null && m_tleCake.IsRewardPending != null)
 			{
 				//da se otvori windowto tle cake
 				Singleton<WindowManager>.Instance.OpenWindow(

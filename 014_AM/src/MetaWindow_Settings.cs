@@ -106,7 +106,7 @@ public class MetaWindow_Settings : LandaBexWindow
         Application.OpenURL(AndroidMarketURL + Application.identifier);
     }
 
-    protected void StartX()
+    protected override void Start()
     {
         base.Start();
         m_musicButton?.onValueChanged.AddListener(_ => ToggleMusic());

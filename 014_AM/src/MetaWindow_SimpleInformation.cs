@@ -36,7 +36,7 @@ public class MetaWindow_SimpleInformation : LandaBexWindow
 
     #endregion
 
-    protected void StartX()
+    protected override void Start()
     {
         base.Start();
         foreach (var button in m_positiveCloseButtons) button.OnClickAsObservable().Subscribe(CloseBtnPositive).AddTo(this);
