@@ -177,7 +177,7 @@ namespace Game.Tests
 			Assert.Same(standard, dragon.SelectedSkin);
 
 			var coins = Coins.Count();
-			var product = Find<MetaProduct>("SparkyGoldSkin");
+			var product = Find<MetaProduct>("SparkyGoldSkinProduct");
 			ProductsController.Instance.Purchase(product);
 			Assert.False(gold.Locked);
 			Assert.Equal(coins - product.ClaimCost, Coins.Count());
