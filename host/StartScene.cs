@@ -29,12 +29,27 @@ namespace GameHost
 		{
 			SceneManager.SetBuildScenes(Name);
 			SceneManager.SetSceneBuilder(Name, Build);
+			SceneManager.SetSceneBuilder(SyncScene, BuildSync);
 		}
 
 		/// <summary>Points the bundle setting at a bundle folder served at url.</summary>
 		public static void SetBundleUrl(string url)
 		{
 			JsonUtility.FromJsonOverwrite("{\"m_remoteURL\": \"" + url + "\", \"m_bundleDevelopmentBucket\": \"\", \"m_bundleShippingBucket\": \"\"}", BundleConfig.Instance);
+		}
+
+		/// <summary>
+		/// The bundle's Sync scene as its scripts imply: its own Bootstrap running SyncBootstrap (an ISceneUnloadingElement,
+		/// so the loader's unloading of this scene waits for it), and the Sync component, whose OnSceneLoaded (from the
+		/// SceneLoader's first pass) waits for the core systems, bringing them up.
+		/// </summary>
+		static void BuildSync()
+		{
+			var go = Inactive("Bootstrap");
+			Set(go.AddComponent<Bootstrap>(), "{\"m_nextSceneIndex\": -1}");
+			go.AddComponent<SyncBootstrap>();
+			go.SetActive(true);
+			new GameObject("Sync", typeof(Sync));
 		}
 
 		static void Build()
@@ -72,8 +87,7 @@ namespace GameHost
 			go.AddComponent<AndroidBootstrap>();
 			Set(go.AddComponent<BundleBootstrap>(), "{\"m_bundlesToLoad\": [\"" + SyncBundle + "\"]}");
 			go.AddComponent<ShaderBootstrap>();
-			go.AddComponent<SyncBootstrap>();
-			// Last: its scene load unloads this scene on the next frame, ending any element still running.
+			// Last: its scene load replaces this scene; the chain goes on in the Sync scene (SyncBootstrap).
 			Set(go.AddComponent<LoadSceneFromBundleBoostrap>(), "{\"m_sceneName\": \"" + SyncScene + "\"}");
 			go.SetActive(true);
 		}

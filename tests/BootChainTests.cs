@@ -14,8 +14,8 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The start's boot chain (host/StartScene.cs holds the same scene 0; the test project can't see the host): the
-	/// bundles the start ships (host/bundles) served on 127.0.0.1, the meta data under the Resources folders.
+	/// The start's boot chain as the start builds it (host/StartScene.cs): the bundles the start ships (host/bundles) served
+	/// on 127.0.0.1, the meta data under the Resources folders.
 	/// </summary>
 	public class BootChainTests : EngineTest
 	{
@@ -29,63 +29,23 @@ namespace Game.Tests
 		public BootChainTests()
 		{
 			Environment.SetEnvironmentVariable("UNITY_ASSETS_PATH", Root);
-			JsonUtility.FromJsonOverwrite("{\"m_remoteURL\": \"" + m_server.Url + "\", \"m_bundleDevelopmentBucket\": \"\"}", BundleConfig.Instance);
+			GameHost.StartScene.SetBundleUrl(m_server.Url);
 			Application.logMessageReceived += OnLog;
 			DevelopmentBase.SetEnabledChannels(new[] { "Bootstrap", "Meta" }.Select(n => new DevelopmentChannelSetting { name = n, mode = DevelopmentChannelModes.ConsoleAndFile }).ToArray(), null);
-			SceneManager.SetBuildScenes("Bootstrap");
-			SceneManager.SetSceneBuilder("Bootstrap", BuildStartScene);
+			GameHost.StartScene.Register();
 			EngineLoop.Reset();
 		}
 
 		void OnLog(string message, string stackTrace, LogType type) { m_log.Add(message); }
 
-		/// <summary>Scene 0 as the start builds it, and the prefabs of the singletons that have a [StaticPrefab].</summary>
-		static void BuildStartScene()
-		{
-			var loader = Resources.AddPrefab("Assets/Bundles/Sync/Prefabs/Singletons/(Singleton)SceneLoader").AddComponent<SceneLoader>();
-			JsonUtility.FromJsonOverwrite("{\"m_syncScene\": \"Sync\", \"m_intro1Scene\": \"Intro1\", \"m_intro2Scene\": \"Intro2\"}", loader);
-			Resources.AddPrefab("Assets/_Prefabs/Singletons/(Singleton)BundleContainer").AddComponent<BundleContainer>();
-
-			Inactive("BundleManager", go => JsonUtility.FromJsonOverwrite("{\"m_onlyBuiltInBundlesMode\": false}", go.AddComponent<BundleManager>()));
-			Inactive("Meta", go =>
-			{
-				JsonUtility.FromJsonOverwrite("{\"m_resourcesPath\": \"Assets/Resources/Meta\"}", go.AddComponent<MetaResourcesBucket>());
-				go.AddComponent<MetaLocalSaveReader>();
-				go.AddComponent<MetaLocalSaveWriter>();
-				go.AddComponent<Meta>();
-			});
-			Inactive("Loading", go => { go.AddComponent<Image>(); go.AddComponent<FackLoading>(); });
-			Inactive("Bootstrap", go =>
-			{
-				JsonUtility.FromJsonOverwrite("{\"m_nextSceneIndex\": -1}", go.AddComponent<Bootstrap>());
-				go.AddComponent<RequirementsBootstrap>();
-				go.AddComponent<RestartBootstrap>();
-				go.AddComponent<DevelopmentBootstrap>();
-				go.AddComponent<AndroidBootstrap>();
-				JsonUtility.FromJsonOverwrite("{\"m_bundlesToLoad\": [\"sync\"]}", go.AddComponent<BundleBootstrap>());
-				go.AddComponent<ShaderBootstrap>();
-				go.AddComponent<SyncBootstrap>();
-				JsonUtility.FromJsonOverwrite("{\"m_sceneName\": \"Sync\"}", go.AddComponent<LoadSceneFromBundleBoostrap>());
-			});
-		}
-
-		/// <summary>A scene object whose components are set up before it wakes.</summary>
-		static void Inactive(string name, Action<GameObject> setUp)
-		{
-			var go = new GameObject(name);
-			go.SetActive(false);
-			setUp(go);
-			go.SetActive(true);
-		}
-
 		[Fact]
 		public void BootChain_RunsEveryElement_ResumesTheFirstStartFlow_AndSwitchesToTheBundlesScene()
 		{
-			Assert.True(RunUntil(() => SceneManager.GetActiveScene().name == "Sync"));
+			Assert.True(RunUntil(() => SceneManager.GetActiveScene().name == "Sync" && AM.LocaleSystem.LocaleSystem.Initialized));
 
 			Assert.Equal("Assets/_Scenes/Sync.unity", SceneManager.GetActiveScene().path);
 			// Each element started in turn (the bootstrap logs each start) and the chain ended.
-			var elements = new[] { "RequirementsBootstrap", "RestartBootstrap", "DevelopmentBootstrap", "AndroidBootstrap", "BundleBootstrap", "ShaderBootstrap", "SyncBootstrap", "LoadSceneFromBundleBoostrap" };
+			var elements = new[] { "RequirementsBootstrap", "RestartBootstrap", "DevelopmentBootstrap", "AndroidBootstrap", "BundleBootstrap", "ShaderBootstrap", "LoadSceneFromBundleBoostrap", "SyncBootstrap" };
 			Assert.Equal(elements.Select(e => "Bootstrap_" + e), m_log.Where(l => l.StartsWith("Bootstrap_")));
 			Assert.Contains("Finished Bootstrap", m_log);
 			Assert.Contains("No meta save loaded: new game.", m_log);
@@ -101,6 +61,7 @@ namespace Game.Tests
 			Application.logMessageReceived -= OnLog;
 			DevelopmentBase.SetEnabledChannels(new DevelopmentChannelSetting[0], null);
 			SceneManager.SetSceneBuilder("Bootstrap", null);
+			SceneManager.SetSceneBuilder("Sync", null);
 			m_server.Dispose();
 			base.Dispose();
 			AssetBundle.UnloadAllAssetBundles(true);
