@@ -25,6 +25,7 @@ namespace Game.Tests
 			EngineLoop.Reset();
 			// Static game state lives as long as the process; each test starts like a fresh launch.
 			AM.AudioSystem.AudioManager.HoldMusic = false;
+			typeof(AM.Singleton).GetField("s_IsApplicationQuiting", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
 		}
 
 		/// <summary>The checkout's root: the game's Resources folders are found under it, as Unity finds them under Assets.</summary>

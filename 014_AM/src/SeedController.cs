@@ -141,25 +141,20 @@ public static class SeedController
     }
 
     /// <summary>
-    /// Loaded once and cached. If no entry matches EverMonetized, the current parameters become
-    /// null and no dynamic seed is picked.
+    /// Read from the current meta data on each call, so data reloaded by a restart are the ones
+    /// used. If no entry matches EverMonetized, the current parameters become null and no dynamic
+    /// seed is picked.
     /// </summary>
     static void UpdateCurrentSeedParameters()
     {
-        if (m_seedParameters == null)
-        {
-            m_seedParameters = AM.Singleton<MetaManager>.EarlyInstance.FindObjects<MetaSeedSystemParameters>().ToList();    
-        }
+        m_seedParameters = AM.Singleton<MetaManager>.EarlyInstance.FindObjects<MetaSeedSystemParameters>().ToList();
 
         currentSeedSystemParameters = m_seedParameters.Find(x => x.m_everMonetized == MetaPreferences.Instance.EverMonetized);
     }
     
     static MetaLevelSeedLists FindSeedListsForLevel(MetaMatch3Level level)
     {
-        if (m_seedLists == null)
-        {
-            m_seedLists = AM.Singleton<MetaManager>.EarlyInstance.FindObjects<MetaLevelSeedLists>().ToList();    
-        }
+        m_seedLists = AM.Singleton<MetaManager>.EarlyInstance.FindObjects<MetaLevelSeedLists>().ToList();
 
         return m_seedLists.Find(x => x.m_levelData == level.m_levelData);
     }

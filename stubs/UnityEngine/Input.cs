@@ -1,5 +1,5 @@
-// Stand-in for Unity's Input: buttons and keys, and the multitouch switch. Nothing is pressed unless a start or a test
-// says so through the stand-in-only PressButton/PressKey: the press is "down" during the next frame only.
+// Stand-in for Unity's Input: buttons and keys, typed text, and the multitouch switch. Nothing is pressed or typed unless
+// a start or a test says so through the stand-in-only PressButton/PressKey/TypeText: during the next frame only.
 using System;
 using System.Collections.Generic;
 
@@ -48,6 +48,9 @@ namespace UnityEngine
 		public static void PressButton(string buttonName) { s_buttonsDown[buttonName] = Time.frameCount + 1; }
 		/// <summary>Stand-in only: the key goes down in the next frame.</summary>
 		public static void PressKey(KeyCode key) { s_keysDown[key] = Time.frameCount + 1; }
+		/// <summary>Stand-in only: the text (Input.inputString: characters, '\b' backspace, '\n' enter) is typed in the next frame.</summary>
+		public static void TypeText(string text) { s_typed = new KeyValuePair<string, int>(text, Time.frameCount + 1); }
+		static KeyValuePair<string, int> s_typed;
 
 		public static bool GetButtonDown(string buttonName) { return s_buttonsDown.TryGetValue(buttonName, out var frame) && frame == Time.frameCount; }
 		public static bool GetKeyDown(KeyCode key) { return s_keysDown.TryGetValue(key, out var frame) && frame == Time.frameCount; }
@@ -59,7 +62,7 @@ namespace UnityEngine
 		public static bool anyKey { get { foreach (var f in s_keysDown.Values) if (f == Time.frameCount) return true; return false; } }
 		public static bool anyKeyDown { get { return anyKey; } }
 
-		// No mouse or touch screen here: no button is down, no touch is on the screen, no text is typed.
+		// No mouse or touch screen here: no button is down, no touch is on the screen.
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
 		public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
 		public static bool mousePresent { get { return false; } }
@@ -70,11 +73,11 @@ namespace UnityEngine
 		public static int touchCount { get { return 0; } }
 		public static Touch[] touches { get { return new Touch[0]; } }
 		public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
-		public static string inputString { get { return ""; } }
+		public static string inputString { get { return (s_typed.Value == Time.frameCount ? s_typed.Key : null) ?? ""; } }
 		public static float GetAxis(string axisName) { return 0f; }
 		public static float GetAxisRaw(string axisName) { return 0f; }
 
 		/// <summary>Forgets presses at EngineLoop.Reset: frame numbers start again, so an old press would go down anew.</summary>
-		internal static void ResetInput() { s_buttonsDown.Clear(); s_keysDown.Clear(); }
+		internal static void ResetInput() { s_buttonsDown.Clear(); s_keysDown.Clear(); s_typed = default(KeyValuePair<string, int>); }
 	}
 }

@@ -71,6 +71,7 @@ namespace UnityEngine
 		}
 	}
 
+	[Serializable]
 	public struct Vector2 : IEquatable<Vector2>
 	{
 		public float x, y;
@@ -122,6 +123,7 @@ namespace UnityEngine
 		public string ToString(string format) { return "(" + x.ToString(format) + ", " + y.ToString(format) + ")"; }
 	}
 
+	[Serializable]
 	public struct Vector3 : IEquatable<Vector3>
 	{
 		public float x, y, z;
@@ -182,6 +184,7 @@ namespace UnityEngine
 		public string ToString(string format) { return "(" + x.ToString(format) + ", " + y.ToString(format) + ", " + z.ToString(format) + ")"; }
 	}
 
+	[Serializable]
 	public struct Vector4 : IEquatable<Vector4>
 	{
 		public float x, y, z, w;
@@ -202,6 +205,7 @@ namespace UnityEngine
 		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
 	}
 
+	[Serializable]
 	public struct Vector2Int : IEquatable<Vector2Int>
 	{
 		public int x, y;
@@ -225,6 +229,7 @@ namespace UnityEngine
 		public override string ToString() { return "(" + x + ", " + y + ")"; }
 	}
 
+	[Serializable]
 	public struct Vector3Int : IEquatable<Vector3Int>
 	{
 		public int x, y, z;
@@ -241,6 +246,7 @@ namespace UnityEngine
 		public override string ToString() { return "(" + x + ", " + y + ", " + z + ")"; }
 	}
 
+	[Serializable]
 	public struct Quaternion : IEquatable<Quaternion>
 	{
 		public float x, y, z, w;
@@ -311,6 +317,7 @@ namespace UnityEngine
 		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
 	}
 
+	[Serializable]
 	public struct Color : IEquatable<Color>
 	{
 		public float r, g, b, a;
@@ -358,6 +365,7 @@ namespace UnityEngine
 		public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
 	}
 
+	[Serializable]
 	public struct Color32
 	{
 		public byte r, g, b, a;
@@ -367,6 +375,7 @@ namespace UnityEngine
 		public override string ToString() { return string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a); }
 	}
 
+	[Serializable]
 	public struct Rect : IEquatable<Rect>
 	{
 		public float x, y, width, height;
@@ -394,6 +403,7 @@ namespace UnityEngine
 		public override string ToString() { return string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height); }
 	}
 
+	[Serializable]
 	public struct Bounds
 	{
 		public Vector3 center, extents;

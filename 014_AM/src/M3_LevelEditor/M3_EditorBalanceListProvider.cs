@@ -103,16 +103,16 @@ namespace M3_LevelEditor
                 if (inputField.text == null)
                     continue;
 
-                // Dots become commas and the field text itself is rewritten; parsing then uses the
-                // current culture, so the result depends on its separator.
-                inputField.text = inputField.text.Replace(".", ",");
+                // Commas become dots and the field text itself is rewritten; parsing uses the
+                // invariant culture, as the fields are filled.
+                inputField.text = inputField.text.Replace(",", ".");
                 // Empty fields are skipped, so the returned list can be shorter than the field
                 // count and later values shift to earlier indexes.
                 if (inputField.text == "")
                     continue;
 
                 float temp;
-                if (float.TryParse(inputField.text, out temp))
+                if (float.TryParse(inputField.text, NumberStyles.Float, CultureInfo.InvariantCulture, out temp))
                 {
                     result.Add(temp);
                 }

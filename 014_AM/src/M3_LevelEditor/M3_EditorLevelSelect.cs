@@ -113,14 +113,14 @@ namespace M3_LevelEditor
 
         /// <summary>
         /// The selection must be read before repopulating, since the option indices change
-        /// afterwards.
+        /// afterwards; a filter that matched no level leaves none to keep.
         /// </summary>
         private void ResetFilter()
         {
-            M3_LevelData selected = GetSelectedLevel();
+            M3_LevelData selected = levelDropdown.options.Count > 0 ? GetSelectedLevel() : null;
             m_Filter = "";
             PopulateDropdown();
-            SetSelectedLevel(selected.name);
+            SetSelectedLevel(selected?.name);
             levelDropdown.RefreshShownValue();
         }
 

@@ -330,6 +330,7 @@ namespace M3_LevelEditor
             foreach (M3_EditorField field in m_selectedToEdit)
             {
                 field.Descriptor.OrbColor = color;
+                field.Descriptor.SpawnerColor = color;
             }
             m_editableBoard.RefreshEditorFieldsView();
         }
@@ -807,7 +808,7 @@ namespace M3_LevelEditor
             // stops detection of the other. Only the first matching field counts.
             foreach (var fieldDescriptor in fd)
             {
-                if (fieldDescriptor.GravDir != M3_Utils.Direction.None)
+                if (fieldDescriptor.GravDir != M3_Utils.Direction.Down)
                 {
                     specialTypes.Add("GA");
                     break;
