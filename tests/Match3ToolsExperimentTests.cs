@@ -113,7 +113,7 @@ namespace Game.Tests
 			Call(launcher, "DisplayResultsAndQuit");
 
 			Assert.True(EngineLoop.HasQuit);
-			var results = Directory.GetFiles(Path.Combine(Application.dataPath, "..", "Experiments"), "*.csv").OrderBy(f => f).Select(File.ReadAllLines).ToList();
+			var results = Directory.GetFiles(Path.Combine(Application.dataPath, "..", "Experiments"), "*.csv").OrderBy(f => f).Select(ReadWhenClosed).ToList();
 			Assert.Equal(2, results.Count);
 			var easy = results.Single(r => r[1].Contains("Easy"));
 			var hard = results.Single(r => r[1].Contains("Hard"));
@@ -135,6 +135,16 @@ namespace Game.Tests
 			// Application.Quit told every singleton that the application is quitting; this process goes on with other tests.
 			typeof(AM.Singleton).GetField("s_IsApplicationQuiting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			base.Dispose();
+		}
+
+		/// <summary>The launcher closes its last results file from an unawaited clean-up: read it once that has run.</summary>
+		static string[] ReadWhenClosed(string path)
+		{
+			for (int i = 0; ; i++)
+			{
+				try { return File.ReadAllLines(path); }
+				catch (IOException) when (i < 100) { EngineLoop.Frame(); System.Threading.Thread.Sleep(10); }
+			}
 		}
 	}
 }
