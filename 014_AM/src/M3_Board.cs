@@ -1292,6 +1292,7 @@ public class M3_Board : MonoBehaviour {
             if (Level.Path.PathType == MetaLevelPathType.Challenge && AM.Singleton<MetaDailyChallengeManager>.Instance.Object.NoMoreLives)
             {
 				AM.Singleton<SceneLoader>.Instance.SwitchToMeta(SceneLoader.Priority.Default, m_metaM3LevelContext);
+                return;
             }
 
 			if (!showSuggestionWindow)
