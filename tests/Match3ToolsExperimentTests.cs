@@ -74,46 +74,31 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The launcher's batch run past its argument checks, which this process can't pass (it reads the process's command
-		/// line): its own pieces in PlayerStart's order, on its own fields. Each line of the experiment file is read by its
-		/// DecodeExperiment into one experiment per seed (as ValidateInputData does), the -skip 1 -max 2 limits are its
-		/// m_skipCount and m_maxRuns, the known levels its m_levels (EditorSetupLevels' list); then LimitExperiments,
-		/// RunExperiments and DisplayResultsAndQuit.
+		/// The real batch run, as the player launched with `-batchmode -nographics -experimentconfig file -skip 1 -max 2`:
+		/// the process's stored command line (what Environment.GetCommandLineArgs returns) is set for this test only.
+		/// -skip 1 drops Easy's seed 11, -max 2 cuts Hard to one run; a results file per level, then the quit.
 		/// </summary>
 		[Fact]
-		public void LauncherRunsTheExperimentsWithinItsLimitsIntoAResultsFilePerLevel()
+		public void LauncherRunsTheExperimentFileWithinItsLimitsIntoAResultsFilePerLevel()
 		{
-			var go = Experiments(true);
-			var launcher = go.GetComponent<ExperimentLauncher>();
-			launcher.enabled = false;
-			go.SetActive(true);
-			Match3Board.Set(launcher, "m_experimentRunner", go.GetComponent<ExperimentRunner>());
-			Match3Board.Set(launcher, "m_levels", new[] { Level("Easy", 12, 20), Level("Hard", 3, 300) });
-			Match3Board.Set(launcher, "m_skipCount", 1);
-			Match3Board.Set(launcher, "m_maxRuns", 2);
-			var configType = typeof(ExperimentLauncher).GetNestedType("ExperimentConfig", BindingFlags.NonPublic);
-			var experiments = (System.Collections.IList)Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(configType));
-			foreach (var line in new[] { "Easy;1;0;11|12", "hard;2;0;\"13\"" })
+			var config = Path.Combine(DataPath, "experiments.csv");
+			File.WriteAllLines(config, new[] { "Level;Repeat;SeedCount;Seeds", "Easy;1;0;11|12", "hard;2;0;\"13\"" });
+			var argsField = typeof(Environment).GetField("s_commandLineArgs", BindingFlags.NonPublic | BindingFlags.Static);
+			var savedArgs = (string[])argsField.GetValue(null);
+			Assert.NotNull(savedArgs);
+			try
 			{
-				var args = new object[] { line, null, null };
-				Assert.True((bool)Call(launcher, "DecodeExperiment", args));
-				foreach (var seed in (int[])args[2])
-				{
-					var config = System.Runtime.CompilerServices.RuntimeHelpers.GetObjectValue(args[1]);
-					configType.GetField("seed").SetValue(config, seed);
-					experiments.Add(config);
-				}
+				argsField.SetValue(null, new[] { savedArgs[0], "-batchmode", "-nographics", "-experimentconfig", config, "-skip", "1", "-max", "2" });
+				var go = Experiments(true);
+				Match3Board.Set(go.GetComponent<ExperimentLauncher>(), "m_levels", new[] { Level("Easy", 12, 20), Level("Hard", 3, 300) });
+				go.SetActive(true);
+
+				Assert.True(RunUntil(() => EngineLoop.HasQuit, 3000));
 			}
-			Match3Board.Set(launcher, "m_experimentsToRun", experiments);
+			finally { argsField.SetValue(null, savedArgs); }
 
-			Call(launcher, "LimitExperiments");
-			var run = Call(launcher, "RunExperiments", Match3Board.Get(launcher, "m_experimentsToRun"));
-			var awaiter = run.GetType().GetMethod("GetAwaiter").Invoke(run, null);
-			Assert.True(RunUntil(() => (bool)awaiter.GetType().GetProperty("IsCompleted").GetValue(awaiter), 3000));
-			Call(launcher, "DisplayResultsAndQuit");
-
-			Assert.True(EngineLoop.HasQuit);
-			var results = Directory.GetFiles(Path.Combine(Application.dataPath, "..", "Experiments"), "*.csv").OrderBy(f => f).Select(ReadWhenClosed).ToList();
+			Assert.Equal(0, EngineLoop.ExceptionCount);
+			var results = Directory.GetFiles(Path.Combine(Application.dataPath, "..", "Experiments"), "*.csv").Select(ReadWhenClosed).ToList();
 			Assert.Equal(2, results.Count);
 			var easy = results.Single(r => r[1].Contains("Easy"));
 			var hard = results.Single(r => r[1].Contains("Hard"));
@@ -123,11 +108,6 @@ namespace Game.Tests
 			Assert.Equal(new[] { "", ";Easy;;100%;12" }, easy.Skip(2));
 			Assert.Equal(new[] { "3", "Hard", "13", "False", "0" }, hard[1].Split(';').Take(5));
 			Assert.Equal(new[] { "", ";Hard;;0%;3" }, hard.Skip(2));
-		}
-
-		static object Call(object target, string method, params object[] args)
-		{
-			return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
 		}
 
 		public override void Dispose()

@@ -195,10 +195,10 @@ public class ExperimentLauncher : MonoBehaviour
                 LogResults(ToResultString(lastResults, experiment.level, elapsed));
                 Log($"Finished experiment {runId}, run time: {elapsed:g}");
                 Object.Destroy(level);
-                // The flushes are not awaited; the next-frame wait below gives them time and lets
-                // the runner start the next level cleanly.
-                logFileWriter?.FlushAsync();
-                resultFileWriter?.FlushAsync();
+                // The flushes finish before the next write (an unfinished FlushAsync makes it throw);
+                // the next-frame wait below lets the runner start the next level cleanly.
+                logFileWriter?.Flush();
+                resultFileWriter?.Flush();
 
                 await Observable.NextFrame();
             }
