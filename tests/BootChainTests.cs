@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using AM;
 using AM.BundleSystem;
 using AM.MetaSystem;
@@ -19,16 +18,11 @@ namespace Game.Tests
 	/// </summary>
 	public class BootChainTests : EngineTest
 	{
-		/// <summary>The checkout (found from this file when the build's output lies outside it).</summary>
-		static readonly string Root = new[] { RepositoryRoot, SourceRoot() }.First(d => File.Exists(Path.Combine(d, "Game.sln")));
-		static string SourceRoot([CallerFilePath] string file = "") { return Path.GetDirectoryName(Path.GetDirectoryName(file)); }
-
-		readonly FolderServer m_server = new FolderServer(Path.Combine(Root, "host", "bundles"), FolderServer.FreePort());
+		readonly GameHost.BundleServer m_server = new GameHost.BundleServer(Path.Combine(RepositoryRoot, "host", "bundles"));
 		readonly List<string> m_log = new List<string>();
 
 		public BootChainTests()
 		{
-			Environment.SetEnvironmentVariable("UNITY_ASSETS_PATH", Root);
 			GameHost.StartScene.SetBundleUrl(m_server.Url);
 			Application.logMessageReceived += OnLog;
 			DevelopmentBase.SetEnabledChannels(new[] { "Bootstrap", "Meta" }.Select(n => new DevelopmentChannelSetting { name = n, mode = DevelopmentChannelModes.ConsoleAndFile }).ToArray(), null);

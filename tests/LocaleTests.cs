@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Runtime.CompilerServices;
 using AM.LocaleSystem;
 using TMPro;
 using UnityEngine;
@@ -15,9 +14,9 @@ namespace Game.Tests
 		readonly CultureInfo m_previousCulture = CultureInfo.CurrentUICulture;
 
 		/// <summary>The game's language tables: the Resources folder beside the locale code.</summary>
-		static string GameResources([CallerFilePath] string testFile = "")
+		static string GameResources()
 		{
-			return Path.Combine(Path.GetDirectoryName(testFile), "..", "001_AM", "src", "LocaleSystem", "Resources");
+			return Path.Combine(RepositoryRoot, "001_AM", "src", "LocaleSystem", "Resources");
 		}
 
 		public LocaleTests()

@@ -27,9 +27,6 @@ namespace Game.Tests
 		{
 			Billing.Reset();
 			lock (s_log) s_log.Clear();
-			// Built outside the checkout (an artifacts folder), the game's Resources folders are found from this file.
-			if (!System.IO.File.Exists(System.IO.Path.Combine(RepositoryRoot, "Game.sln")))
-				Environment.SetEnvironmentVariable("UNITY_ASSETS_PATH", SourceRoot());
 			// The bundles' manifest as a build ships it in StreamingAssets: this build's scenes are in no bundle.
 			var bundles = System.IO.Path.Combine(Application.streamingAssetsPath, "Bundles");
 			System.IO.Directory.CreateDirectory(bundles);
@@ -68,7 +65,6 @@ namespace Game.Tests
 			typeof(AM.SceneSystem.SceneLoader<SceneLoader>).GetField("EndLoading", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		}
 
-		static string SourceRoot([System.Runtime.CompilerServices.CallerFilePath] string file = "") { return System.IO.Path.GetDirectoryName(System.IO.Path.GetDirectoryName(file)); }
 
 		static void MetaTimeManagerOffset(TimeSpan offset)
 		{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using AM;
 using AM.MetaSystem;
 using AM.WindowSystem;
@@ -33,9 +32,6 @@ namespace Game.Tests
 		protected MetaGameTest()
 		{
 			Billing.Reset();
-			// Built outside the checkout (an artifacts folder), the game's Resources folders are found from this file.
-			if (!File.Exists(Path.Combine(RepositoryRoot, "Game.sln")))
-				Environment.SetEnvironmentVariable("UNITY_ASSETS_PATH", SourceRoot());
 			// The connection test pings this machine.
 			Environment.SetEnvironmentVariable(InternetManager.PingAddressesProperty, "127.0.0.1");
 			SceneManager.SetBuildScenes("Start");
@@ -62,7 +58,6 @@ namespace Game.Tests
 			Assert.True(exceptions == 0, exceptions + " exceptions" + log);
 		}
 
-		static string SourceRoot([CallerFilePath] string file = "") { return Path.GetDirectoryName(Path.GetDirectoryName(file)); }
 
 		static void BuildStartScene()
 		{

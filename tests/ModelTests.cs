@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using AM.MetaSystem;
 using MetaModel;
 using UniRx;
@@ -27,9 +26,6 @@ namespace Game.Tests
 		protected ModelTest(string metaPath = "Assets/Resources/Meta/Base")
 		{
 			s_metaPath = metaPath;
-			// The checkout holding this file: EngineTest finds it from the build output, which a separate artifacts folder
-			// puts outside the checkout.
-			Environment.SetEnvironmentVariable("UNITY_ASSETS_PATH", Checkout());
 			Billing.Reset();
 			SceneManager.SetBuildScenes("Start");
 			SceneManager.SetSceneBuilder("Start", BuildStartScene);
@@ -45,7 +41,6 @@ namespace Game.Tests
 			Resources.Clear();
 		}
 
-		static string Checkout([CallerFilePath] string file = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..")); }
 
 		static void BuildStartScene()
 		{

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using AM.WebRequests;
@@ -19,9 +18,7 @@ namespace Game.Tests
 
 		public LocalServer()
 		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start(); int port = ((IPEndPoint)probe.LocalEndpoint).Port; probe.Stop();
-			Url = "http://127.0.0.1:" + port + "/";
+			Url = "http://127.0.0.1:" + FolderServer.FreePort() + "/";
 			m_listener.Prefixes.Add(Url);
 			m_listener.Start();
 			new Thread(Serve) { IsBackground = true }.Start();
