@@ -27,25 +27,12 @@ namespace Game.Tests
 		/// <summary>Sets a serialized (private) field, looked up through the base classes; an int sets an enum field (private enums).</summary>
 		protected static T Set<T>(T target, string field, object value)
 		{
-			for (var t = target.GetType(); t != null; t = t.BaseType)
-			{
-				var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f == null) continue;
-				f.SetValue(target, f.FieldType.IsEnum && value is int n ? Enum.ToObject(f.FieldType, n) : value);
-				return target;
-			}
-			throw new ArgumentException(target.GetType().Name + " has no field " + field);
+			var f = FieldOf(target, field);
+			f.SetValue(target, f.FieldType.IsEnum && value is int n ? Enum.ToObject(f.FieldType, n) : value);
+			return target;
 		}
 
-		protected static object Get(object target, string field)
-		{
-			for (var t = target.GetType(); t != null; t = t.BaseType)
-			{
-				var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null) return f.GetValue(target);
-			}
-			throw new ArgumentException(target.GetType().Name + " has no field " + field);
-		}
+		protected static object Get(object target, string field) { return FieldOf(target, field).GetValue(target); }
 
 		/// <summary>A game object that wakes only when activated, so its components' fields can be set first.</summary>
 		protected static GameObject Inactive(string name, Transform parent = null, bool rect = false)

@@ -37,6 +37,17 @@ namespace Game.Tests
 			return dir?.FullName ?? Path.GetDirectoryName(Path.GetDirectoryName(sourceFile));
 		}
 
+		/// <summary>A component's field as the inspector sets it (private ones too), looked up through its base classes.</summary>
+		public static System.Reflection.FieldInfo FieldOf(object target, string name)
+		{
+			for (var t = target.GetType(); t != null; t = t.BaseType)
+			{
+				var field = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+				if (field != null) return field;
+			}
+			throw new MissingFieldException(target.GetType().Name, name);
+		}
+
 		protected static bool RunUntil(Func<bool> condition, int maxFrames = 3000) { return EngineLoop.RunUntil(condition, maxFrames, 1); }
 
 		public virtual void Dispose()

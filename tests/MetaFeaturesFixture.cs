@@ -175,27 +175,9 @@ namespace Game.Tests
 
 		protected static void Set(UnityEngine.Object target, string json) { JsonUtility.FromJsonOverwrite(json, target); }
 
-		protected static void SetField(object target, string name, object value)
-		{
-			for (var t = target.GetType(); t != null; t = t.BaseType)
-			{
-				var field = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-				if (field == null) continue;
-				field.SetValue(target, value);
-				return;
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
-		}
+		protected static void SetField(object target, string name, object value) { FieldOf(target, name).SetValue(target, value); }
 
-		protected static object GetField(object target, string name)
-		{
-			for (var t = target.GetType(); t != null; t = t.BaseType)
-			{
-				var field = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-				if (field != null) return field.GetValue(target);
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
-		}
+		protected static object GetField(object target, string name) { return FieldOf(target, name).GetValue(target); }
 
 		/// <summary>The meta data loaded, then the map: the loader switched to the Meta scene and its map screen idle.</summary>
 		protected static void StartOnMap()

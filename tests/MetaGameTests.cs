@@ -253,27 +253,9 @@ namespace Game.Tests
 
 		protected static void Set(UnityEngine.Object target, string json) { JsonUtility.FromJsonOverwrite(json, target); }
 
-		protected static void SetField(object target, string name, object value)
-		{
-			for (var t = target.GetType(); t != null; t = t.BaseType)
-			{
-				var field = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-				if (field == null) continue;
-				field.SetValue(target, value);
-				return;
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
-		}
+		protected static void SetField(object target, string name, object value) { FieldOf(target, name).SetValue(target, value); }
 
-		protected static T GetField<T>(object target, string name)
-		{
-			for (var t = target.GetType(); t != null; t = t.BaseType)
-			{
-				var field = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-				if (field != null) return (T)field.GetValue(target);
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
-		}
+		protected static T GetField<T>(object target, string name) { return (T)FieldOf(target, name).GetValue(target); }
 
 		static readonly List<string> s_log = new List<string>();
 		static MetaGameTest() { Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) lock (s_log) s_log.Add(t + ": " + m); }; }
