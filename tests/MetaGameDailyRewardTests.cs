@@ -120,6 +120,36 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void LaunchOnTheNextDay_QueuesTheNextReward_AndTheAdLimitsAreNew_ASameDayLaunchQueuesNothing()
+		{
+			DailyRewardPrefab();
+			ShopPrizePrefab();
+			// The start scene holds the ads controller too; the first launch is on the day before (the game's clock).
+			UnityEngine.SceneManagement.SceneManager.SetSceneBuilder("Start", () => { BuildStartScene(); new GameObject("Ads").AddComponent<MetaRewardedAdsController>(); });
+			MetaTimeManager.EarlyInstance.cheatOffset = TimeSpan.FromDays(-1);
+			StartMeta();
+			var prizes = PrizeWindows();
+			Claim(prizes);
+			Find<MetaExtraMovesAd>("ExtraMovesAd").TodayUsage = 3;
+			var coins = Coins.Count();
+
+			Restart();
+			Assert.True(RunUntil(() => MetaRewardedAdsController.Initialized));
+			EngineLoop.RunFrames(2);
+			Assert.Equal(1, Calendar().ClaimStreak);
+			Assert.Equal(0, Find<MetaExtraMovesAd>("ExtraMovesAd").TodayUsage);
+			Assert.True(WindowQueueManager.Instance.IsQueueContains<MetaWindow_DailyReward>());
+			prizes = PrizeWindows();
+			Assert.Same(Day(2), ((ShopPrizeWindowContext)Claim(prizes).context).Product);
+			Assert.Equal(coins + CoinsOf(Day(2)), Coins.Count());
+
+			Restart();
+			EngineLoop.RunFrames(2);
+			Assert.False(WindowQueueManager.Instance.IsQueueContains<MetaWindow_DailyReward>());
+			Assert.Equal(1, Calendar().ClaimStreak);
+		}
+
+		[Fact]
 		public void Calendar_StaysOnItsFirstDayUntilAClaim_AndAfterItsSeventhDayStartsOver()
 		{
 			ShopPrizePrefab();

@@ -59,7 +59,7 @@ namespace Game.Tests
 		}
 
 
-		static void BuildStartScene()
+		protected static void BuildStartScene()
 		{
 			var meta = new GameObject("Meta");
 			meta.SetActive(false);

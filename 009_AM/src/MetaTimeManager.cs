@@ -5,7 +5,8 @@ using UniRx;
 /// <summary>
 /// The meta game's clock: the device's time moved by the cheat offset (set by the debug cheats to
 /// test timers). LocalDayChanged tells the previous local date each time the local date changes,
-/// whether by the clock or by the offset.
+/// whether by the clock or by the offset, and once at launch when the date is later than the one
+/// the previous launch saved (MetaPreferences.LastLoginDate).
 /// </summary>
 public class MetaTimeManager : Singleton<MetaTimeManager>
 {
@@ -13,6 +14,7 @@ public class MetaTimeManager : Singleton<MetaTimeManager>
 	private readonly Subject<DateTime> m_localDayChanged = new Subject<DateTime>();
 	private TimeSpan m_cheatOffset;
 	private DateTime m_localDate;
+	private MetaModel.MetaPreferences m_preferences;
 
 	public DateTime utcNow => DateTime.UtcNow + m_cheatOffset;
 
@@ -50,6 +52,38 @@ public class MetaTimeManager : Singleton<MetaTimeManager>
 		return base.OnInitialize();
 	}
 
+	protected override void OnAfterInitialize()
+	{
+		StartCoroutine(ReportLaunchDay());
+	}
+
+	/// <summary>
+	/// The saved date is known once the meta is loaded; it is compared a frame later, when the
+	/// listeners that wait for the meta at start have subscribed. From then on the date is kept in
+	/// the saved meta state.
+	/// </summary>
+	private System.Collections.IEnumerator ReportLaunchDay()
+	{
+		while (!AM.MetaSystem.MetaManager.Initialized)
+		{
+			yield return null;
+		}
+
+		yield return null;
+		m_preferences = MetaModel.MetaPreferences.Instance;
+		if (m_preferences == null)
+		{
+			yield break;
+		}
+
+		var previous = m_preferences.LastLoginDate;
+		SaveLocalDate();
+		if (previous < m_localDate)
+		{
+			m_localDayChanged.OnNext(previous.Value);
+		}
+	}
+
 	private void Update()
 	{
 		CheckLocalDay();
@@ -65,6 +99,18 @@ public class MetaTimeManager : Singleton<MetaTimeManager>
 
 		var previous = m_localDate;
 		m_localDate = today;
+		SaveLocalDate();
 		m_localDayChanged.OnNext(previous);
+	}
+
+	private void SaveLocalDate()
+	{
+		if (m_preferences == null)
+		{
+			return;
+		}
+
+		m_preferences.LastLoginDate = m_localDate;
+		AM.MetaSystem.MetaManager.RequestSaveIfHasInstance();
 	}
 }
