@@ -1,7 +1,12 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using AM.LocaleSystem;
+using AM.MetaSystem;
+using MetaModel;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -166,6 +171,69 @@ namespace Game.Tests
 
 			Assert.Same(english, ls.currentLocale);
 			Assert.False(PlayerPrefs.HasKey("AM_LOCALE_SYSTEM_LOCALE"));
+		}
+
+		/// <summary>The LocaleStrings a meta object's data holds: its serialized fields, in the values, lists and arrays they hold.</summary>
+		static IEnumerable<LocaleString> LocaleStrings(object value)
+		{
+			if (value is LocaleString text) { yield return text; yield break; }
+			if (value is IList list && !(value is UnityEngine.Object))
+			{
+				foreach (var item in list)
+					foreach (var found in LocaleStrings(item)) yield return found;
+				yield break;
+			}
+			for (var t = value?.GetType(); t != null && t != typeof(object) && t != typeof(ScriptableObject); t = t.BaseType)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					var serialized = (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized;
+					var type = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : f.FieldType;
+					if (serialized && !typeof(UnityEngine.Object).IsAssignableFrom(type) && (type.IsSerializable && !type.IsPrimitive && !type.IsEnum && type != typeof(string)))
+						foreach (var found in LocaleStrings(f.GetValue(value))) yield return found;
+				}
+		}
+
+		[Fact]
+		public void EveryTextTheShippedMetaDataNamesIsInEnglish_AndANewGameNamesThePlayerByTheTablesDefaultName()
+		{
+			Device("en-US");
+			// Every Resources folder of the checkout: the language tables and the shipped meta data.
+			Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", null);
+			var warnings = new List<string>();
+			Application.LogCallback listen = (message, stack, type) => { if (type == LogType.Warning) warnings.Add(message); };
+			Application.logMessageReceived += listen;
+			DevelopmentBase.SetEnabledChannels(new[] { new DevelopmentChannelSetting { name = "Locale", mode = DevelopmentChannelModes.ConsoleAndFile } }, null);
+			try
+			{
+				var go = new GameObject("Meta");
+				go.SetActive(false);
+				JsonUtility.FromJsonOverwrite("{\"m_resourcesPath\": \"Assets/Resources/Meta\"}", go.AddComponent<MetaResourcesBucket>());
+				go.AddComponent<MetaLocalSaveReader>();
+				go.AddComponent<MetaLocalSaveWriter>();
+				go.AddComponent<Meta>();
+				go.SetActive(true);
+				LocaleSystem.EarlyInstance.ToString();
+				Assert.True(RunUntil(() => Meta.Initialized && LocaleSystem.Initialized));
+
+				var keys = new List<string>();
+				foreach (var obj in Meta.Instance.FindObjects<MetaObject>())
+					foreach (var text in LocaleStrings(obj))
+					{
+						// A field the data leaves unset holds no key: an empty text, and no look-up.
+						if (text.empty) continue;
+						keys.Add(text.key);
+						Assert.False(text.text == "", obj.MetaID + ": " + text.key);
+					}
+				Assert.Contains("RESOURCE_COINS", keys);
+				Assert.Contains("NOTIFICATION_LIVES_CONTENT", keys);
+				Assert.DoesNotContain(warnings, w => w.Contains("Missing key"));
+				Assert.Equal("Player", MetaPreferences.Instance.ObjectName);
+			}
+			finally
+			{
+				Application.logMessageReceived -= listen;
+				DevelopmentBase.SetEnabledChannels(new DevelopmentChannelSetting[0], null);
+			}
 		}
 
 		[Fact]

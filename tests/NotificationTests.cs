@@ -69,7 +69,10 @@ namespace Game.Tests
 			var lives = Scheduled("Lives are full");
 			Assert.NotNull(lives);
 			Assert.Equal(DateTime.Now + MetaControllers.Instance.Lives.MaxRefillTimeSpan, lives.FireDate, TimeSpan.FromSeconds(5));
-			Assert.Equal(2, Service.ScheduledLocalNotifications.Count);
+			// Every notification the shipped data hold, each with its texts.
+			var shipped = MetaManager.Instance.FindObjects<MetaLocalNotification>();
+			Assert.Equal(shipped.Length, Service.ScheduledLocalNotifications.Count);
+			foreach (var notification in shipped) Assert.Equal(notification.Content, Scheduled(notification.Title)?.AlertBody);
 
 			Pause(false);
 			Assert.Empty(Service.ScheduledLocalNotifications);
