@@ -53,8 +53,8 @@ namespace Game.Tests
 		/// <summary>A player's click: reaches onClick only on an active, interactable button.</summary>
 		protected static void Click(Button button) { button.OnPointerClick(new PointerEventData(EventSystem.current)); }
 
-		/// <summary>The meta data folders the tests load: the game's base data, the services' objects and the ads feature.</summary>
-		protected static readonly string[] MetaFolders = { "Base", "Services", "Features/Ads" };
+		/// <summary>The meta data folders the tests load: the game's base data, the services' objects, the ads feature and the game's set (dragons, decorations, daily reward, lottery, producers).</summary>
+		protected static readonly string[] MetaFolders = { "Base", "Services", "Features/Ads", "Game" };
 
 		/// <summary>
 		/// The meta scene's MetaManager (the game's Meta) with a resources bucket for each of the meta data folders under
@@ -256,12 +256,12 @@ namespace Game.Tests
 		public void Sequence_WaitsForItsConditions_AResourceCountReachingItsGoal_AMissingResourceCountsAsFalse()
 		{
 			StartMeta();
-			var coins = Find<MetaModel.MetaResource>("Coins");
+			var coins = Find<MetaModel.MetaResource>("Res_Coins");
 			var sequence = Sequence("Coin chest");
 			Set(sequence, "m_conditions", new List<ActionCondition>
 			{
-				ResourceCount(sequence.transform, "Coins", Operators.GreaterOrEqual, 1000),
-				ResourceCount(sequence.transform, "Coins", Operators.Equal, 1500, not: true),
+				ResourceCount(sequence.transform, "Res_Coins", Operators.GreaterOrEqual, 1000),
+				ResourceCount(sequence.transform, "Res_Coins", Operators.Equal, 1500, not: true),
 				ResourceCount(sequence.transform, "Gems", Operators.Less, 1, not: true),
 			});
 			LogStep(sequence, m_log, "open the chest");

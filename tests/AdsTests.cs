@@ -132,8 +132,8 @@ namespace Game.Tests
 			CutSceneQueueManager.EarlyInstance.ToString();
 			var ads = Ads();
 			var ball = Find<MetaCrystalBallAd>("CrystalBallAd");
-			var coins = Find<MetaResource>("Coins");
-			var hammer = Find<MetaResource>("Hammer");
+			var coins = Find<MetaResource>("Res_Coins");
+			var hammer = Find<MetaResource>("PU_Parrot");
 			Assert.True(ball.Locked);
 			Assert.Equal(MetaQueueableCutScene.CutSceneState.Queued, ball.CutScene.State);
 			ads.WatchCrystalBallAd();
@@ -170,7 +170,7 @@ namespace Game.Tests
 		{
 			Hub();
 			var ads = Ads();
-			var lives = Find<MetaRenewableResource>("Lives");
+			var lives = Find<MetaRenewableResource>("Res_Lives");
 			MetaControllers.Instance.Lives.Take(lives.Count);
 			var noMoreLives = WindowManager.Instance.OpenWindow<MetaWindow_NoMoreLives>();
 			Assert.True(RunUntil(() => noMoreLives.state == Window.State.Opened));

@@ -46,14 +46,33 @@ namespace Game.Tests
 			StartMeta();
 		}
 
+		static T Get<T>(string metaID) where T : MetaObject { return (T)Meta.Instance.FindObject(metaID); }
+
+		/// <summary>Coins, flames, lives, a power-up, a won level, a finished quest and a dragon's name, under old ids the reader maps to the shipped objects: all arrive on the first start; the second, the old file gone, finds them in the game's own save.</summary>
 		[Fact]
-		public void LegacySave_IsReadAndConverted_TakingTheFirstPlayerEntryWithAName()
+		public void LegacySave_IsReadAndConverted_TakingTheFirstPlayerEntryWithAName_AndTheGamesNextSaveKeepsIt()
 		{
 			WriteSparkSave(JObject.Parse(@"{
-				""CSagaMetaPlayer"": { ""guest"": { }, ""player"": { ""Text!Name"": ""Ann"" } }
+				""CSagaMetaPlayer"": { ""guest"": { }, ""player"": { ""Text!Name"": ""Ann"" } },
+				""CSagaMetaCurrency"": { ""4b04b72b-7134-4ce3-a7c6-2b95c295ea6d"": { ""Count!Quantity"": 1234 }, ""2e32f382-5216-4081-ba81-7af74399ee25"": { ""Count!Quantity"": 7 } },
+				""CSagaMetaEnergy"": { ""c3cdc32e-6347-4d13-8c0d-3583c4ebdf34"": { ""Count"": 3 } },
+				""CSagaMetaLevelPowerUp"": { ""6bc56116-26e3-4153-86ef-374dfe3f6b03"": { ""Count"": 4 } },
+				""CSagaMetaLevel"": { ""f5d90ea6-8a21-4312-8a0f-065648583b9c"": { ""Finished!Finishable"": true } },
+				""CVillageMetaQuest"": { ""c131faac-efd2-486c-905a-d00c22fbc9f0"": { ""Finished!Finishable"": true } },
+				""CVillageMetaDragon"": { ""e5577ace-d4f3-4dc3-b1fb-7b13efde4725"": { ""Text!Name"": ""Puff"" } }
 			}"));
-			Launch();
-			Assert.Equal("Ann", MetaPreferences.Instance.ObjectName);
+			for (var start = 0; start < 2; start++)
+			{
+				Launch();
+				Assert.Equal("Ann", MetaPreferences.Instance.ObjectName);
+				Assert.Equal(new[] { 1234, 7, 3, 4 }, new[] { "Res_Coins", "Res_Flames", "Res_Lives", "PU_BombAndLine" }.Select(id => Get<MetaResource>(id).Count));
+				Assert.True(Get<MetaMatch3Level>("L_00001").Finished);
+				Assert.Equal(MetaQuest.QuestState.Finished, Get<MetaQuest>("Quest_CleanFountain").State);
+				Assert.Equal("Puff", Get<MetaNPCDragon>("Dragon_Painter").ObjectName);
+				Meta.Instance.RequestSave();
+				UnityEngine.EngineLoop.RunFrames(1);
+				File.Delete(Path.Combine(Platform.HiddenPersistentDataPath, "metasave", "metasave.bin"));
+			}
 		}
 
 		[Fact]

@@ -96,6 +96,7 @@ namespace Game.Tests
 			go.SetActive(false);
 			JsonUtility.FromJsonOverwrite("{\"m_resourcesPath\": \"Assets/Resources/Meta/Base\"}", go.AddComponent<MetaResourcesBucket>());
 			JsonUtility.FromJsonOverwrite("{\"m_resourcesPath\": \"Assets/Resources/Meta/Services\"}", go.AddComponent<MetaResourcesBucket>());
+			JsonUtility.FromJsonOverwrite("{\"m_resourcesPath\": \"Assets/Resources/Meta/Game\"}", go.AddComponent<MetaResourcesBucket>());
 			go.AddComponent<MetaLegacyObjectsSaveConverter>();
 			go.AddComponent<MetaLocalSaveReader>();
 			go.AddComponent<MetaLegacySaveReader>();

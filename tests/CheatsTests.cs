@@ -35,11 +35,11 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ResourceCheats_ChangeTheCounts_AlsoAfterTheAppRestarted()
+		public void ResourceCheats_ChangeTheCounts_AlsoAfterTheAppRestarted_ThePainterDragonCheatUnlocksIt()
 		{
 			var cheats = Cheats();
-			var coins = Find<MetaResource>("Coins");
-			var lives = Find<MetaRenewableResource>("Lives");
+			var coins = Find<MetaResource>("Res_Coins");
+			var lives = Find<MetaRenewableResource>("Res_Lives");
 
 			cheats.AddCoins1000();
 			Assert.Equal(1500, coins.Count);
@@ -52,11 +52,13 @@ namespace Game.Tests
 			cheats.TakeCoins1000();
 			Assert.Equal(500, coins.Count);
 			cheats.AddFlames10();
-			Assert.Equal(Find<MetaResource>("Flames").InitialCount + 10, Find<MetaResource>("Flames").Count);
+			Assert.Equal(Find<MetaResource>("Res_Flames").InitialCount + 10, Find<MetaResource>("Res_Flames").Count);
+			cheats.UnlockPainterDragon();
+			Assert.False(Find<MetaNPC>("Dragon_Painter").Locked);
 			EngineLoop.RunFrames(1);
 
 			RestartHard(cheats);
-			var coinsAfterRestart = Find<MetaResource>("Coins");
+			var coinsAfterRestart = Find<MetaResource>("Res_Coins");
 			Assert.NotSame(coins, coinsAfterRestart);
 			cheats.AddCoins1000();
 			Assert.Equal(1500, coinsAfterRestart.Count);
@@ -97,7 +99,7 @@ namespace Game.Tests
 			EngineLoop.RunFrames(2);
 			Meta.Instance.SuspendAutoSave = true;
 			var saved = SavedBytes();
-			Find<MetaResource>("Coins").Count = 42;
+			Find<MetaResource>("Res_Coins").Count = 42;
 			EngineLoop.RunFrames(2);
 			Assert.Equal(saved, SavedBytes());
 			cheats.ForceSave();
@@ -105,13 +107,13 @@ namespace Game.Tests
 			PlayerPrefs.SetInt("TutorialSeen", 1);
 
 			RestartHard(cheats);
-			Assert.Equal(42, Find<MetaResource>("Coins").Count);
+			Assert.Equal(42, Find<MetaResource>("Res_Coins").Count);
 
 			cheats.ResetSave();
 			Assert.False(Directory.Exists(MetaLocalSaveWriter.SaveDir));
 			Assert.False(PlayerPrefs.HasKey("TutorialSeen"));
 			RestartHard(cheats);
-			Assert.Equal(500, Find<MetaResource>("Coins").Count);
+			Assert.Equal(500, Find<MetaResource>("Res_Coins").Count);
 		}
 	}
 }

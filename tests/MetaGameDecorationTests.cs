@@ -79,7 +79,7 @@ namespace Game.Tests
 			DecorationSelectionPrefab();
 			StartMeta();
 			MapCamera();
-			var quest = Find<MetaDecorationQuest>("BuildStatue");
+			var quest = Find<MetaDecorationQuest>("Quest_StatueStairs");
 			var statue = quest.SelectableDecoration;
 			var coins = Coins.Count();
 			Flames.Add(1);
@@ -105,7 +105,7 @@ namespace Game.Tests
 			ShopPrefab();
 			StartMeta();
 			MapCamera();
-			var quest = Find<MetaDecorationQuest>("BuildStatue");
+			var quest = Find<MetaDecorationQuest>("Quest_StatueStairs");
 			var statue = quest.SelectableDecoration;
 			Flames.Add(1);
 			quest.PayAndStart();
@@ -156,7 +156,7 @@ namespace Game.Tests
 			DecorationSelectionPrefab();
 			StartMeta();
 			MapCamera();
-			var quest = Find<MetaDecorationQuest>("BuildStatue");
+			var quest = Find<MetaDecorationQuest>("Quest_StatueStairs");
 			Flames.Add(1);
 			quest.PayAndStart();
 			Close(Selection());
@@ -165,7 +165,7 @@ namespace Game.Tests
 
 			Restart();
 			MapCamera();
-			quest = Find<MetaDecorationQuest>("BuildStatue");
+			quest = Find<MetaDecorationQuest>("Quest_StatueStairs");
 			var statue = quest.SelectableDecoration;
 			Assert.Equal(MetaQuest.QuestState.Working, quest.State);
 			Assert.Equal(MetaDecoration.State.Default, statue.DecorationState);
@@ -184,7 +184,7 @@ namespace Game.Tests
 			DecorationSelectionPrefab();
 			StartMeta();
 			MapCamera();
-			var quest = Find<MetaDecorationQuest>("BuildStatue");
+			var quest = Find<MetaDecorationQuest>("Quest_StatueStairs");
 			var statue = quest.SelectableDecoration;
 			Flames.Add(1);
 			quest.PayAndStart();

@@ -95,7 +95,7 @@ namespace Game.Tests
 			HatchEggPrefab();
 			NameObjectPrefab();
 			StartMeta();
-			var quest = Find<MetaHatchQuest>("HatchSparky");
+			var quest = Find<MetaHatchQuest>("Quest_Painter");
 			var dragon = quest.HatchedDragon;
 			Assert.True(dragon.LockedSaved);
 			Flames.Add(1);
@@ -131,7 +131,7 @@ namespace Game.Tests
 			HatchEggPrefab();
 			NameObjectPrefab();
 			StartMeta();
-			var quest = Find<MetaHatchQuest>("HatchSparky");
+			var quest = Find<MetaHatchQuest>("Quest_Painter");
 			var dragon = quest.HatchedDragon;
 			Flames.Add(1);
 			quest.PayAndStart();
@@ -156,7 +156,7 @@ namespace Game.Tests
 			DragonArt();
 			DragonPresentationPrefab();
 			StartMeta();
-			var quest = Find<MetaHatchQuest>("HatchSparky");
+			var quest = Find<MetaHatchQuest>("Quest_Painter");
 			var dragon = quest.HatchedDragon;
 			quest.HatchDragon();
 			var standard = dragon.Skins[0];

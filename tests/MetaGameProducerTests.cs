@@ -33,7 +33,7 @@ namespace Game.Tests
 		static void UnlockWell()
 		{
 			Flames.Add(1);
-			Find<MetaQuest>("RepairFountain").PayAndStart();
+			Find<MetaQuest>("Quest_CleanFountain").PayAndStart();
 			EngineLoop.Frame();
 		}
 

@@ -24,7 +24,7 @@ namespace Game.Tests
 		public void StartingAQuest_PaysItsFlames_AndBuildsItsDecorations()
 		{
 			StartMeta();
-			var quest = Find<MetaQuest>("RepairFountain");
+			var quest = Find<MetaQuest>("Quest_CleanFountain");
 			Assert.Equal(MetaQuest.QuestState.Pending, quest.State);
 			Flames.Add(3);
 
@@ -39,8 +39,8 @@ namespace Game.Tests
 		public void StartingAQuestWithoutEnoughFlames_OpensNotEnoughFlames_AndLeavesTheQuestAsItWas()
 		{
 			StartMeta();
-			var quest = Find<MetaQuest>("PlaceBench");
-			var fountain = Find<MetaQuest>("RepairFountain");
+			var quest = Find<MetaQuest>("Quest_PlaceBench");
+			var fountain = Find<MetaQuest>("Quest_CleanFountain");
 			Flames.Add(1);
 
 			fountain.PayAndStart();
@@ -58,7 +58,7 @@ namespace Game.Tests
 		public void QuestWhoseDecorationIsShown_WorksUntilTheDecorationIsBuilt_AndAfterARestartIsDone()
 		{
 			StartMeta();
-			var quest = Find<MetaQuest>("RepairFountain");
+			var quest = Find<MetaQuest>("Quest_CleanFountain");
 			var fountain = quest.Decorations.Single();
 			fountain.ActiveViewsCount = 1;
 			Flames.Add(1);
@@ -69,7 +69,7 @@ namespace Game.Tests
 			Meta.Instance.ForceSave();
 
 			Restart();
-			quest = Find<MetaQuest>("RepairFountain");
+			quest = Find<MetaQuest>("Quest_CleanFountain");
 			Assert.Equal(MetaQuest.QuestState.Done, quest.State);
 			Assert.Equal(MetaDecoration.State.Built, quest.Decorations.Single().DecorationState);
 			Assert.Equal(0, Flames.Count());
@@ -79,7 +79,7 @@ namespace Game.Tests
 		public void QuestBeingBuilt_IsDoneOnceItsDecorationIsBuilt()
 		{
 			StartMeta();
-			var quest = Find<MetaQuest>("RepairFountain");
+			var quest = Find<MetaQuest>("Quest_CleanFountain");
 			var fountain = quest.Decorations.Single();
 			fountain.ActiveViewsCount = 1;
 			Flames.Add(1);

@@ -105,15 +105,15 @@ namespace Game.Tests
 				Controllers.Get<BoostersController>().Select(c => c.Type).OrderBy(t => t));
 			Assert.Equal(new[] { MetaResourceType.Parrot, MetaResourceType.Shuffle }, Controllers.Get<ToolsController>().Select(c => c.Type).OrderBy(t => t));
 
-			var hammer = Find<MetaTool>("Hammer");
+			var hammer = Find<MetaTool>("PU_Parrot");
 			Assert.Same(hammer, hammer.RefillBundle.Content.Single().ValueObject);
 			Assert.Equal(Controllers.Coins.GetObject(), hammer.RefillBundle.CostResource);
 
 			var path = MetaLevelPath.MainPath;
-			Assert.Equal(new[] { "Level1", "Level2", "Level3" }, path.Levels.Select(l => l.MetaID));
+			Assert.Equal(new[] { "L_00001", "L_00002", "L_00003" }, path.Levels.Select(l => l.MetaID));
 			Assert.Equal(1, path.CurrLevelNumber);
-			Assert.Equal(3, Find<MetaBooster>("BombAndLine").UnlockOnLevel);
-			Assert.True(Find<MetaBooster>("BombAndLine").Locked);
+			Assert.Equal(3, Find<MetaBooster>("PU_BombAndLine").UnlockOnLevel);
+			Assert.True(Find<MetaBooster>("PU_BombAndLine").Locked);
 			Assert.NotNull(MetaPreferences.Instance);
 			Assert.Equal(1.5f, MetaPreferences.Instance.GetGoldMultiplier(MetaMatch3LevelDifficulty.Hard));
 
@@ -203,7 +203,7 @@ namespace Game.Tests
 			StartModel();
 			_ = AM.WindowSystem.WindowManager.Instance;
 			var refill = Find<MetaProduct>("HammerRefill");
-			var hammer = Find<MetaTool>("Hammer");
+			var hammer = Find<MetaTool>("PU_Parrot");
 
 			Assert.Equal(new[] { PurchaseMessage.PurchaseState.Performed, PurchaseMessage.PurchaseState.Succeeded }, Buy(refill));
 			Assert.Equal(200, Controllers.Coins.Count());
@@ -225,7 +225,7 @@ namespace Game.Tests
 		{
 			StartModel();
 			var path = MetaLevelPath.MainPath;
-			var bombAndLine = Find<MetaBooster>("BombAndLine");
+			var bombAndLine = Find<MetaBooster>("PU_BombAndLine");
 
 			Win(path.Levels[0]);
 			Assert.Equal(2, path.CurrLevelNumber);
@@ -246,8 +246,8 @@ namespace Game.Tests
 			StartModel();
 			_ = AM.WindowSystem.WindowManager.Instance;
 			var group = Find<MetaQuestGroup>("GardenQuests");
-			var fountainQuest = Find<MetaQuest>("RepairFountain");
-			var benchQuest = Find<MetaQuest>("PlaceBench");
+			var fountainQuest = Find<MetaQuest>("Quest_CleanFountain");
+			var benchQuest = Find<MetaQuest>("Quest_PlaceBench");
 			Assert.False(MetaQuestsController.Instance.CanPlayerStartAnyQuest());
 
 			fountainQuest.PayAndStart();
@@ -274,8 +274,8 @@ namespace Game.Tests
 		{
 			StartModel();
 			var group = Find<MetaQuestGroup>("GardenQuests");
-			var fountainQuest = Find<MetaQuest>("RepairFountain");
-			var benchQuest = Find<MetaQuest>("PlaceBench");
+			var fountainQuest = Find<MetaQuest>("Quest_CleanFountain");
+			var benchQuest = Find<MetaQuest>("Quest_PlaceBench");
 			var bench = Find<MetaDecoration>("Bench");
 			Controllers.Flames.Add(3);
 			fountainQuest.PayAndStart();
@@ -312,7 +312,7 @@ namespace Game.Tests
 			piggy.ResetCollectedPowerGold();
 			piggy.Collect(M3_SpecialOrbType.Bomb);
 			piggy.Collect(M3_SpecialOrbType.Fish);
-			Find<MetaBooster>("DoubleFlies").Selected = true;
+			Find<MetaBooster>("PU_DoubleFlies").Selected = true;
 			piggy.Collect(M3_SpecialOrbType.Fish);
 			Assert.Equal(15 + 5 + 10, piggy.Object.CollectedPowerGold.Value);
 			piggy.ApplyCollectedPowerGold();

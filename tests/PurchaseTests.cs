@@ -19,7 +19,7 @@ namespace Game.Tests
 		static T Product<T>(string metaID) where T : MetaProduct { return (T)Meta.Instance.FindObject(metaID); }
 
 		static int Coins => MetaControllers.Instance.Coins.Count();
-		static int Hammers => ((MetaResource)Meta.Instance.FindObject("Hammer")).Count;
+		static int Hammers => ((MetaResource)Meta.Instance.FindObject("PU_Parrot")).Count;
 
 		/// <summary>The game starts with the store selling the coins pack.</summary>
 		void StartWithStore()

@@ -37,7 +37,7 @@ namespace MetaModel
 		[MetaData] protected MetaNPCSkin m_selectedSkin;
 		[MetaData] protected MetaNPCScenario m_defaultScenario;
 		[MetaData] protected NPCPoiGroupData m_startPoiGroup;
-		[MetaData] protected string m_objectName;
+		[MetaData, MetaDataSerializedAs("m_name")] protected string m_objectName;
 
 		/// <summary>
 		/// Guards the first-time defaults so that loaded saves are not overwritten.

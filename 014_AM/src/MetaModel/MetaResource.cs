@@ -24,8 +24,8 @@ namespace MetaModel
 	    [SerializeField, ValidateCount(0, Operators.GreaterOrEqual, null, InfoMessageType.Error)]
 	    private int m_limit;
 	    
-	    [MetaData] private int m_count;
-	    [MetaData] private int m_spent;
+	    [MetaData, MetaDataSerializedAs("_count")] private int m_count;
+	    [MetaData, MetaDataSerializedAs("_spent")] private int m_spent;
 	    
 	    public string DisplayName => m_displayName.Resolve();
 	    public LazySprite Icon => m_icon;
