@@ -39,6 +39,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void PooledParticlesReturnedOnDeactivationAreHandedOutOnceEach()
+		{
+			var prefab = new GameObject("fx");
+			prefab.AddComponent<ParticleSystem>();
+			var fx = prefab.AddComponent<ParticlePooledObject>();
+			ParticlePool.FindOrCreatePool(fx).EnsureCapacity(3, false);
+			EngineLoop.RunFrames(2);
+
+			var parent = new GameObject("parent").transform;
+			var handed = new HashSet<ParticlePooledObject>();
+			for (int i = 0; i < 4; i++) Assert.True(handed.Add(ParticlePool.FindOrCreatePoolAndGet(fx, parent, false)));
+		}
+
+		[Fact]
 		public void AsyncRunnerRunsTasksDelayedInSequenceAndOnTheMainThread()
 		{
 			var log = new List<string>();

@@ -49,6 +49,40 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void CsvCaptureStopsWithEveryLineLoggedAndMovesToAnotherFile()
+		{
+			var first = Path.Combine(DataPath, "logs", "first.csv");
+			var second = Path.Combine(DataPath, "logs", "second.csv");
+			try
+			{
+				DevelopmentBase.SetEnabledChannels(new[]
+				{
+					new DevelopmentChannelSetting { name = "Loud", mode = DevelopmentChannelModes.ConsoleAndFile },
+					new DevelopmentChannelSetting { name = "Quiet", mode = DevelopmentChannelModes.File },
+				}, null, true);
+				DevelopmentBase.SetCaptureCsvFile(first);
+				LoudChannel.Log("one");
+				QuietChannel.Log("two");
+				DevelopmentBase.SetCaptureCsvFile(second);
+				LoudChannel.Log("three");
+				DevelopmentBase.SetCaptureCsvFile("");
+				LoudChannel.Log("four");
+
+				string before = ReadShared(first), after = ReadShared(second);
+				Assert.Contains(",Loud,red,Log,one,", before);
+				Assert.Contains(",Log,two", before);
+				Assert.DoesNotContain("three", before);
+				Assert.Contains(",Loud,red,Log,three,", after);
+				Assert.DoesNotContain("four", after);
+			}
+			finally
+			{
+				DevelopmentBase.SetEnabledChannels(new DevelopmentChannelSetting[0], null);
+				DevelopmentBase.SetCaptureCsvFile(null);
+			}
+		}
+
 		static string ReadShared(string path)
 		{
 			if (!File.Exists(path)) return "";

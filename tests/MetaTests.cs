@@ -126,6 +126,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void MetaData_LoadsFromAnAssetsPathGivenRelative()
+		{
+			Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", null);
+			Environment.SetEnvironmentVariable("UNITY_ASSETS_PATH", Path.GetRelativePath(Environment.CurrentDirectory, DataPath));
+			EngineLoop.Reset();
+			StartMeta();
+			Assert.Equal(5, Find<Gem>("ruby").Count);
+		}
+
+		[Fact]
 		public void Containers_FollowAddsAndRemoves_WithTheFirstViewThatAcceptsEachObject()
 		{
 			StartMeta();

@@ -76,26 +76,29 @@ namespace Game.Tests
 			public bool Serialize(IArchive archive) { return archive.Serialize("level", ref Level) & archive.Serialize("bag", ref Bag); }
 		}
 
+		/// <summary>The top-level key named split goes to a part archive of its own.</summary>
 		class SplitSaving : ISavingArchiveSelector
 		{
 			public readonly StringWriter Root = new StringWriter(), Items = new StringWriter();
 			public SavingArchive RootArchive, ItemsArchive;
-			public SplitSaving(ArchiveVersion v) { RootArchive = new JsonNetSavingArchive(Root, v); ItemsArchive = new JsonNetSavingArchive(Items, v); }
+			readonly string m_split;
+			public SplitSaving(ArchiveVersion v, string split = "bag") { m_split = split; RootArchive = new JsonNetSavingArchive(Root, v); ItemsArchive = new JsonNetSavingArchive(Items, v); }
 			public SavingArchive GetRootSavingArchive() { return RootArchive; }
-			public SavingArchive GetSavingArchiveForKeys(IReadOnlyCollection<string> keys) { return keys.Count == 1 && new List<string>(keys)[0] == "bag" ? ItemsArchive : null; }
+			public SavingArchive GetSavingArchiveForKeys(IReadOnlyCollection<string> keys) { return keys.Count == 1 && new List<string>(keys)[0] == m_split ? ItemsArchive : null; }
 			public void Dispose() { RootArchive.Dispose(); ItemsArchive.Dispose(); }
 		}
 		class SplitLoading : ILoadingArchiveSelector
 		{
-			readonly LoadingArchive m_root; readonly LoadingArchive[] m_items;
-			// The split key's archive is read from the inside of that key: its entries are the object's entries.
-			public SplitLoading(string root, string items)
+			readonly LoadingArchive m_root; readonly LoadingArchive[] m_items; readonly string m_split;
+			// The part archive is read as written: its entries are the split object's entries.
+			public SplitLoading(string root, string items, string split = "bag")
 			{
+				m_split = split;
 				m_root = new JsonNetLoadingArchive(new StringReader(root));
-				m_items = new LoadingArchive[] { new JsonNetLoadingArchive(new StringReader(Newtonsoft.Json.Linq.JObject.Parse(items)["bag"].ToString())) };
+				m_items = new LoadingArchive[] { new JsonNetLoadingArchive(new StringReader(items)) };
 			}
 			public LoadingArchive GetRootLoadingArchive() { return m_root; }
-			public IReadOnlyCollection<LoadingArchive> GetSubLoadingArchivesForKeys(IReadOnlyCollection<string> keys) { return keys.Count == 1 && new List<string>(keys)[0] == "bag" ? m_items : null; }
+			public IReadOnlyCollection<LoadingArchive> GetSubLoadingArchivesForKeys(IReadOnlyCollection<string> keys) { return keys.Count == 1 && new List<string>(keys)[0] == m_split ? m_items : null; }
 			public void Dispose() { }
 		}
 
@@ -114,6 +117,26 @@ namespace Game.Tests
 			Assert.True(new MultiLoadingArchive(new SplitLoading(selector.Root.ToString(), selector.Items.ToString())).Load(loaded));
 			Assert.Equal(7, loaded.Level);
 			Assert.Equal(12, loaded.Bag["gem"].Count);
+		}
+
+		[Fact]
+		public void MultiArchivesRoundTripAListAndASplitNumberMap()
+		{
+			var resolver = new Resolver();
+			var owner = new GameObject("player");
+			resolver.Objects["player"] = owner;
+			var selector = new SplitSaving(new ArchiveVersion(1, 0, 0), "scores");
+			using (var archive = new MultiSavingArchive(selector, new ArchiveVersion(1, 0, 0), resolver))
+				Assert.True(Sample(owner).Save(archive));
+			Assert.Equal("{\"level_1\":3000}", selector.Items.ToString());
+
+			var loaded = new Save();
+			using (var archive = new MultiLoadingArchive(new SplitLoading(selector.Root.ToString(), selector.Items.ToString(), "scores"), resolver))
+				Assert.True(loaded.Load(archive));
+			Assert.Equal(7, loaded.Level);
+			Assert.Equal(new[] { "flame:3", "gem:12" }, loaded.Items.ConvertAll(i => i.Name + ":" + i.Count));
+			Assert.Equal(3000, loaded.Scores["level_1"]);
+			Assert.Same(owner, loaded.Owner);
 		}
 	}
 }

@@ -281,7 +281,10 @@ namespace AM
             T instance = (T)obj.Instance;
 
             m_assigned.Remove(instance);
-            m_available.Enqueue(instance);
+            if (!m_available.Contains(instance))
+            {
+                m_available.Enqueue(instance);
+            }
             instance.transform.SetParent(transform, false);
             instance.gameObject.SetActive(false);
 

@@ -67,14 +67,15 @@ public class DevelopmentBase
 	[Conditional("DEVELOPMENT_LOG")]
 	public static void SetCaptureCsvFile(string path, string separator = ",")
 	{
-		// Abort thread logging if already active
+		// Stop thread logging if already active
 		if (s_logOutputThread != null)
 		{
-			// The callback is unhooked before the thread is aborted so that no message is added to
-			// a buffer that is about to be dropped.
+			// The callback is unhooked first; clearing the field tells the writer to stop, and
+			// joining it waits until it has written what is buffered and closed the file.
 			Application.logMessageReceivedThreaded -= DebugLogMessageCallback;
-			s_logOutputThread.Abort();
+			Thread logOutputThread = s_logOutputThread;
 			s_logOutputThread = null;
+			logOutputThread.Join();
 			s_bufferedLog = null;
 		}
 
@@ -108,8 +109,9 @@ public class DevelopmentBase
 
 					List<DevelopmentBufferedLog.Entry> entries = new List<DevelopmentBufferedLog.Entry>();
 
-					// InfinitePolling: waits for new entries, so the writer lives until it is aborted.
-					while (s_bufferedLog.Flush(entries, Timeout.Infinite))
+					// Polls for new entries while this is the capture's thread; once stopped, it
+					// writes what is left and ends at the first empty wait.
+					while (s_bufferedLog.Flush(entries, 100) || s_logOutputThread == Thread.CurrentThread)
 					{
 						for (int i = 0; i < entries.Count; i++)
 						{

@@ -162,7 +162,7 @@ namespace UnityEngine
 				if (s_assetsRoot != assets)
 				{
 					s_assetsRoot = assets;
-					s_roots = Directory.GetDirectories(assets, "Resources", SearchOption.AllDirectories)
+					s_roots = Directory.GetDirectories(Path.GetFullPath(assets), "Resources", SearchOption.AllDirectories)
 						.Where(d => !d.Split(Path.DirectorySeparatorChar).Any(n => n == "bin" || n == "obj" || n.StartsWith("."))).OrderBy(d => d).ToArray();
 				}
 				return s_roots;

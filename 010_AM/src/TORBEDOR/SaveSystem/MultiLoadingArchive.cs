@@ -185,6 +185,8 @@ namespace AM.SaveSystem
         /// </summary>
         protected override TokenType Index(int index)
         {
+            m_keyArchive = m_currentArchive;
+
             return m_currentArchive.InternalIndex(index);
         }
 
@@ -236,7 +238,7 @@ namespace AM.SaveSystem
             // ReSharper disable once ConditionIsAlwaysTrueOrFalse
             m_currentArchive?.InternalEndObject();
             // Pops the key pushed by the Key call that opened this object.
-            m_keys.Pop();
+            PopKey();
             m_currentArchive = m_archives.Pop();
             m_currentSubArchives = m_subArchives.Pop();
             m_currentElements = m_elements.Pop();
@@ -253,145 +255,157 @@ namespace AM.SaveSystem
         protected override void EndArray()
         {
             m_currentArchive.InternalEndArray();
+            // Pops the array marker, then the key of the array itself.
             m_keys.Pop();
+            PopKey();
         }
 
         protected override bool Value(ref bool value)
         {
-            // Each Value consumes the key pushed by its Key call; an Index-read item pops the "[]"
-            // marker instead, so array items must be objects or rely on EndArray balancing.
-            m_keys.Pop();
+            // Each Value consumes the key pushed by its Key call, and reads from the archive that
+            // answered it (a split object has no current archive).
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref byte value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref ushort value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref uint value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref ulong value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref sbyte value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref short value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref int value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref long value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref float value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref double value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref decimal value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref char value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref string value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref byte[] value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref System.DateTime value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref System.DateTimeOffset value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref System.TimeSpan value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         protected override bool Value(ref System.Guid value)
         {
-            m_keys.Pop();
+            PopKey();
 
-            return m_currentArchive.InternalValue(ref value);
+            return m_keyArchive.InternalValue(ref value);
         }
 
         #endregion
+
+        /// <summary>
+        /// Array items are read without a key, so inside an array the array marker stays for
+        /// EndArray.
+        /// </summary>
+        private void PopKey()
+        {
+            if (m_keys.Peek() != "[]")
+                m_keys.Pop();
+        }
 
         /// <summary>
         /// The selector is owned by this archive and disposed with it.

@@ -64,9 +64,14 @@ namespace AM.SaveSystem
         protected override void Key(string key)
         {
             m_keys.Push(key);
-            // With no selector match, the key stays in whichever archive is current.
-            m_keyArchive = m_selector.GetSavingArchiveForKeys(m_keys) ?? m_currentArchive;
-            m_keyArchive.InternalKey(key);
+            // With no selector match, the key stays in whichever archive is current; a split key is
+            // not written, as its own archive holds only the object's body.
+            m_keyArchive = m_selector.GetSavingArchiveForKeys(m_keys);
+            if (m_keyArchive == null)
+            {
+                m_keyArchive = m_currentArchive;
+                m_keyArchive.InternalKey(key);
+            }
         }
 
         protected override void BeginArchive()
@@ -86,18 +91,22 @@ namespace AM.SaveSystem
             // that archive.
             m_currentArchive = m_keyArchive;
 
-            m_currentArchive.InternalBeginObject();
+            // A split object's body is the root of its own archive, so only an object in the
+            // enclosing archive is opened there.
+            if (m_currentArchive == m_archives.Peek())
+                m_currentArchive.InternalBeginObject();
 
             m_keyArchive = null;
         }
 
         protected override void EndObject()
         {
-            m_currentArchive.InternalEndObject();
+            if (m_currentArchive == m_archives.Peek())
+                m_currentArchive.InternalEndObject();
             m_currentArchive = m_archives.Pop();
 
             // Pops the key of the object just closed, matching the push in Key.
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void BeginArray()
@@ -112,7 +121,9 @@ namespace AM.SaveSystem
         {
             m_currentArchive.InternalEndArray();
 
+            // Pops the array marker, then the key of the array itself.
             m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value()
@@ -121,143 +132,153 @@ namespace AM.SaveSystem
 
             // The key is popped after the write, so the selector never sees a value key left on
             // the path.
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(bool value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(byte value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(ushort value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(uint value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(ulong value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(sbyte value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(short value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
         
         protected override void Value(int value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(long value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
         
         protected override void Value(float value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(double value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(decimal value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(char value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(string value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(byte[] value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(System.DateTime value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(System.DateTimeOffset value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(System.TimeSpan value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         protected override void Value(System.Guid value)
         {
             m_currentArchive.InternalValue(value);
 
-            m_keys.Pop();
+            PopKey();
         }
 
         #endregion
+
+        /// <summary>
+        /// Array items are written without a key, so inside an array the array marker stays for
+        /// EndArray.
+        /// </summary>
+        private void PopKey()
+        {
+            if (m_keys.Peek() != "[]")
+                m_keys.Pop();
+        }
 
         /// <summary>
         /// The selector is owned by this archive and disposed with it.
