@@ -12,13 +12,20 @@ namespace Game.Tests
 {
 	public class AdsTests : GameObjectsTest
 	{
-		/// <summary>The ad SDK as new: nothing initialized, and no hub of an earlier world still listening to its events.</summary>
-		public AdsTests() { ResetSdk(); }
+		readonly string m_previousPing = Environment.GetEnvironmentVariable(InternetManager.PingAddressesProperty);
+
+		/// <summary>The ad SDK as new: nothing initialized, and no hub of an earlier world still listening to its events; the connection test pings this machine.</summary>
+		public AdsTests()
+		{
+			ResetSdk();
+			Environment.SetEnvironmentVariable(InternetManager.PingAddressesProperty, "127.0.0.1");
+		}
 
 		public override void Dispose()
 		{
 			base.Dispose();
 			ResetSdk();
+			Environment.SetEnvironmentVariable(InternetManager.PingAddressesProperty, m_previousPing);
 		}
 
 		static void ResetSdk()
@@ -41,15 +48,17 @@ namespace Game.Tests
 			return hub;
 		}
 
-		/// <summary>The meta data loaded with the controllers the ads grant through, and the ads controller.</summary>
+		/// <summary>The meta data loaded with the controllers the ads grant through, the connection test, and the ads controller.</summary>
 		static MetaRewardedAdsController Ads()
 		{
 			StartMeta();
 			MetaControllers.EarlyInstance.ToString();
 			ProductsController.EarlyInstance.ToString();
 			WindowManager.EarlyInstance.ToString();
+			InternetManager.EarlyInstance.ToString();
 			var ads = MetaRewardedAdsController.EarlyInstance;
-			Assert.True(RunUntil(() => MetaRewardedAdsController.Initialized && MetaControllers.Initialized && ProductsController.Initialized && WindowManager.Initialized));
+			Assert.True(RunUntil(() => MetaRewardedAdsController.Initialized && MetaControllers.Initialized && ProductsController.Initialized && WindowManager.Initialized
+				&& InternetManager.Initialized));
 			return ads;
 		}
 
@@ -85,8 +94,9 @@ namespace Game.Tests
 			var ads = Ads();
 			var ad = Find<MetaExtraMovesAd>("ExtraMovesAd");
 			Assert.False(ad.Locked);
+			var watch = ViewButton<MetaExtraMovesAdView>("m_adButton", ad);
 
-			ads.ClaimMovesWithAd();
+			watch.onClick.Invoke();
 			Assert.False(ad.BonusActivated);
 			Watched(() => ad.BonusActivated);
 			Assert.Equal(1, ad.TodayUsage);
@@ -100,27 +110,28 @@ namespace Game.Tests
 			Hub();
 			var ads = Ads();
 			var ad = Find<MetaExtraMovesAd>("ExtraMovesAd");
-			ads.ClaimMovesWithAd();
+			var watch = ViewButton<MetaExtraMovesAdView>("m_adButton", ad);
+			watch.onClick.Invoke();
 			Watched(() => ad.BonusActivated);
-			ads.ClaimMovesWithAd();
+			watch.onClick.Invoke();
 			EngineLoop.RunFrames(10);
 			Assert.Equal(1, ad.TodayUsage);
 			for (int watched = 1; watched < 3; watched++)
 			{
 				Assert.Equal(5, ads.UseExtraMovesIfAvailable());
-				ads.ClaimMovesWithAd();
+				watch.onClick.Invoke();
 				Watched(() => ad.BonusActivated);
 			}
 			ads.UseExtraMovesIfAvailable();
 			Assert.Equal(3, ad.TodayUsage);
 
-			ads.ClaimMovesWithAd();
+			watch.onClick.Invoke();
 			EngineLoop.RunFrames(10);
 			Assert.False(ad.BonusActivated);
 
 			NextDay();
 			Assert.Equal(0, ad.TodayUsage);
-			ads.ClaimMovesWithAd();
+			watch.onClick.Invoke();
 			Watched(() => ad.BonusActivated);
 		}
 
@@ -130,13 +141,14 @@ namespace Game.Tests
 			Hub();
 			ShopPrizePrefab();
 			CutSceneQueueManager.EarlyInstance.ToString();
-			var ads = Ads();
+			Ads();
 			var ball = Find<MetaCrystalBallAd>("CrystalBallAd");
 			var coins = Find<MetaResource>("Coins");
 			var hammer = Find<MetaResource>("Hammer");
 			Assert.True(ball.Locked);
 			Assert.Equal(MetaQueueableCutScene.CutSceneState.Queued, ball.CutScene.State);
-			ads.WatchCrystalBallAd();
+			var watch = ViewButton<MetaCrystalBallButtonsHandlerView>("m_watchAdButton", ball);
+			watch.onClick.Invoke();
 			EngineLoop.RunFrames(10);
 			Assert.Equal(0, ball.TodayUsage);
 
@@ -144,18 +156,18 @@ namespace Game.Tests
 			ball.Locked = false;
 			Assert.Equal(MetaCrystalBallAd.State.ReadyToWatch, ball.CrystalBallState);
 			int coinsBefore = coins.Count, hammersBefore = hammer.Count;
-			ads.WatchCrystalBallAd();
+			watch.onClick.Invoke();
 			Watched(() => ball.TodayUsage == 1);
 			Assert.Equal(coinsBefore + 100, coins.Count);
 			Assert.Equal(MetaCrystalBallAd.State.ReadyToWatchSecondStage, ball.CrystalBallState);
 			Assert.Same(Find<MetaProductContent>("Coins100"), ShownPrize());
 
-			ads.WatchCrystalBallAd();
+			watch.onClick.Invoke();
 			Watched(() => ball.TodayUsage == 2);
 			Assert.Equal(hammersBefore + 3, hammer.Count);
 			Assert.Same(Find<MetaProductContent>("Hammerx3"), ShownPrize());
 			Assert.Equal(MetaCrystalBallAd.State.LimitReached, ball.CrystalBallState);
-			ads.WatchCrystalBallAd();
+			watch.onClick.Invoke();
 			EngineLoop.RunFrames(10);
 			Assert.Equal(2, ball.TodayUsage);
 			Assert.Equal(coinsBefore + 100, coins.Count);
@@ -169,17 +181,17 @@ namespace Game.Tests
 		public void ExtraLifeAd_ClosesTheNoMoreLivesWindow_GivesALife_AndShowsTheRefill()
 		{
 			Hub();
-			var ads = Ads();
+			Ads();
 			var lives = Find<MetaRenewableResource>("Lives");
 			MetaControllers.Instance.Lives.Take(lives.Count);
 			var noMoreLives = WindowManager.Instance.OpenWindow<MetaWindow_NoMoreLives>();
 			Assert.True(RunUntil(() => noMoreLives.state == Window.State.Opened));
+			var ad = Find<MetaExtraLiveAd>("ExtraLiveAd");
 
-			ads.ClaimLiveWithAd();
+			ViewButton<MetaExtraLiveAdView>("m_adButton", ad).onClick.Invoke();
 			Watched(() => lives.Count == 1);
 			Assert.True(RunUntil(() => noMoreLives.state == Window.State.Closed));
 			Assert.NotNull(WindowManager.Instance.GetOpenWindow<MetaWindow_LivesRefilled>());
-			var ad = Find<MetaExtraLiveAd>("ExtraLiveAd");
 			Assert.Equal(MetaTimeManager.Instance.localNow, ad.LastUsedTimeStamp, TimeSpan.FromSeconds(5));
 			Assert.False(ad.IsAdAvailable);
 		}
@@ -187,16 +199,17 @@ namespace Game.Tests
 		[Fact]
 		public void AdNotReady_RewardsNothing_BeforeTheSdkStartsOrWhileAVideoPlays_ASecondHubStandsAside()
 		{
-			var ads = Ads();
+			Ads();
 			var ad = Find<MetaExtraMovesAd>("ExtraMovesAd");
-			ads.ClaimMovesWithAd();
+			var watch = ViewButton<MetaExtraMovesAdView>("m_adButton", ad);
+			watch.onClick.Invoke();
 			EngineLoop.RunFrames(10);
 			Assert.Equal(0, ad.TodayUsage);
 
 			Hub();
 			Hub();
-			ads.ClaimMovesWithAd();
-			ads.ClaimMovesWithAd();
+			watch.onClick.Invoke();
+			watch.onClick.Invoke();
 			Watched(() => ad.BonusActivated);
 			EngineLoop.RunFrames(10);
 			Assert.Equal(1, ad.TodayUsage);

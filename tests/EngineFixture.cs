@@ -48,6 +48,30 @@ namespace Game.Tests
 			throw new MissingFieldException(target.GetType().Name, name);
 		}
 
+		/// <summary>
+		/// A view V of the game on an object of its own with a Button, as a HUD or a window prefab (parent) holds it: its
+		/// button field set to that button (or an array of it), showing the given meta object (its MetaObjectProvider's).
+		/// Outside a prefab it is started, so its button is wired, before this returns.
+		/// </summary>
+		public static UnityEngine.UI.Button ViewButton<V>(string buttonField, AM.MetaSystem.MetaObject shown = null, Transform parent = null) where V : AM.MetaSystem.MetaView
+		{
+			var go = new GameObject(typeof(V).Name, typeof(RectTransform));
+			go.SetActive(false);
+			if (parent != null) go.transform.SetParent(parent, false);
+			if (shown != null)
+			{
+				var provider = go.AddComponent<AM.MetaSystem.MetaObjectProvider>();
+				FieldOf(provider, "m_initialObject").SetValue(provider, shown);
+			}
+			var button = go.AddComponent<UnityEngine.UI.Button>();
+			var view = go.AddComponent<V>();
+			var field = FieldOf(view, buttonField);
+			field.SetValue(view, field.FieldType.IsArray ? new[] { button } : (object)button);
+			go.SetActive(true);
+			if (parent == null) EngineLoop.Frame();
+			return button;
+		}
+
 		protected static bool RunUntil(Func<bool> condition, int maxFrames = 3000) { return EngineLoop.RunUntil(condition, maxFrames, 1); }
 
 		public virtual void Dispose()

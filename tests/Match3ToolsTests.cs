@@ -61,6 +61,9 @@ namespace Game.Tests
 			return MetaControllers.Instance;
 		}
 
+		/// <summary>The power-up's button as the HUD holds it (its MetaResourceInteractView showing the power-up).</summary>
+		protected static UnityEngine.UI.Button HUDButton(ResourceController powerUp) { return ViewButton<MetaResourceInteractView>("m_button", powerUp.GetObject()); }
+
 		public override void Dispose()
 		{
 			SceneManager.SetSceneBuilder("ToolsStart", null);
@@ -104,7 +107,7 @@ namespace Game.Tests
 			var cameleon = (BoostersController)controllers.Get(MetaResourceType.Cameleon);
 			var bombAndLine = (BoostersController)controllers.Get(MetaResourceType.BombAndLine);
 
-			cameleon.OnInteract();
+			HUDButton(cameleon).onClick.Invoke();
 			var taken = BoostersController.TakeSelectedBoosters();
 
 			Assert.Equal(new[] { cameleon.GetObject() }, taken);
@@ -126,8 +129,9 @@ namespace Game.Tests
 			var controllers = StartMeta();
 			var cameleon = (BoostersController)controllers.Get(MetaResourceType.Cameleon);
 
-			cameleon.OnInteract();
-			cameleon.OnInteract();
+			var button = HUDButton(cameleon);
+			button.onClick.Invoke();
+			button.onClick.Invoke();
 
 			Assert.False(cameleon.GetObject().Selected);
 			Assert.True(cameleon.GetObject().EverSelected);
@@ -144,7 +148,7 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => App.RestartMode == RestartMode.None && Meta.Initialized && MetaControllers.Initialized, 200));
 			var bombAndLine = (BoostersController)MetaControllers.Instance.Get(MetaResourceType.BombAndLine);
 
-			bombAndLine.OnInteract();
+			HUDButton(bombAndLine).onClick.Invoke();
 			var taken = BoostersController.TakeSelectedBoosters();
 
 			Assert.Equal(new[] { bombAndLine.GetObject() }, taken);
@@ -156,7 +160,7 @@ namespace Game.Tests
 		{
 			var controllers = StartMeta();
 			var bombAndLine = (BoostersController)controllers.Get(MetaResourceType.BombAndLine);
-			bombAndLine.OnInteract();
+			HUDButton(bombAndLine).onClick.Invoke();
 			var data = Level();
 
 			var board = Match3Board.Start(data);

@@ -65,7 +65,7 @@ namespace Game.Tests
 			var board = Match3Board.Start(Level());
 			var animation = View<MetaWandAnimationView>(tool, "m_wandContainer");
 
-			wand.OnInteract();
+			HUDButton(wand).onClick.Invoke();
 			Assert.Equal(ToolsController.ToolState.Waiting, wand.State.Value);
 			Assert.True(board.PowerUpActive);
 			Assert.False(board.SwapPossible(board.Orb(0, 0)));
@@ -108,7 +108,7 @@ namespace Game.Tests
 			var destroyed = new List<M3_Orb>();
 			M3_EventSystem.OnOrbBeforeDestroy += (orb, centre) => destroyed.Add(orb);
 
-			parrot.OnInteract();
+			HUDButton(parrot).onClick.Invoke();
 			Tap(board, 1, 5);
 			Assert.Equal(ToolsController.ToolState.Waiting, parrot.State.Value);
 			var target = board.Orb(3, 2);
@@ -137,15 +137,16 @@ namespace Game.Tests
 			var wand = Tool(MetaResourceType.Wand);
 			var parrot = Tool(MetaResourceType.Parrot);
 			var board = Match3Board.Start(Level());
+			var wandButton = HUDButton(wand);
 
-			wand.OnInteract();
-			wand.OnInteract();
+			wandButton.onClick.Invoke();
+			wandButton.onClick.Invoke();
 			Assert.Equal(ToolsController.ToolState.Idle, wand.State.Value);
 			Assert.False(board.PowerUpActive);
 			Assert.False(wand.GetObject().Selected);
 
-			wand.OnInteract();
-			parrot.OnInteract();
+			wandButton.onClick.Invoke();
+			HUDButton(parrot).onClick.Invoke();
 			Assert.Equal(ToolsController.ToolState.Idle, wand.State.Value);
 			Assert.False(wand.GetObject().Selected);
 			Assert.Equal(ToolsController.ToolState.Waiting, parrot.State.Value);
@@ -164,13 +165,14 @@ namespace Game.Tests
 			var tool = (MetaTool)wand.GetObject();
 			tool.Count = 0;
 			var board = Match3Board.Start(Level());
+			var wandButton = HUDButton(wand);
 
-			wand.OnInteract();
+			wandButton.onClick.Invoke();
 			Assert.Equal(ToolsController.ToolState.Idle, wand.State.Value);
 			Assert.False(board.PowerUpActive);
 
 			tool.IsFree = true;
-			wand.OnInteract();
+			wandButton.onClick.Invoke();
 			Tap(board, 0, 5);
 
 			Assert.Equal(ToolsController.ToolState.Animating, wand.State.Value);

@@ -14,7 +14,7 @@ namespace Game.Tests
 	/// <summary>Lives: buying the refill, the ad's extra life, the refill timer, unlimited lives; and playing a level from the map.</summary>
 	public class MetaFeaturesLivesTests : MetaFeaturesTest
 	{
-		/// <summary>MetaWindow_NoMoreLives as its prefab holds it: the refill product's purchase view.</summary>
+		/// <summary>MetaWindow_NoMoreLives as its prefab holds it: the refill product's purchase view, and the extra life ad's view.</summary>
 		static void NoMoreLivesPrefab(MetaProduct refill)
 		{
 			var prefab = WindowPrefab<MetaWindow_NoMoreLives>();
@@ -25,6 +25,7 @@ namespace Game.Tests
 			var view = product.AddComponent<MetaProductPurchaseView>();
 			SetField(view, "m_purchaseButton", product.AddComponent<Button>());
 			SetField(window, "m_productView", view);
+			ViewButton<MetaExtraLiveAdView>("m_adButton", Find<MetaExtraLiveAd>("ExtraLiveAd"), prefab.transform);
 		}
 
 		public override void Dispose()
@@ -84,9 +85,10 @@ namespace Game.Tests
 			coins.Add(refill.ClaimCost);
 			int coinsBefore = coins.Count();
 			TakeAllLives(lives);
+			var hudLives = ViewButton<MetaResourceInteractView>("m_button", lives.GetObject());
 
 			// The HUD's lives button opens the window; its product's purchase refills and thanks.
-			lives.OnInteract();
+			hudLives.onClick.Invoke();
 			var window = WindowManager.Instance.GetOpenWindow<MetaWindow_NoMoreLives>();
 			Assert.True(RunUntil(() => window.state == Window.State.Opened));
 			Assert.Same(refill, window.GetComponentInChildren<MetaProductPurchaseView>().GetObject());
@@ -104,10 +106,10 @@ namespace Game.Tests
 
 			// The ad's extra life.
 			TakeAllLives(lives);
-			lives.OnInteract();
+			hudLives.onClick.Invoke();
 			window = WindowManager.Instance.GetOpenWindow<MetaWindow_NoMoreLives>();
 			Assert.True(RunUntil(() => window.state == Window.State.Opened));
-			MetaRewardedAdsController.Instance.ClaimLiveWithAd();
+			window.GetComponentInChildren<MetaExtraLiveAdView>().GetComponent<Button>().onClick.Invoke();
 			Assert.True(RunUntil(() => WindowManager.Instance.GetOpenWindow<MetaWindow_LivesRefilled>() != null), "ad " + AppicPlay.APSDK.isRewardVideoADAvaliable() + Log());
 			Assert.True(lives.Count() >= 1);
 			Assert.True(((MetaWindow_LivesRefilled.RefillWindowContext)WindowManager.Instance.GetOpenWindow<MetaWindow_LivesRefilled>().context).IsAdReward);
@@ -116,7 +118,7 @@ namespace Game.Tests
 			// Waiting: one life a refill period; an open window closes when lives come back.
 			lives.GetObject().Count = 0;
 			var next = lives.GetObject().NextRefillTime.Value;
-			lives.OnInteract();
+			hudLives.onClick.Invoke();
 			window = WindowManager.Instance.GetOpenWindow<MetaWindow_NoMoreLives>();
 			Assert.True(RunUntil(() => window.state == Window.State.Opened));
 			Offset(next - DateTime.UtcNow + TimeSpan.FromSeconds(1));
@@ -172,6 +174,24 @@ namespace Game.Tests
 			Assert.Equal(lives.GetObject().Limit - 1, lives.Count());
 			Assert.Equal(1, path.ConsecutiveLoses);
 			Assert.NotNull(WindowManager.Instance.GetOpenWindow<MetaWindow_LevelOutOfMoves>());
+		}
+
+		[Fact]
+		public void LevelViewsPlayButton_ClosesItsWindow_AndOpensTheCurrentLevel()
+		{
+			LevelPrefabs();
+			// A window holding the level view (here the lives-refilled one).
+			var prefab = WindowPrefab<MetaWindow_LivesRefilled>();
+			prefab.AddComponent<MetaWindow_LivesRefilled>();
+			ViewButton<MetaLevelExploreView>("m_playButton", parent: prefab.transform);
+			StartOnMap();
+			var refilled = Open<MetaWindow_LivesRefilled>();
+
+			refilled.GetComponentInChildren<Button>().onClick.Invoke();
+			var explore = WindowManager.Instance.GetOpenWindow<MetaWindow_LevelExplore>();
+			Assert.NotNull(explore);
+			Assert.Same(MetaLevelPath.MainPath.CurrLevel, explore.LevelToExplore);
+			Assert.True(RunUntil(() => refilled.state == Window.State.Closed && explore.state == Window.State.Opened));
 		}
 
 		[Fact]

@@ -1,12 +1,14 @@
+using AM.WindowSystem;
 using MetaModel;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The piggy bank: power gold collected on the board, banked at the level's end, its stage bought in the store.</summary>
+	/// <summary>The piggy bank: power gold collected on the board, banked at the level's end, its stage bought in the store from its window (opened from the HUD).</summary>
 	public class MetaFeaturesPiggyBankTests : MetaFeaturesTest
 	{
 		static PiggyBankController Bank()
@@ -16,10 +18,32 @@ namespace Game.Tests
 			return bank;
 		}
 
+		/// <summary>The HUD's piggy bank panel pressed: the bank's window as its prefab holds it (its purchase view on the bank); its purchase button.</summary>
+		static Button OpenFromTheHUD(PiggyBankController bank)
+		{
+			var prefab = WindowPrefab<MetaWindow_PiggyBank>();
+			prefab.AddComponent<MetaWindow_PiggyBank>();
+			ViewButton<MetaPiggyBankPurchaseView>("m_purchaseButton", bank.Object, prefab.transform);
+			ViewButton<MetaPiggyBankHUDPanelView>("m_interactButton", bank.Object).onClick.Invoke();
+			MetaWindow_PiggyBank window = null;
+			Assert.True(RunUntil(() => (window = WindowManager.Instance.GetOpenWindow<MetaWindow_PiggyBank>()) != null && window.state == Window.State.Opened), Log());
+			return window.GetComponentInChildren<Button>();
+		}
+
+		/// <summary>The prize window's prefab: its container shows the prize's contents.</summary>
+		static void ShopPrizePrefab()
+		{
+			var prefab = WindowPrefab<MetaWindow_ShopPrize>();
+			var container = Part<AM.MetaSystem.MetaContainer>(prefab, "Prizes");
+			SetField(container, "m_prefabs", new[] { Resources.AddPrefab("Prize item").AddComponent<AM.MetaSystem.MetaContext>() });
+			SetField(prefab.AddComponent<MetaWindow_ShopPrize>(), "m_objectsContainer", container);
+		}
+
 		[Fact]
 		public void PowerGoldCollectedInALevel_IsBankedAtItsEnd_AndTheFullStageIsBought()
 		{
 			Billing.AddProduct("piggy_bank_stage1", 4.99m, "USD");
+			ShopPrizePrefab();
 			StartOnMap();
 			var bank = Bank();
 			var gold = MetaControllers.Instance.PowerGold;
@@ -36,7 +60,7 @@ namespace Game.Tests
 			Assert.Equal(collected, gold.Count());
 			Assert.Null(bank.GetCurrentUnlockedStage());
 
-			// A full bank can be bought: paid, it gives its content and empties.
+			// A full bank can be bought in its window: paid, it gives its content (shown as a prize) and empties.
 			int capacity = bank.Object.MaxCapacity;
 			bank.Collect(capacity - collected);
 			bank.ApplyCollectedPowerGold();
@@ -46,11 +70,12 @@ namespace Game.Tests
 			Assert.NotNull(stage);
 			int coinsBefore = coins.Count();
 			Billing.PaymentsSucceed = true;
-			bank.TryPurchase();
+			OpenFromTheHUD(bank).onClick.Invoke();
 			Assert.True(RunUntil(() => gold.Count() == 0, 30), Log());
 			EngineLoop.RunFrames(2);
 			Assert.Equal(coinsBefore + stage.Content[0].Value, coins.Count());
 			Assert.True(stage.EverPurchased);
+			Assert.NotNull(WindowManager.Instance.GetOpenWindow<MetaWindow_ShopPrize>());
 			Assert.True(EngineLoop.ExceptionCount == 0, Log());
 		}
 
@@ -86,7 +111,7 @@ namespace Game.Tests
 			var failed = new System.Collections.Generic.List<PurchaseMessage>();
 			ProductsController.Instance.OnPurchaseAsObservable().Subscribe(m => { if (m.State == PurchaseMessage.PurchaseState.Failed) failed.Add(m); });
 
-			bank.TryPurchase();
+			OpenFromTheHUD(bank).onClick.Invoke();
 			Assert.True(RunUntil(() => failed.Count > 0, 30));
 			EngineLoop.RunFrames(5);
 			Assert.Equal(bank.Object.MaxCapacity, gold.Count());

@@ -18,9 +18,11 @@ namespace Game.Tests
 			return GetField<MetaContainer>(shop, "m_metaBundlesContainer").gameObject.Descendants().OfComponent<MetaProducerView>().FirstOrDefault();
 		}
 
+		/// <summary>The shop opened from the HUD's shop button.</summary>
 		static MetaWindow_Shop OpenShop()
 		{
-			var shop = Open<MetaWindow_Shop>();
+			Click(ViewButton<MetaOpenShopWindowView>("m_button"));
+			var shop = Opened<MetaWindow_Shop>();
 			RunSeconds(1);
 			return shop;
 		}

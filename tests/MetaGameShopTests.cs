@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The shop: a power-up's refill paid in coins, and the shop's coin pack bought in the store.</summary>
+	/// <summary>The shop: a power-up's refill paid in coins, and the shop's coin pack (the shop opened from the HUD's button) bought in the store.</summary>
 	public class MetaGameShopTests : MetaGameTest
 	{
 		const string CoinsPackId = "coins_pack_small";
@@ -46,7 +46,7 @@ namespace Game.Tests
 			Assert.True(booster.Take(booster.Count()));
 			var coins = Coins.Count();
 
-			booster.OnInteract();
+			Click(ViewButton<MetaResourceInteractView>("m_button", booster.GetObject()));
 			var window = Opened<MetaWindow_PowerUpPurchase>();
 			Assert.Same(refill, window.GetComponentInChildren<MetaProductPurchaseView>().GetObject());
 			Click(BuyButton(window));
@@ -69,7 +69,7 @@ namespace Game.Tests
 			Assert.True(Coins.Take(Coins.Count() - refill.ClaimCost + 1));
 			var coins = Coins.Count();
 
-			booster.OnInteract();
+			Click(ViewButton<MetaResourceInteractView>("m_button", booster.GetObject()));
 			var window = Opened<MetaWindow_PowerUpPurchase>();
 			Click(BuyButton(window));
 
@@ -93,7 +93,8 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => IAPStoreListener.Initialized && pack.Active));
 			var coins = Coins.Count();
 
-			var shop = Open<MetaWindow_Shop>();
+			Click(ViewButton<MetaOpenShopWindowView>("m_button"));
+			var shop = Opened<MetaWindow_Shop>();
 			RunSeconds(1);
 			var view = GetField<MetaContainer>(shop, "m_metaCoinsContainer").gameObject.Descendants().OfComponent<MetaIAPProductPurchaseView>()
 				.FirstOrDefault(v => v.GetObject() == pack && v.gameObject.activeInHierarchy);

@@ -59,6 +59,16 @@ public class MetaAlternativeLevelExploreView : MetaView<MetaLevelPath>
 
     void OnWindowClosed(Window window) => m_enable = true;
 
+    /// <summary>
+    /// Presses are ignored from one that went through (m_enable cleared) until a window closes.
+    /// </summary>
+    protected override void OnInitialize()
+    {
+        m_playButton.OnClickAsObservable().Where(_ => m_enable).Subscribe(_ => PlayButtonClicked()).AddTo(this);
+        if(Singleton<WindowManager>.Initialized)
+            Singleton<WindowManager>.Instance.WindowClosed += OnWindowClosed;
+    }
+
     protected override void OnFinalize()
     {
         if(Singleton<WindowManager>.Initialized)

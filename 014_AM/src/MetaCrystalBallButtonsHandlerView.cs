@@ -12,6 +12,11 @@ public class MetaCrystalBallButtonsHandlerView : MetaView<MetaCrystalBallAd>
 {
     [SerializeField] private Button[] m_watchAdButton;
 
+    protected override void OnInitialize()
+    {
+        foreach (var button in m_watchAdButton) button.OnClickAsObservable().Subscribe(OnWatchAdClicked).AddTo(this);
+    }
+
     private void WatchAdPerformed()
     {
         if (!Singleton<MetaRewardedAdsController>.Initialized || !Singleton<InternetManager>.Initialized)

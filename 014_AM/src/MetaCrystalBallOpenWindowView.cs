@@ -19,6 +19,11 @@ public class MetaCrystalBallOpenWindowView : MetaView<MetaCrystalBallAd>
 
     private List<TapGestureRecognizer> m_recognizers;
 
+    protected override void OnInitialize()
+    {
+        foreach (var button in m_interactButtons) button.OnClickAsObservable().Subscribe(OnInteractButtonClicked).AddTo(this);
+    }
+
     private void OpenWindow()
     {
         if (!Singleton<MetaRewardedAdsController>.Initialized || !Singleton<WindowManager>.Initialized)

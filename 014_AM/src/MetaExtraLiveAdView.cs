@@ -9,6 +9,11 @@ public class MetaExtraLiveAdView : MetaView<MetaExtraLiveAd>
 	[SerializeField] private GameObject[] m_adAvailableGroup = null;
 	[SerializeField] private GameObject[] m_adUnavailableGroup = null;
 
+	protected override void OnInitialize()
+	{
+		Utils.Helpers.AddListenerOnClick(m_adButton, ClaimWithAd);
+	}
+
 	protected override void OnObjectChanged()
 	{
 		base.OnObjectChanged();

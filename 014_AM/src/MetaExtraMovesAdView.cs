@@ -11,6 +11,11 @@ public class MetaExtraMovesAdView : MetaView<MetaExtraMovesAd>
     [SerializeField, FormerlySerializedAs("m_adActivatedGroup")] private GameObject[] m_bonusActivatedGroup = null;
     [SerializeField, FormerlySerializedAs("m_adNotActivatedGroup")] private GameObject[] m_bonusNotActivatedGroup = null;
 
+	protected override void OnInitialize()
+	{
+		Utils.Helpers.AddListenerOnClick(m_adButton, ClaimWithAd);
+	}
+
 	/// <summary>
 	/// Same gating as the extra-lives view, plus the bonus-activated groups.
 	/// </summary>

@@ -19,6 +19,14 @@ public class MetaLevelExploreView : MetaView
     /// </summary>
     public override bool AcceptsObject(MetaObject value) => true; //accepts any object, since we're not actually using the object
 
+    /// <summary>
+    /// Presses are ignored once one has gone through (m_enable cleared).
+    /// </summary>
+    protected override void OnInitialize()
+    {
+        m_playButton.OnClickAsObservable().Where(_ => m_enable).Subscribe(_ => PlayButtonClicked()).AddTo(this);
+    }
+
     void PlayButtonClicked()
     {
         if(!Singleton<WindowManager>.Initialized || !Singleton<SceneLoader>.Initialized)

@@ -30,6 +30,12 @@ public class MetaOpenShopWindowView : MetaView
         return true;
     }
 
+    /// <inheritdoc />
+    protected override void OnInitialize()
+    {
+        m_button.OnClickAsObservable().Subscribe(OnButtonClicked).AddTo(this);
+    }
+
     private void OpenWindow()
     {
         // Clicking before the window manager exists does nothing.

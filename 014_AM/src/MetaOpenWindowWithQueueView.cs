@@ -50,6 +50,12 @@ public class MetaOpenWindowWithQueueView : MetaView
         return true;
     }
 
+    /// <inheritdoc />
+    protected override void OnInitialize()
+    {
+        m_button.OnClickAsObservable().Subscribe(OnButtonClicked).AddTo(this);
+    }
+
     private Type GetWindowType()
     {
         // The window type is stored as a type name string and resolved by reflection on every

@@ -17,8 +17,20 @@ public class MetaPiggyBankHUDPanelView : MetaView<MetaPiggyBank>
     
     #endregion
 
+    protected override void OnInitialize()
+    {
+        m_interactButton.OnClickAsObservable().Subscribe(OnButtonClicked).AddTo(this);
+    }
+
     private void OpenWindow()
     {
+        // Clicking before the window manager exists does nothing.
+        if (!WindowManager.Initialized)
+        {
+            return;
+        }
+
+        WindowManager.Instance.OpenWindow<MetaWindow_PiggyBank>();
     }
 
     private void OnButtonClicked(Unit unit)

@@ -47,6 +47,12 @@ public class MetaPiggyBankPurchaseView : MetaView<MetaPiggyBank>
     protected TextMeshProUGUI m_inactivePriceText = default;
 
     /// <inheritdoc />
+    protected override void OnInitialize()
+    {
+        Utils.Helpers.AddListenerOnClick(m_purchaseButton, Purchase);
+    }
+
+    /// <inheritdoc />
     protected override void OnChanged()
     {
         var metaPiggyBank = GetObject();

@@ -8,6 +8,11 @@ public class MetaResourceInteractView : MetaView<MetaResource>
 {
     [SerializeField] private Button m_button;
 
+    protected override void OnInitialize()
+    {
+        m_button.OnClickAsObservable().Subscribe(OnButtonClicked).AddTo(this);
+    }
+
     /// <summary>
     /// Passes the tap to the resource type's controller, with any added amount from a sibling view.
     /// </summary>

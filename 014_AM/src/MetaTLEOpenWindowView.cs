@@ -29,6 +29,11 @@ public class MetaTLEOpenWindowView : MetaView<MetaTLEWinLevels>
         return true;
     }
 
+    protected override void OnInitialize()
+    {
+        Helpers.AddListenerOnClick(m_openTLEWindowButton, OpenWindow);
+    }
+
     private void OpenWindow() 
     {
         Singleton<AM.WindowSystem.WindowManager>.Instance.OpenWindow<MetaWindow_TLECake>(
