@@ -3,7 +3,9 @@ using System.Linq;
 using AM.WindowSystem;
 using MetaModel;
 using UnityEngine;
+using UniRx;
 using UnityEngine.Purchasing;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -19,8 +21,22 @@ namespace Game.Tests
 		{
 			Billing.AddProduct("gradual_offer", 4.99m, "USD");
 			Billing.AddProduct("welcome_offer", 2.99m, "USD");
-			Resources.AddPrefab("Offers/OfferHUD").AddComponent<MetaSpecialOfferHUDPrefab>();
-			Resources.AddPrefab("Offers/OfferWindow");
+			var hud = Resources.AddPrefab("Offers/OfferHUD");
+			SetField(hud.AddComponent<MetaSpecialOfferHUDPrefab>(), "m_button", hud.AddComponent<Button>());
+			Part<MetaSpecialOfferCountdownView>(hud, "Countdown");
+			var window = WindowPrefab<MetaWindow_SpecialOffer>().AddComponent<MetaWindow_SpecialOffer>();
+			var windowContainer = new GameObject("Container");
+			windowContainer.transform.SetParent(window.transform, false);
+			SetField(window, "m_container", windowContainer);
+			SetField(window, "m_purchaseDisableButtons", new Button[0]);
+			var variant = Resources.AddPrefab("Offers/OfferWindow");
+			var parts = variant.AddComponent<MetaSpecialOfferWindowPrefab>();
+			var buy = Part<MetaIAPProductPurchaseView>(variant, "Buy");
+			SetField(buy, "m_purchaseButton", buy.gameObject.AddComponent<Button>());
+			SetField(parts, "m_purchaseButton", buy.GetComponent<Button>());
+			SetField(parts, "m_closeButton", Part<Button>(variant, "Close"));
+			SetField(parts, "m_additionalText", Part<TMPro.TextMeshProUGUI>(variant, "Text"));
+			SetField(variant.AddComponent<MetaSpecialOfferProductContextView>(), "m_productContext", buy.Context);
 			var managerObject = new GameObject("MetaSpecialOfferManager");
 			managerObject.SetActive(false);
 			Set(managerObject.AddComponent<MetaSpecialOfferManager>(), "{\"m_minTimeBetweenOfferActivations\": {\"m_ticks\": 36000000000}}");
@@ -64,6 +80,39 @@ namespace Game.Tests
 			Assert.True(offer.BonusProduct.EverPurchased);
 			Assert.Equal(lives.GetObject().Limit, lives.Count());
 			Assert.Equal(MetaOffer.OfferStatus.Purchased, offer.Status.Value);
+		}
+
+		[Fact]
+		public void AnActiveOffer_OpensItsWindowOnce_AndItsHUDButtonOpensItAgain_WhereItsProductIsBought()
+		{
+			var view = StartOffers();
+			var offer = Find<MetaGradualSpecialOffer>("GradualOffer");
+
+			// Active, it opens its window by itself, once.
+			MetaWindow_SpecialOffer open = null;
+			Assert.True(RunUntil(() => (open = WindowManager.Instance.GetOpenWindow<MetaWindow_SpecialOffer>()) != null && open.state == Window.State.Opened, 600), Log());
+			Assert.Same(offer, open.context);
+			open.GetComponentInChildren<MetaSpecialOfferWindowPrefab>().CloseButton.onClick.Invoke();
+			EngineLoop.RunFrames(60);
+			Assert.Null(WindowManager.Instance.GetOpenWindow<MetaWindow_SpecialOffer>());
+			Assert.Equal(1, offer.DisplayCount);
+
+			// The HUD slot holds the offer's HUD prefab, showing the offer; its button opens the offer again.
+			var container = (GameObject)GetField(view, "m_prefabContainer");
+			var hud = container.GetComponentsInChildren<MetaSpecialOfferHUDPrefab>(true).Single();
+			Assert.Same(offer, hud.GetComponentInChildren<MetaSpecialOfferCountdownView>().GetObject());
+			hud.Button.onClick.Invoke();
+			Assert.True(RunUntil(() => (open = WindowManager.Instance.GetOpenWindow<MetaWindow_SpecialOffer>()) != null && open.state == Window.State.Opened), Log());
+			Assert.Same(offer, open.context);
+			Assert.Equal(1, offer.UserDisplayCount);
+
+			// Its purchase button buys the offer's product in the store, unpaid here.
+			var failed = new System.Collections.Generic.List<PurchaseMessage>();
+			ProductsController.Instance.OnPurchaseAsObservable().Subscribe(m => { if (m.State == PurchaseMessage.PurchaseState.Failed) failed.Add(m); });
+			open.GetComponentInChildren<MetaSpecialOfferWindowPrefab>().PurchaseButton.onClick.Invoke();
+			Assert.True(RunUntil(() => failed.Count > 0, 30), Log());
+			Assert.Same(offer.IAPProducts[0], failed[0].Product);
+			Assert.False(offer.Purchased);
 		}
 
 		[Fact]

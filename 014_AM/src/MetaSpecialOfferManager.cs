@@ -405,6 +405,10 @@ public class MetaSpecialOfferManager : AM.Singleton<MetaSpecialOfferManager>
 
 	private void ShowActiveOffers()
 	{
+		while (m_offersToShow.Count > 0)
+		{
+			ShowForFirstTimeToday(m_offersToShow.Dequeue(), false);
+		}
 	}
 
 	public bool AddView(MetaSpecialOfferHUDView view)
