@@ -92,6 +92,12 @@ namespace Game.Tests
 
 		void StartServer(int failing = 0) { m_server = new FolderServer(m_cdn, m_port) { Failing = failing }; }
 
+		/// <summary>
+		/// Frames at Unity's pace (each takes its game time in real time): the game gives a request up as stalled after
+		/// its DataTimeout in game time, while the server and file reads answer in real time.
+		/// </summary>
+		static new bool RunUntil(Func<bool> condition, int maxFrames = 3000) { return EngineLoop.RunUntil(condition, maxFrames, (int)(EngineLoop.FrameTime * 1000)); }
+
 		/// <summary>A bundle in the stand-in's form, its size and its hash.</summary>
 		static (long size, Hash128 hash) WriteBundle(string file, params string[] assets)
 		{
