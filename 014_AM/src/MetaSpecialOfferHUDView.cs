@@ -43,18 +43,11 @@ public class MetaSpecialOfferHUDView : MetaView<MetaSpecialOffer>, ILazyListener
             return;
         }
 
-        // The offer's HUD variant goes into the container; its views show the offer, except those
-        // whose provider supplies their own object, and its button opens the offer.
+        // The offer's HUD variant goes into the container, its views show the offer and its button
+        // opens the offer.
         var offer = GetObject();
         var instance = Instantiate(m_variantHandle.Asset, m_prefabContainer.transform);
-        foreach (var view in instance.GetComponentsInChildren<MetaView>(true))
-        {
-            var lazyObjectProvider = view.gameObject.GetComponent<LazyMetaObjectProvider>();
-            if (!lazyObjectProvider || !lazyObjectProvider.InitialObject)
-            {
-                view.SetObject(offer);
-            }
-        }
+        MetaWindow_SpecialOffer.BindViews(instance, offer);
         m_currentPrefab = instance.GetComponent<MetaSpecialOfferHUDPrefab>();
         m_currentPrefab.Button.AddListenerOnClick(() => MetaSpecialOfferManager.Instance.ShowOffer(offer, true));
 

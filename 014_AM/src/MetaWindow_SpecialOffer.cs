@@ -56,19 +56,7 @@ public class MetaWindow_SpecialOffer : LandaBexPurchaseWindow
 
 		OverrideWindowAnimations();
 
-		var views = m_current.gameObject.GetComponentsInChildren<MetaView>(true);
-        
-		foreach (var view in views)
-		{
-			var lazyObjectProvider = view.gameObject.GetComponent<LazyMetaObjectProvider>();
-
-			// Views whose provider already supplies an initial object keep it; all others are
-			// bound to the offer itself.
-			if (!lazyObjectProvider || !lazyObjectProvider.InitialObject)
-			{
-				view.SetObject(offer);
-			}
-		}
+		BindViews(m_current.gameObject, offer);
 		
 		if (m_current == null)
 		{
@@ -152,6 +140,24 @@ public class MetaWindow_SpecialOffer : LandaBexPurchaseWindow
 		});
 
 		m_current.AdditionalText.SetText(offer.AdditionalText);
+	}
+
+	/// <summary>Binds the offer variant's views (a window's or the HUD's) to the offer.</summary>
+	public static void BindViews(GameObject variant, MetaSpecialOffer offer)
+	{
+		var views = variant.GetComponentsInChildren<MetaView>(true);
+        
+		foreach (var view in views)
+		{
+			var lazyObjectProvider = view.gameObject.GetComponent<LazyMetaObjectProvider>();
+
+			// Views whose provider already supplies an initial object keep it; all others are
+			// bound to the offer itself.
+			if (!lazyObjectProvider || !lazyObjectProvider.InitialObject)
+			{
+				view.SetObject(offer);
+			}
+		}
 	}
 
 	protected override void OnPurchaseSucceeded(MetaProduct product)
