@@ -219,6 +219,7 @@ namespace AM
             if (m_awaitingLock.Value != lockType) {
                 return;
             }
+            m_awaitingLock = null;
             ProceedAfterLock(lockType);
         }
 
