@@ -149,6 +149,9 @@ namespace AM.Extensions
             var clumps = new List<T>(allocSize);
             int clumpElements = 0;
 
+            foreach (var w in weights)
+                w.SumWeight = 0;
+
             foreach (T item in source)
             {
                 // Each item's weights are stored on the defs first, so the limit check and the
