@@ -144,7 +144,7 @@ namespace AM
 		/// </summary>
 		private void FinalizeIfRequired()
 		{
-			if (m_Initialized) OnFinalize();
+			if (m_Initialized) { m_Initialized = false; OnFinalize(); }
 			if (s_Instance == this) s_Instance = null;
 			if (s_EarlyInstance == this) s_EarlyInstance = null;
 		}
