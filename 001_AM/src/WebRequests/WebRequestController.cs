@@ -128,8 +128,8 @@ namespace AM.WebRequests
 
             int allowed = MaxRunningRequests - runningRequests;
             // Takes a snapshot because BeginAttempt changes statuses. Completing and Delayed
-            // requests also count as not running, so they can be restarted here.
-            foreach (var webRequest in m_webRequests.Where(request => request.Status != WebRequestStatus.Running).Take(allowed).ToArray())
+            // requests are skipped, so only requests waiting to start are begun here.
+            foreach (var webRequest in m_webRequests.Where(request => request.Status != WebRequestStatus.Running && request.Status != WebRequestStatus.Delayed && !request.Status.IsCompletedOrCompleting()).Take(allowed).ToArray())
             {
                 webRequest.BeginAttempt();
             }
