@@ -516,7 +516,7 @@ public class AudioSampleBehaviour : PlayableBehaviour
         else
         {
             // Detaches only a silent handle, so a sound that runs past its clip's end can finish.
-            if (m_audioSampleHandle != null && !m_audioSampleHandle.Source.isPlaying)
+            if (m_audioSampleHandle != null && (m_audioSampleHandle.Source == null || !m_audioSampleHandle.Source.isPlaying))
             {
                 m_audioSampleHandle.Detach();
                 m_audioSampleHandle = null;
