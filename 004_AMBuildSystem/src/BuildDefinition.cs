@@ -37,10 +37,10 @@ namespace AM.BuildSystem {
         /// <typeparam name="T">The build config's type</typeparam>
         /// <returns>null if not found</returns>
         public T GetConfig<T>() where T : BuildConfigBase {
-            // Reads the shared Instance's array, not this object's, and matches the exact runtime
+            // Reads this object's array and matches the exact runtime
             // type, so a subclass of T is not returned for T.
             return Array.Find(
-                       Instance.m_configs,
+                       m_configs,
                        c => c.GetType() == typeof(T)
                    ) as T;
         }
