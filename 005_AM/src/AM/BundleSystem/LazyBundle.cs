@@ -191,6 +191,7 @@ namespace AM.BundleSystem
 				}
 				AM.BundleSystem.Development.LogErrorFormat("Failed to request '{0}' ({1})", Path, LocalAvailability);
 				Singleton<BundleManager>.Instance.FailedRequest(this);
+				(m_handle as Handle)?.OnBundleLoaded(null);
 				return;
 			}
 			RefreshAvailability();
