@@ -347,12 +347,16 @@ namespace AM.LazySystem
                 if (m_pending != null)
                 {
                     int nullPendingListener = 0;
-                    for (int i = 0; i < m_pending.Count; ++i)
+                    var pending = new List<ILazyListener>(m_pending);
+                    for (int i = 0; i < pending.Count; ++i)
                     {
-                        var p = m_pending[i];
+                        var p = pending[i];
                         if (p != null)
                         {
-                            p.OnLazyLoaded(this);
+                            if (m_pending != null && m_pending.Contains(p))
+                            {
+                                p.OnLazyLoaded(this);
+                            }
                         }
                         else
                         {
