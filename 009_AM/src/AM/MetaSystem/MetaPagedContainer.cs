@@ -65,7 +65,7 @@ namespace AM.MetaSystem
             m_contents.Add(new MetaLink(metaObject));
 
             m_currentPageIdx = 0;
-            UpdateContainer();
+            UpdateContainer(initialChange);
         }
         public void Assign<T>(IList<T> metaObjects, bool initialChange = false) where T : MetaObject
         {
@@ -76,7 +76,7 @@ namespace AM.MetaSystem
             }
 
             m_currentPageIdx = 0;
-            UpdateContainer();
+            UpdateContainer(initialChange);
         }
         public void Assign(MetaLink metaLink, bool initialChange = false)
         {
@@ -84,7 +84,7 @@ namespace AM.MetaSystem
             m_contents.Add(metaLink);
 
             m_currentPageIdx = 0;
-            UpdateContainer();
+            UpdateContainer(initialChange);
         }
         public void Assign(IList<MetaLink> metaLinks, bool initialChange = false)
         {
@@ -95,7 +95,7 @@ namespace AM.MetaSystem
             }
 
             m_currentPageIdx = 0;
-            UpdateContainer();
+            UpdateContainer(initialChange);
         }
 
         public void Add(MetaObject metaObject)
