@@ -346,7 +346,7 @@ namespace AM.MetaSystem
                 MetaObject metaObject = FindInitialObject();
                 if (metaObject != null)
                 {
-                    SetObject(metaObject);
+                    SetObject(metaObject, true);
                 }
             }
         }
