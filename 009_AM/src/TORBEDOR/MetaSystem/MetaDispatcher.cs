@@ -679,16 +679,22 @@ namespace AM.MetaSystem
                 return;
             }
             // While this flag is set, any Notify call from a listener throws. If a listener
-            // throws, the flag stays true and the set is not cleared.
+            // throws, the flag is still reset and the set is still cleared.
             s_invokingListeners = true;
-            foreach (var action in s_listenersToInvoke)
+            try
             {
-                action();
+                foreach (var action in s_listenersToInvoke)
+                {
+                    action();
+                }
             }
-            s_invokingListeners = false;
-            // The set is cleared after the loop, not during it. Modifying a HashSet while
-            // enumerating it would throw.
-            s_listenersToInvoke.Clear();
+            finally
+            {
+                s_invokingListeners = false;
+                // The set is cleared after the loop, not during it. Modifying a HashSet while
+                // enumerating it would throw.
+                s_listenersToInvoke.Clear();
+            }
         }
 
         /// <summary>
