@@ -68,9 +68,9 @@ namespace AM.SaveSystem
             {
                 long tmp = default(long);
                 Value(ref tmp);
-                // Convert.ToUInt64 throws on a negative long. Values above long.MaxValue are
-                // written as negative longs, so they fail to load here.
-                value = Convert.ToUInt64(tmp);
+                // Values above long.MaxValue are written as negative longs, so the bits are
+                // reinterpreted unchecked to load them back.
+                value = unchecked((ulong)tmp);
                 return true;
             }
             catch (Exception)
