@@ -65,6 +65,7 @@ namespace AM.SceneSystem
 
         #region Private Members
         private int m_additiveScenesLoadingBlocks = 0;
+        private int m_switchRequestId = 0;
         #endregion
 
         #region Properties
@@ -188,6 +189,7 @@ namespace AM.SceneSystem
             TargetScenePath = scenePath;
             TargetContext = context;
             TargetAdditiveScenePaths = additiveScenePaths;
+            m_switchRequestId++;
 
             // When a sequence is already running, only the target fields change and the running
             // loop picks them up. Starting a second coroutine would run two switch sequences at
@@ -329,6 +331,8 @@ namespace AM.SceneSystem
                     var _fromScenePath = CurrentScenePath;
                     var _toScenePath = TargetScenePath;
                     var _additiveScenes = TargetAdditiveScenePaths;
+                    var _context = TargetContext;
+                    var _requestId = m_switchRequestId;
 
                     IsSwitching = true;
                     
@@ -408,14 +412,16 @@ namespace AM.SceneSystem
                         }
                     }
 
-                    // The target is cleared only after OnDidSwitch. A request made while
-                    // OnDidSwitch runs is overwritten here and lost, while one made earlier is
-                    // replaced by the switch it triggered.
-                    Context = TargetContext;
-                    TargetPriority = Int32.MinValue;
-                    TargetContext = null;
-                    TargetSceneName = null;
-                    TargetAdditiveScenePaths = null;
+                    // The target is cleared only after OnDidSwitch, and only when no newer request
+                    // arrived during this switch; a newer request stays pending for the next pass.
+                    Context = _context;
+                    if (m_switchRequestId == _requestId)
+                    {
+                        TargetPriority = Int32.MinValue;
+                        TargetContext = null;
+                        TargetSceneName = null;
+                        TargetAdditiveScenePaths = null;
+                    }
 
                     IsSwitching = false;
 
@@ -486,12 +492,12 @@ namespace AM.SceneSystem
             OnProgress(1.0f);
 
             // Measured in unscaled time from BeginLoading, so the loading screen stays at least
-            // m_minLoadingTime seconds even with timeScale at zero. WaitForSeconds below uses
-            // scaled time, though.
+            // m_minLoadingTime seconds even with timeScale at zero. The wait below uses
+            // unscaled time as well.
             var loadingTime = Time.unscaledTime - m_startLoadingTime;
             if (loadingTime < m_minLoadingTime)
             {
-                yield return new WaitForSeconds(m_minLoadingTime - loadingTime);
+                yield return new WaitForSecondsRealtime(m_minLoadingTime - loadingTime);
             }
 
             OnHideLoading();
@@ -503,6 +509,11 @@ namespace AM.SceneSystem
             Development.Log("End switch sequence", this);
             Development.Log(string.Format("Total switch time: {0:c}", totalSwitchWatch.Elapsed));
             totalSwitchWatch.Stop();
+
+            if (SwitchPending && !IsLoading && Operational)
+            {
+                StartCoroutine(HandleSwitchScene());
+            }
         }
 
         private AsyncOperation LoadSceneAsync(string scenePath)
