@@ -113,13 +113,13 @@ namespace AM.ScreenSystem
             }
             else
             {
-                // Switching to a screen already deeper in history pops everything above it, then
-                // pushes it again. For example, stack A,B,C and switching to A gives A,A, with A
-                // in the list twice.
+                // Switching to a screen already deeper in history pops it and everything above it,
+                // then pushes it again. For example, stack A,B,C and switching to A gives A, with A
+                // in the list once.
                 int idx = m_ScreenStack.IndexOf(newScreen);
                 if (idx >= 0)
                 {
-                    for (int i = m_ScreenStack.Count - 1; i > idx; --i)
+                    for (int i = m_ScreenStack.Count - 1; i >= idx; --i)
                     {
                         m_ScreenStack[i].context = null;
                         m_ScreenStack.RemoveAt(i);
