@@ -48,12 +48,19 @@ namespace AM.Utils
 		private Coroutine m_pressTimer;
 
 		/// <summary>
+		/// Whether the hold action fired during the current press.
+		/// </summary>
+		private bool m_holdFired;
+
+		/// <summary>
 		/// Time of last click.
 		/// </summary>
 		private int m_lastClickTime;
 
 		public void OnPointerDown(PointerEventData eventData)
 		{
+			this.m_holdFired = false;
+
 			// A press soon after the previous release is treated as a possible double click and
 			// starts no hold timer. Example: 0.75 s gives a 750 ms window.
 			if (Environment.TickCount - this.m_lastClickTime < Mathf.RoundToInt(this.m_doubleClickTime * 1000.0f)) {
@@ -65,8 +72,10 @@ namespace AM.Utils
 			}
 
 			this.m_pressTimer = this.InvokeAction(this.m_holdTime, () => {
-				// Clearing the timer before invoking lets OnPointerUp know the hold already fired.
+				// Clearing the timer and setting the flag before invoking lets OnPointerUp know the hold already fired;
+				// only a hold that someone handles replaces the click.
 				this.m_pressTimer = null;
+				this.m_holdFired = this.OnHold != null;
 
 				if (this.OnHold != null) {
 					this.OnHold();
@@ -82,7 +91,7 @@ namespace AM.Utils
 			}
 
 			// Drags and presses that left the button fire no click.
-			if (eventData.eligibleForClick && !eventData.dragging) {
+			if (eventData.eligibleForClick && !eventData.dragging && !this.m_holdFired) {
 				// Without a double-click subscriber, a quick second click is reported as a normal
 				// click.
 				if (Environment.TickCount - this.m_lastClickTime < Mathf.RoundToInt(this.m_doubleClickTime * 1000.0f) && this.OnDoubleClick != null) {
