@@ -14,6 +14,7 @@ namespace AM.Utils
         private Image image;
         private RectTransform maskTransform;
         private RectMask2D mask;
+        private bool ownsMask;
 
         private void Start()
         {
@@ -35,7 +36,8 @@ namespace AM.Utils
 
                 // DestroyImmediate is used because this also runs in edit mode, where Destroy is
                 // not allowed.
-                DestroyImmediate(maskTransform.gameObject);
+                if (ownsMask)
+                    DestroyImmediate(maskTransform.gameObject);
                 maskTransform = null;
                 mask = null;
             }
@@ -47,6 +49,7 @@ namespace AM.Utils
             GameObject go = null;
             // An existing RectMask2D among the children is reused instead of adding a second one.
             mask = GetComponentInChildren<RectMask2D>();
+            ownsMask = mask == null;
 
             if (mask)
             {
