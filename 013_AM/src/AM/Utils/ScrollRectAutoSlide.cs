@@ -38,12 +38,25 @@ namespace AM.Utils
 
 		private Coroutine m_coroutine;
 
+		private float SlidePosition {
+			get {
+				return m_slideType == SlideType.Horizontal ? ScrollRect.horizontalNormalizedPosition : ScrollRect.verticalNormalizedPosition;
+			}
+			set {
+				if (m_slideType == SlideType.Horizontal) {
+					ScrollRect.horizontalNormalizedPosition = value;
+				} else {
+					ScrollRect.verticalNormalizedPosition = value;
+				}
+			}
+		}
+
 		private void OnEnable()
 		{
 			// Restarting from the top without leftover momentum makes each enable begin the same
 			// way.
 			ScrollRect.velocity = new Vector2(0, 0);
-			ScrollRect.verticalNormalizedPosition = 1;
+			SlidePosition = 1;
 			StartSliding();
 		}
 
@@ -84,17 +97,17 @@ namespace AM.Utils
 			while (true) {
 				yield return new WaitForSeconds(m_startDelay);
 
-				// The loop checks only the vertical position, so the horizontal mode also ends
-				// only when the vertical position reaches the bottom.
-				while (ScrollRect.verticalNormalizedPosition >= 0.0001f) {
-					if (ScrollRect.verticalNormalizedPosition >= 1f) {
+				// The loop checks the position along the slide axis, so each mode ends when its
+				// own position reaches the end.
+				while (SlidePosition >= 0.0001f) {
+					if (SlidePosition >= 1f) {
 						// Nudging just below 1 lets the loop run when starting from exactly the
 						// top.
-						ScrollRect.verticalNormalizedPosition = 0.9999f;
+						SlidePosition = 0.9999f;
 					}
 
-					// Positive velocity moves content up, which lowers the vertical position until
-					// the bottom is reached.
+					// Positive velocity moves content along the slide axis, which lowers its
+					// position until the end is reached.
 					ScrollRect.velocity = m_slideType == SlideType.Horizontal ? new Vector2(m_scrollingSpeed, 0) : new Vector2(0, m_scrollingSpeed);
 					yield return null;
 				}
@@ -102,7 +115,7 @@ namespace AM.Utils
 				ScrollRect.velocity = new Vector2(0, 0);
 				yield return new WaitForSeconds(m_endDelay);
 				// Jumping back to the top starts the next cycle.
-				ScrollRect.verticalNormalizedPosition = 1;
+				SlidePosition = 1;
 			}
 		}
 	}
