@@ -436,9 +436,8 @@ namespace AM.Utils
             {
                 index = Mathf.Clamp(index, 0, m_VerSnaps.Count - 1);
                 // Vertical jumps straight to the target, so the following lerp ends immediately.
-                // Horizontal eases instead. This uses the cached field, so the ScrollRect property
-                // must have been read first.
-                m_ScrollRect.verticalNormalizedPosition = m_VerSnaps[index];
+                // Horizontal eases instead.
+                ScrollRect.verticalNormalizedPosition = m_VerSnaps[index];
                 m_VerTarget = m_VerSnaps[index];
                 m_InVerSnap = true;
             }
