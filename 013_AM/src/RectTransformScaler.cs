@@ -23,7 +23,9 @@ public class RectTransformScaler : MonoBehaviour
     /// Back to scale 1 and the original size. The size is recorded again on the next enable.
     /// </summary>
     private void OnDisable() {
+        float scale = m_currentScale;
         SetScale(1f);
+        m_currentScale = scale;
         m_originalSize = null;
     }
 
