@@ -26,7 +26,8 @@ namespace AM.ActionSystem
 
         protected override bool IsTrue () {
 
-            return metaObject.Active;
+            MetaDailyChallenge meta = metaObject;
+            return meta != null && meta.Active;
         }
     }
 
