@@ -65,6 +65,11 @@ namespace AM.ActionSystem
 
                 var step = m_stepsQueue.Count == 0 ? null : m_stepsQueue.Dequeue();
 
+                if (step == null && m_stepsQueue.Count > 0)
+                {
+                    continue;
+                }
+
                 // An empty queue means all steps ran, and the sequence is stored as completed.
                 if (step == null)
                 {
