@@ -402,6 +402,10 @@ public class AppicHub : MonoBehaviour
     {
         // When no ad is ready, nothing is shown and the callback never runs. A load is started so
         // that a later call can succeed.
+        if (slotId == "")
+        {
+            slotId = GetInterstitialId(0);
+        }
         if (!IsInterstitialAvailable(slotId))
         {
             LoadInterstitial(slotId);
@@ -643,6 +647,7 @@ public class AppicHub : MonoBehaviour
         // _instance keeps the first hub.
         if (_instance)
         {
+            Destroy(gameObject);
             return;
         }
         _instance = this;
@@ -666,6 +671,10 @@ public class AppicHub : MonoBehaviour
     // Use this for initialization
     void Start()
     {
+        if (_instance != this)
+        {
+            return;
+        }
         // Show splash ad.
         ShowSplash(appicConfig.splashId);
         // Start runs after every Awake, so the SDK is already initialized when the splash and
