@@ -108,7 +108,11 @@ public class Backend : Singleton<Backend> {
             return;
         }
 
-        // Assumes an auth service exists. Auth is null when no auth component was found.
+        // Auth is null when no auth component was found; then there is nothing to request.
+        if (Auth == null) {
+            return;
+        }
+
         await Auth.Authenticate(provider);
     }
 
@@ -141,8 +145,8 @@ public class Backend : Singleton<Backend> {
             return;
         }
 
-        // Assumes a cloud-save component exists once the backend is initialized.
-        Instance.CloudSave.TryToSync("Request through backend");
+        // The cloud-save component may be absent even once the backend is initialized.
+        Instance.CloudSave?.TryToSync("Request through backend");
     }
 
     public void RequestOnlineSaveClear() {
