@@ -71,15 +71,15 @@ public class BackendSave
 
     protected bool Equals(BackendSave other)
     {
-        if ((meta is null && other.meta is null && decoded is null && other.decoded is null) ||
+        if ((meta is null && other.meta is null && decoded is null && other.decoded is null) &&
             (encoded is null && other.encoded is null))
             return true;
         if (meta is null && other.meta != null || meta != null && other.meta is null) return false;
         if (decoded is null && other.decoded != null || decoded != null && other.decoded is null) return false;
         if (encoded is null && other.encoded != null || encoded != null && other.encoded is null) return false;
-        var a = meta.Equals(other.meta);
-        var a1 = encoded.Equals(other.encoded);
-        var a2 = decoded.Equals(other.decoded);
+        var a = Equals(meta, other.meta);
+        var a1 = Equals(encoded, other.encoded);
+        var a2 = Equals(decoded, other.decoded);
         return a & a1 & a2;
     }
 
