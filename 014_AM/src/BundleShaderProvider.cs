@@ -98,8 +98,8 @@ public class BundleShaderProvider : Singleton<BundleShaderProvider>, ISceneLoadi
             for (var i = 0; i < validInfos.Length; i++)
             {
                 var loadable = validInfos[i];
-                // Null when the bundle was not found, and LoadAssetAsync below would then be
-                // called on null.
+                // Null when the bundle was not found; such entries are skipped when loading
+                // below.
                 loadable.LazyBundleHandle = m_bundles.Values.FirstOrDefault(h => h.Lazy.BundleName.Equals(loadable.BundleName));
                 validInfos[i] = loadable;
             }
@@ -112,6 +112,8 @@ public class BundleShaderProvider : Singleton<BundleShaderProvider>, ISceneLoadi
             m_loadedShaders = new Dictionary<string, Shader>();
             foreach (var loadable in validInfos)
             {
+                if (loadable.LazyBundleHandle == null)
+                    continue;
                 var request = loadable.LazyBundleHandle.LoadAssetAsync<Shader>(loadable.ShaderAssetName);
                 // The lambda captures the foreach variable; in C# 5 and later each pass gets its
                 // own copy, so every callback sees its own entry.
