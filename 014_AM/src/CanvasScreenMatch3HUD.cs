@@ -286,6 +286,15 @@ public class CanvasScreenMatch3HUD : ScreenHUD
         }
     }
 
+    private void OnDestroy()
+    {
+        if (AM.WindowSystem.WindowManager.Initialized)
+        {
+            AM.WindowSystem.WindowManager.Instance.WindowOpening -= OnWindowOpening;
+            AM.WindowSystem.WindowManager.Instance.WindowClosing -= OnWindowClosing;
+        }
+    }
+
     private void OnShopClick()
     {
         if (AM.WindowSystem.WindowManager.Initialized)
