@@ -85,8 +85,8 @@ public abstract class DCLStaticObject : DCLObject
     public void SetBounds(Bounds worldBounds)
     {
         m_center = transform.InverseTransformPoint(worldBounds.center);
-        // Size is stored in world units but GetBounds scales it again by lossyScale, so it only
-        // matches at unit scale.
-        m_size = worldBounds.size;
+        // Size is stored in local units because GetBounds scales it by lossyScale.
+        var scale = transform.lossyScale;
+        m_size = new Vector3(worldBounds.size.x / scale.x, worldBounds.size.y / scale.y, worldBounds.size.z / scale.z);
     }
 }
