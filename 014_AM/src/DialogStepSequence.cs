@@ -81,7 +81,7 @@ public class DialogStepSequence
             // The step's own coroutine decides how long it lasts; Skip on the step ends this wait
             // early.
             yield return m_currentStep.Play();
-            if (EventsManager.Initialized)
+            if (EventsManager.Initialized && m_currentStepIndex < m_conversation.Steps.Count)
                 EventsManager.Instance.FireDialogStepEnd(m_conversation, m_conversation.Steps[m_currentStepIndex]);
         }
 
