@@ -31,6 +31,7 @@ public class DialogWindowCharacterVisual : MonoBehaviour
     public void FadeIn()
     {
         // The image is enabled before fading in because FadeOut disables it at the end.
+        m_image.DOKill();
         Helpers.SetEnabled(m_image, true);
         m_image.DOFade(1, m_fadeTime).SetEase(Ease.Linear);
     }
