@@ -47,6 +47,7 @@ public class DialogWindowSlot : MonoBehaviour
             if (character.NPC == null)
             {
                 HideCharacter(instant);
+                currentCharacter = null;
                 ActivateNameLabel(false);
                 return true;
             }
