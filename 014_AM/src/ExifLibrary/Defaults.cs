@@ -9,7 +9,7 @@ namespace ExifLibrary
 	public enum ColorSpace : ushort
 	{
 		sRGB = 0x0001,
-		Uncalibrated = 0x0FFF
+		Uncalibrated = 0xFFFF
 	}
 
 	public enum Compression : ushort
