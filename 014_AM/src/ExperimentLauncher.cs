@@ -162,7 +162,7 @@ public class ExperimentLauncher : MonoBehaviour
             if (currentLevel != experiment.level)
             {
                 double winRatio = LogWinRatio(currentLevel);
-                TryTweakLevel(experimentsToRun, currentLevel, experiment, winRatio, ref tweakedExperimentsToRun);
+                TryTweakLevel(experimentsToRun, currentLevel, experimentsToRun.Last(e => e.level == currentLevel), winRatio, ref tweakedExperimentsToRun);
                 currentLevel = experiment.level;
                 SetupResultLogs(currentLevel.name);
             }
