@@ -43,16 +43,21 @@ public class FXAnimator : MonoBehaviour, IPlayable
 
     public void Stop()
     {
+        var stoppedAny = false;
         foreach (var fx in m_fxList)
         {
             if (fx != null)
             {
                 fx.Stop();
                 m_listening = false;
-                // Raised once per non-null system, so listeners may hear several completions from
-                // one Stop.
-                AnimationComplete?.Invoke();
+                stoppedAny = true;
             }
+        }
+
+        // Raised once per Stop, provided at least one non-null system was stopped.
+        if (stoppedAny)
+        {
+            AnimationComplete?.Invoke();
         }
     }
 
