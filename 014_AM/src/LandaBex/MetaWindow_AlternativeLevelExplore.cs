@@ -168,6 +168,8 @@ namespace LandaBex
             {
                 path.PrizeClaimed = true;
                 Singleton<ProductsController>.Instance.Purchase(path.Prize, 1);
+                if (m_needClaimPrize)
+                    MainThreadDispatcher.StartCoroutine(FinalEffect());
             }
         }
 
