@@ -29,6 +29,8 @@ namespace LandaBex
         /// </summary>
         private bool m_backToMap = false;
 
+        private Sequence m_heartSequence;
+
         public override void OnWindowOpened()
         {
             base.OnWindowOpened();
@@ -40,7 +42,7 @@ namespace LandaBex
             
             if (m_heartAnimTarget)
             {
-                DOTween.Sequence().SetEase(Ease.Linear).SetLoops(-1)
+                m_heartSequence = DOTween.Sequence().SetEase(Ease.Linear).SetLoops(-1)
                     .Append(m_heartAnimTarget.DOScale(1.25f, 0.1f))
                     .Append(m_heartAnimTarget.DOScale(1f, 0.2f))
                     .Append(m_heartAnimTarget.DOScale(1.25f, 0.1f))
@@ -62,6 +64,8 @@ namespace LandaBex
         public override void OnWindowClosing()
         {
             // Does not call the base, so the dragon path view is not cleaned up here.
+            m_heartSequence?.Kill();
+            m_heartSequence = null;
             foreach (var close in CloseButtons)
             {
                 close.interactable = false;
