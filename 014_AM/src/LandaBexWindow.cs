@@ -81,9 +81,8 @@ public abstract class LandaBexWindow : AM.WindowSystem.Window
         // The sound starts together with the animations rather than after them.
         AudioManager.PlayOnce(m_openSound);
 
-        // The wait uses scaled time, unlike the tweens, so at time scale 0 this coroutine never
-        // resumes.
-        yield return new WaitForSeconds(animTime);
+        // The wait uses unscaled time, like the tweens, so it also ends at time scale 0.
+        yield return new WaitForSecondsRealtime(animTime);
     }
 
     /// <inheritdoc />
