@@ -121,8 +121,8 @@ public class M3_ColorController
 
 		int result;
 		// Roulette selection over the normalised weights; if rounding leaves rand above zero,
-		// result ends at Count.
-		for (result = 0; result < m_currentBalance.Count; result++)
+		// result ends at the last colour.
+		for (result = 0; result < m_currentBalance.Count - 1; result++)
 		{
 			rand -= m_currentBalance[result];
 			if (rand <= 0)
@@ -220,7 +220,7 @@ public class M3_ColorController
 	}
 
 	/// <summary>
-	/// Scales the factor down by how common coloured orbs already are on the board, clamped to 0 to
+	/// Scales the factor down by how common orbs of the given colour already are on the board, clamped to 0 to
 	/// 1.
 	/// </summary>
 	private float GetCapFactor(float factor, int color, float minHandicappRatio, float maxHandicappRatio, float minHelpRatio, float maxHelpRatio)
@@ -237,14 +237,14 @@ public class M3_ColorController
 			if (field.Orb != null)
 			{
 				orbsCount++;
-				if (field.Orb.Color.IsSpecifiedColor())
+				if (field.Orb.Color.IsSpecifiedColor() && (int)field.Orb.Color == color)
 				{
 					colorOrbsCount++;
 				}
 			}
 		}
 
-		// Uses all coloured orbs, not only the given colour; an empty board divides by zero.
+		// Uses only orbs of the given colour; an empty board divides by zero.
 		float ratioOnBoard = (float)colorOrbsCount / orbsCount;
 
 		// Find parameters a, b for linear function f(x) = ax + b in point (minHandicappRatio, 0) and (maxHandicappRatio, 1) or (minHelpRatio, 1) and (maxHelpRatio, 0),
