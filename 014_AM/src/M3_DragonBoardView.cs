@@ -87,7 +87,7 @@ public class M3_DragonBoardView : MonoBehaviour
         yield return UniTask.WaitUntil(() => M3_EventSystem.Initialized).ToCoroutine();
         if (DragonSelector.Instance.SelectedDragon(MetaMatch3Level.CurrentLevel) != null)
         {
-            // The static event subscriptions made here are not removed in OnDestroy.
+            // The static event subscriptions made here are removed in OnDestroy.
             M3_EventSystem.OnUserPerformedMove += UserPerformedMove;
             M3_EventSystem.OnMovesBought += MovesBought;
             M3_EventSystem.OnGameFinished += GameFinished;
@@ -131,6 +131,12 @@ public class M3_DragonBoardView : MonoBehaviour
 
     private void OnDestroy()
     {
+        if (M3_EventSystem.Initialized)
+        {
+            M3_EventSystem.OnUserPerformedMove -= UserPerformedMove;
+            M3_EventSystem.OnMovesBought -= MovesBought;
+            M3_EventSystem.OnGameFinished -= GameFinished;
+        }
         m_dragonInstance?.Release();
     }
 
@@ -237,10 +243,10 @@ public class M3_DragonBoardView : MonoBehaviour
 
     private void GameFinished(bool win, bool finalCascade)
     {
-        if (win)
+        if (win && m_dragonAnimLogic != null)
         {
             // Plays m3_happy directly, bypassing PlayDragonAnim, so it ignores the throw queue and
-            // the timer. It assumes ShowDragon has already assigned m_dragonAnimLogic.
+            // the timer. Nothing plays until ShowDragon has assigned m_dragonAnimLogic.
             m_dragonAnimLogic.PlayAnimation("m3_happy", true);
         }
     }
