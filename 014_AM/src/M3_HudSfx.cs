@@ -42,6 +42,17 @@ public class M3_HudSfx : MonoBehaviour
 		M3_EventSystem.OnGameFinished += M3GameFinished;
 	}
 
+	void OnDestroy()
+	{
+		if (M3_EventSystem.Initialized)
+		{
+			M3_EventSystem.OnGameFinished -= M3GameFinished;
+			M3_EventSystem.OnSpecialOrbBeforeDestroy -= SpecialOrbDestroyed;
+			M3_EventSystem.OnConvertMoveToSpecialOrb -= ConvertMoveToSpecialOrb;
+			M3_EventSystem.OnFinalCascadeSkip -= FreezeValues;
+		}
+	}
+
 	private void M3GameFinished(bool win, bool finalCascade)
 	{
 		if (!win || !finalCascade)
