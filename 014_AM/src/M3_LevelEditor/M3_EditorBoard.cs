@@ -257,7 +257,7 @@ namespace M3_LevelEditor
             {
                 // Columns are inserted after each old row. For example, going from width 3 to
                 // width 5 with 2 rows inserts 2 fields at index 3 and 2 more at index 8.
-                for (int i = BoardSize.x; i < newSize.x * BoardSize.y; i += newSize.x)
+                for (int i = BoardSize.x; i < newSize.x * Mathf.Min(BoardSize.y, newSize.y); i += newSize.x)
                 {
                     for (int j = 0; j < newSize.x - BoardSize.x; j++)
                     {
@@ -281,10 +281,22 @@ namespace M3_LevelEditor
             // board using BoardSize.
             BoardSize = newSize;
 
+            var indexMap = new Dictionary<int, int>();
             for (int i = 0; i < m_fields.Count; i++)
             {
-                // Renumbering moves each field's Index, but teleport entries keep their old
-                // indices; only indices past the new count are cleared.
+                if (m_fields[i].Index >= 0)
+                    indexMap[m_fields[i].Index] = i;
+            }
+            foreach (var teleport in teleports)
+            {
+                teleport.startIndex = teleport.startIndex >= 0 && indexMap.TryGetValue(teleport.startIndex, out int newStart) ? newStart : -1;
+                teleport.endIndex = teleport.endIndex >= 0 && indexMap.TryGetValue(teleport.endIndex, out int newEnd) ? newEnd : -1;
+            }
+
+            for (int i = 0; i < m_fields.Count; i++)
+            {
+                // Renumbering moves each field's Index; teleport entries were remapped above, and
+                // entries of removed fields were cleared.
                 m_fields[i].Recalculate(i, newSize.x);
                 m_fields[i].WorldPosition = TranslateBoardToWorldPosition(m_fields[i].BoardPosition);
 
