@@ -162,7 +162,7 @@ public class M3_OrbPool : MonoBehaviour
 	public void DestroyOrbView(M3_OrbView view, bool forceDestroy = false)
 	{
 		// Pooled views are reset and hidden instead of destroyed; forceDestroy removes the object
-		// while its list entry remains.
+		// and its list entry.
 		if (m_poolEnabled && !forceDestroy)
 		{
 			view.ResetView();
@@ -170,6 +170,10 @@ public class M3_OrbPool : MonoBehaviour
 		}
 		else
 		{
+			foreach (List<M3_OrbView> list in m_orbViews.Values)
+			{
+				list.Remove(view);
+			}
 			Object.DestroyObject(view.gameObject);
 		}
 	}
