@@ -96,5 +96,12 @@ public class M3_PowerGoldManager : MonoBehaviour
         // If the level was not won, the gold collected so far is thrown away and never banked.
         if (!m_won && PiggyBankController.Initialized)
         { PiggyBankController.Instance.ResetCollectedPowerGold(); }
+        if (M3_EventSystem.Initialized)
+        {
+            M3_EventSystem.OnGameFinished -= HandleGameFinish;
+            M3_EventSystem.OnFinalCrushEnd -= HandleFinalCrush;
+            M3_EventSystem.OnCheatEndGame -= HandleCheatEndGame;
+            M3_EventSystem.OnFinalCascadeSkip -= HandleFinalCrush;
+        }
     }
 }
