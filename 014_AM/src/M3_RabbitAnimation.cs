@@ -85,6 +85,8 @@ public class M3_RabbitAnimation : MonoBehaviour {
 
     public bool IsAnimating { get; private set; }
 
+    private int m_animationVersion;
+
     public M3_RabbitUnderlay Rabbit { get; set; }
 
     public void PlayCreationAnimation(M3_Field spawnField, int spawnFieldStage) {
@@ -123,6 +125,7 @@ public class M3_RabbitAnimation : MonoBehaviour {
         // their end values. The resets below then put every part back in its rest pose before a
         // new sequence starts.
         DOTween.Kill(this, true);
+        m_animationVersion++;
 
         // These are the rest poses: stage 1 sits at y 22 and stage 2 at the origin, both at unit
         // scale. The hit and show sequences end on exactly these values.
@@ -142,6 +145,7 @@ public class M3_RabbitAnimation : MonoBehaviour {
     }
 
     private IEnumerator CreationAnimationMicroCoroutine(M3_Field currentField, int currentFieldStage) {
+        int version = m_animationVersion;
         SetRabbitStage(currentFieldStage);
 
         Transform rabbit = Rabbit.View.transform;
@@ -154,12 +158,15 @@ public class M3_RabbitAnimation : MonoBehaviour {
             yield return null;
         }
 
-        IsAnimating = false;
+        if (version == m_animationVersion) {
+            IsAnimating = false;
+        }
     }
 
     private IEnumerator HitAnimationMicroCoroutine(M3_Field currentField, int currentFieldStage) {
         // The sequence is created paused so that nothing runs while it is built. It starts only at
         // Play(), and only for stage 0 or 1.
+        int version = m_animationVersion;
         Sequence hitAnim = DOTween.Sequence().SetEase(Ease.Linear).SetId(this).Pause();
 
         M3_LowPriorityAudio.TryPlayOnce(m_rabbitHitSound);
@@ -222,10 +229,13 @@ public class M3_RabbitAnimation : MonoBehaviour {
             yield return null;
         }
 
-        IsAnimating = false;
+        if (version == m_animationVersion) {
+            IsAnimating = false;
+        }
     }
 
     private IEnumerator RunawayAnimationMicroCoroutine(M3_Field currentField, int currentFieldStage, M3_Field destinationField, int destinationFieldStage) {
+        int version = m_animationVersion;
         Sequence hideAnim = DOTween.Sequence().SetEase(Ease.Linear).SetId(this).Pause();
         Sequence showAnim = DOTween.Sequence().SetEase(Ease.Linear).SetId(this).Pause();
 
@@ -258,6 +268,10 @@ public class M3_RabbitAnimation : MonoBehaviour {
                         yield return null;
                     }
 
+                    if (version != m_animationVersion) {
+                        yield break;
+                    }
+
                     // Rises to y 32 while the ears spread, then sinks to y 6 flattened to 0.1
                     // height. Each half takes m_hideDuration / 2.
                     hideAnim.Append(stageTransform.DOLocalMove(new Vector3(0.0f, 32.0f, 0.0f), m_hideDuration / 2.0f)).Join(stageTransform.DOScaleY(1.0f, m_hideDuration / 2.0f) )
@@ -277,6 +291,10 @@ public class M3_RabbitAnimation : MonoBehaviour {
                         yield return null;
                     }
 
+                    if (version != m_animationVersion) {
+                        yield break;
+                    }
+
                     hideAnim.Append(stageTransform.DOLocalMove(new Vector3(0.0f, 20.0f, 0.0f), m_hideDuration / 2.0f)).Join(stageTransform.DOScaleY(1.0f, m_hideDuration / 2.0f))
                             .Join(m_earLeft_2.DOLocalRotate(new Vector3(0.0f, 0.0f, -5.0f), m_hideDuration / 2.0f)).Join(m_earRight_2.DOLocalRotate(new Vector3(0.0f, 0.0f, 5.0f), m_hideDuration / 2.0f));
                     hideAnim.Append(stageTransform.DOLocalMove(new Vector3(0.0f, 0.0f, 0.0f), m_hideDuration / 2.0f)).Join(stageTransform.DOScaleY(0.5f, m_hideDuration / 2.0f))
@@ -292,6 +310,10 @@ public class M3_RabbitAnimation : MonoBehaviour {
 
         while (hideAnim.IsPlaying()) {
             yield return null;
+        }
+
+        if (version != m_animationVersion) {
+            yield break;
         }
         
         // The stage swap and the jump to the new cell happen only after the hide finishes, while
@@ -354,7 +376,9 @@ public class M3_RabbitAnimation : MonoBehaviour {
             yield return null;
         }
 
-        IsAnimating = false;
+        if (version == m_animationVersion) {
+            IsAnimating = false;
+        }
     }
 
     private IEnumerator CollectAnimationMicroCoroutine(M3_Field currentField, Vector3 flyToPosition) {
