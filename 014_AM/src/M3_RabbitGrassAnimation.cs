@@ -17,6 +17,7 @@ public class M3_RabbitGrassAnimation : MonoBehaviour {
     [SerializeField] private float m_hitDelay;
 
     public bool IsAnimating { get; private set; }
+    private int m_animationVersion;
     public M3_StageRabbitGrassView View { get; set; }
 
     public void PerformCreateAnimation() {
@@ -60,6 +61,7 @@ public class M3_RabbitGrassAnimation : MonoBehaviour {
         // Killing with complete=true finishes any running shake; the rotations are then reset so a
         // new shake never starts from a tilted pose.
         DG.Tweening.DOTween.Kill(this, true);
+        m_animationVersion++;
 
         foreach (var tr in m_farLeftGrass)
             tr.localRotation = Quaternion.identity;
@@ -72,6 +74,7 @@ public class M3_RabbitGrassAnimation : MonoBehaviour {
     }
 
     private System.Collections.IEnumerator ShakeAnimationMicroCoroutine(float startDelay) {
+        int version = m_animationVersion;
         // Tagging the sequence with this instance is what lets CancelCurrentAnimation kill it by
         // id.
         var shakeAnim = DOTween.Sequence()
@@ -123,11 +126,11 @@ public class M3_RabbitGrassAnimation : MonoBehaviour {
 
         shakeAnim.Play();
         // IsAnimating stays true until the sequence stops playing; a sequence killed by a new
-        // animation also ends the loop, but the new animation has already set IsAnimating true
-        // again.
+        // animation also ends the loop, but then the flag is left to the newer animation.
         while (shakeAnim.IsPlaying())
             yield return null;
 
-        IsAnimating = false;
+        if (version == m_animationVersion)
+            IsAnimating = false;
     }
 }
