@@ -339,13 +339,12 @@ public class M3_SpecialOrbMode : M3_Mode
         targetOrb.ConvertToOrb(specialOrb);
     }
     /// <summary>
-    /// Checks the field but not its orb, so an empty field at the position would fail on
-    /// targetOrb.Color.
+    /// Checks the field and its orb, and reports not found if either is missing.
     /// </summary>
     public void CreateCameleonPowerUp(Vector2Int position, float delay = 0f)
     {
         var field = M3_Board.Instance.GetField(position);
-        if (field == null)
+        if (field == null || field.Orb == null)
         {
             Debug.LogError($"CreateCameleonPowerUp: target orb not found");
             return;
@@ -394,7 +393,7 @@ public class M3_SpecialOrbMode : M3_Mode
     {
         var bombField = M3_Board.Instance.GetField(bombPosition);
         var lineField = M3_Board.Instance.GetField(linePosition);
-        if (bombField == null || lineField == null)
+        if (bombField == null || lineField == null || bombField.Orb == null || lineField.Orb == null)
         {
             Debug.LogError($"CreateBombAndLinePowerUp: target orb not found");
             return;
