@@ -226,6 +226,9 @@ public class M3_SquidMode : M3_Mode
 
         foreach (M3_SquidOrb squid in m_squids)
         {
+            if (squid.Field == null)
+                continue;
+
             for (M3_Field field = squid.Field.MainHead;
                  field != null;
                  field = field.MainHead)
