@@ -34,6 +34,7 @@ public class M3_StageView : M3_OrbView {
      public override void ResetView() {
           base.ResetView();
           m_currentStage = -1;
+          IsFlyingToHUD = false;
 
           foreach (SpriteRenderer sprite in m_stageObjects) {
                M3_Utils.M3_Helpers.SetSpriteDefaultLayer(sprite);
@@ -72,7 +73,7 @@ public class M3_StageView : M3_OrbView {
      }
 
      public override void FlyToHUD(Vector2 position, Action onEndAction) {
-          // The flag is never cleared here, not even in ResetView.
+          // The flag is not cleared here, only in ResetView.
           IsFlyingToHUD = true;
           base.FlyToHUD(position, onEndAction);
      }
