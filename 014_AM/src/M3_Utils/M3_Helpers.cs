@@ -264,9 +264,9 @@ namespace M3_Utils
                 bool stillPlaying = false;
                 foreach (ParticleSystem particle in particles)
                 {
-                    // Stops scanning at the first looping system, which never finishes.
+                    // Skips looping systems, which never finish.
                     if (particle.main.loop)
-                        break;
+                        continue;
                     // Stops at the first system still playing and waits a frame; exits when none
                     // in the scan is playing.
                     if (stillPlaying |= particle.isPlaying)
