@@ -554,6 +554,7 @@ public class MetaCameraController : MetaView<MetaCamera>
 		// The camera keeps its own height. Only X and Z come from the requested position.
 		m_targetPosition = new Vector3(position.x, base.transform.position.y, position.z);
 		m_moveTween?.Kill();
+		m_moveTween = null;
 		m_slideBackTween?.Kill();
 		m_followTarget = null;
 		if (!animate)
@@ -595,6 +596,7 @@ public class MetaCameraController : MetaView<MetaCamera>
 		}
 		percent = Mathf.Clamp01(percent);
 		m_zoomTween?.Kill();
+		m_zoomTween = null;
 		m_slideBackTween?.Kill();
 		m_followTarget = null;
 		float num = Mathf.Lerp(m_cameraMinSize, m_cameraMaxSize, percent);
