@@ -317,9 +317,9 @@ public class MetaDecorationStandardMapView : MetaView<MetaDecorationStandard>, I
             }
             else if (m_currentHandle.Lazy != prefab)
             {
-                // A load that has not finished is dropped outright, because there is no instance
-                // to keep showing.
-                if (!m_currentHandle.Done)
+                // A handle that has not finished or has no instance yet is dropped outright,
+                // because there is no instance of it to keep showing.
+                if (!m_currentHandle.Done || m_currentInstance == null)
                 {
                     m_currentHandle.Lazy.Release(ref m_currentHandle, this);
                     m_currentHandle = null;
