@@ -228,6 +228,8 @@ public class MetaDecorationWithVariantsMapView : MetaView<MetaDecorationWithVari
             m_decoration.ActiveViewsCount--;
         }
 
+        ClearQuestDependencies();
+
         m_decoration = GetObject();
 
         if (m_decoration != null)
