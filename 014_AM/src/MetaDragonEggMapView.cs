@@ -188,7 +188,7 @@ public class MetaDragonEggMapView : MetaView<MetaHatchQuest>
 	{
 		// Release runs before the view is destroyed, so the egg and its loader are freed here and
 		// not left to be destroyed with it.
-		if (GetObject().IsDone || GetObject().IsFinished)
+		if (GetObject() != null && (GetObject().IsDone || GetObject().IsFinished))
 		{
 			Release();
 			// Deactivated first so the object is hidden for the rest of this frame, before Destroy
