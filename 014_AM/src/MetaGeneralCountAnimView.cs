@@ -47,7 +47,7 @@ public class MetaGeneralCountAnimView : MetaGeneralCountView
                 }
                 else
                 {
-                    Helpers.SetText(m_label, PropertyValue);
+                    Helpers.SetText(m_label, FormatValue(newValue));
                 }
             }
             else if (m_initialAnimation)
@@ -56,7 +56,7 @@ public class MetaGeneralCountAnimView : MetaGeneralCountView
             }
             else
             {
-                Helpers.SetText(m_label, PropertyValue);
+                Helpers.SetText(m_label, FormatValue(newValue));
             }
 
             // Stored with the offset applied, so the next comparison uses displayed numbers.
