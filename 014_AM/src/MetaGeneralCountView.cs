@@ -32,11 +32,12 @@ public class MetaGeneralCountView : MetaGenericSingleNumberLabelView<int>
     {
         if (HasProperty(DisplayedProperty) && Validated)
         {
+            Helpers.SetActiveGameObject(m_label, true);
             Helpers.SetText(m_label, Prefix + PropertyValue + Suffix);
         }
         else
         {
-            // The label is hidden here but never re-enabled by this method.
+            // The label is hidden here and shown again once the count is valid.
             Helpers.SetActiveGameObject(m_label, false);
         }
     }
