@@ -41,7 +41,7 @@ public class MetaHatchQuestListView : MetaQuestListView
         }
 
         // While FreezeView is set, the button keeps its previous visibility.
-        Utils.Helpers.SetActiveGameObject(m_hatchButton, GetObject().IsWorking);
+        Utils.Helpers.SetActiveGameObject(m_hatchButton, GetObject() != null && GetObject().IsWorking);
     }
 
     private void OnHatchClick()
