@@ -666,9 +666,9 @@ public class MetaLegacySaveReader : MetaSaveReader
 
                     if (compressedFlag == 0)
                     {
-                        // The payload is decoded as ASCII, so any byte above 127, such as a
-                        // non-Latin player or dragon name, becomes '?' in the resulting JSON.
-                        sparkSaveJson = Encoding.ASCII.GetString(compData);
+                        // The payload is decoded as UTF-8, so non-Latin player or dragon names
+                        // keep their characters in the resulting JSON.
+                        sparkSaveJson = Encoding.UTF8.GetString(compData);
                     }
                     else if (compressedFlag == 1)
                     {
@@ -677,7 +677,7 @@ public class MetaLegacySaveReader : MetaSaveReader
                         // length disagrees with the real output the codec throws and the catch
                         // below turns it into a false return.
                         LZ4Codec.Decode(compData, 0, compLen, decomp, 0, decompLen, true);
-                        sparkSaveJson = Encoding.ASCII.GetString(decomp);
+                        sparkSaveJson = Encoding.UTF8.GetString(decomp);
                     }
                     else
                     {
