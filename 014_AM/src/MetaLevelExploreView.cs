@@ -80,6 +80,7 @@ public class MetaLevelExploreView : MetaView
         if(context == null)
         {
             MetaMatch3Level metaLevel = MetaLevelPath.MainPath?.CurrLevel;
+            if(metaLevel != null)
             context = new Match3LevelContext()
             {
                 metaLevel = metaLevel,
