@@ -55,6 +55,12 @@ public class MetaMatch3BoardTaskView : MetaView<MetaMatch3Task>
     {
         base.OnObjectReset();
         
+        if (M3_EventSystem.Initialized)
+        {
+            M3_EventSystem.OnTaskFullfilled -= TaskFullfilled;
+            M3_EventSystem.OnGameFinished -= M3GameFinished;
+        }
+        
         if(m_m3EventSub!=null){
             m_m3EventSub.Cancel();
             m_m3EventSub = null;
@@ -62,6 +68,12 @@ public class MetaMatch3BoardTaskView : MetaView<MetaMatch3Task>
     }
 
     private void OnDestroy() {
+        if (M3_EventSystem.Initialized)
+        {
+            M3_EventSystem.OnTaskFullfilled -= TaskFullfilled;
+            M3_EventSystem.OnGameFinished -= M3GameFinished;
+        }
+        
         if(m_m3EventSub!=null){
             m_m3EventSub.Cancel();
             m_m3EventSub = null;
@@ -132,6 +144,8 @@ public class MetaMatch3BoardTaskView : MetaView<MetaMatch3Task>
 
         try {
             await UniTask.WaitUntil(()=>M3_EventSystem.Initialized, PlayerLoopTiming.Update, m_m3EventSub.Token);
+            M3_EventSystem.OnTaskFullfilled -= TaskFullfilled;
+            M3_EventSystem.OnGameFinished -= M3GameFinished;
             M3_EventSystem.OnTaskFullfilled += TaskFullfilled;
             M3_EventSystem.OnGameFinished += M3GameFinished;
             m_m3EventSub = null;
