@@ -386,7 +386,7 @@ public class MetaMatch3Level : MetaObject, ILazyListener
             
         MetaProduct exploreProduct = context.metaLevel.Path.ExploreCost;
         // A free entry gets no refund, since nothing was taken.
-        if (!context.enteredFree && exploreProduct != null &&
+        if (!context.enteredFree && exploreProduct != null && exploreProduct.CostResource != null &&
             exploreProduct.CostResource.Type != MetaResourceType.Tickets)
         {
             exploreProduct.CostResource.GetController().Add(exploreProduct.ClaimCost);
