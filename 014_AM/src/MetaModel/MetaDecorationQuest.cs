@@ -96,16 +96,18 @@ namespace MetaModel
 		}
 
 		/// <summary>
-		/// The listener stays registered until the decoration reports Built. Every state change
-		/// before that still stabilizes and restarts building of the other decorations.
+		/// The listener stays registered until the decoration reports Built. State changes
+		/// before that are ignored.
 		/// </summary>
 		private void HandleMainDecorationReady()
 		{
-			if (SelectableDecoration.DecorationState == MetaDecoration.State.Built)
+			if (SelectableDecoration.DecorationState != MetaDecoration.State.Built)
 			{
-				MetaDispatcher.RemObjectPropertyDependency(SelectableDecoration, MetaProperties.DecorationState,
-				                                           HandleMainDecorationReady);
+				return;
 			}
+
+			MetaDispatcher.RemObjectPropertyDependency(SelectableDecoration, MetaProperties.DecorationState,
+			                                           HandleMainDecorationReady);
 
 			StabilizeSaveState();
 
