@@ -80,7 +80,7 @@ namespace MetaModel
 			Release();
 			
 			m_npc = GetObject();
-			if (m_npc == null)
+			if (m_npc == null || m_npc.Locked || m_npc.NPCPrefab == null)
 			{
 				return;
 			}
@@ -161,7 +161,7 @@ namespace MetaModel
 			
 			if (m_npcController != null)
 			{
-				Destroy(m_npcController);
+				Destroy(m_npcController.gameObject);
 				m_npcController = null;
 			}
 			
@@ -184,6 +184,7 @@ namespace MetaModel
 			}
 			
 			m_npcController?.RefreshSkin();
+			m_loadCoroutine = null;
 		}
 		
 		private void OnDestroy()
