@@ -78,8 +78,8 @@ namespace MetaModel
         public LazySprite LockedPortraitIcon => m_lockedPortraitIcon;
         public MetaCollection.CollectionType Collection => m_collection;
         /// <summary>
-        /// Collected mirrors Locked directly: a locked skin reports Collected as true.
+        /// Collected is the inverse of Locked: an unlocked skin reports Collected as true.
         /// </summary>
-        public bool Collected => Locked;
+        public bool Collected => !Locked;
     }
 }
