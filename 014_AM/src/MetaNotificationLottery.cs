@@ -10,7 +10,7 @@ using UnityEngine;
 public sealed class MetaNotificationLottery : MetaLocalNotification
 {
     /// <summary>
-    /// What to do when the current local time falls inside the blocked window.
+    /// What to do when the notification's local time falls inside the blocked window.
     /// </summary>
     private enum BlockedTimeBehaviour
     {
@@ -103,7 +103,7 @@ public sealed class MetaNotificationLottery : MetaLocalNotification
         if (m_useBlockedTimeWindow)
         {
             // Get UTC datetime, convert to local and calculate blocked time range in local time
-            var notifyVirtualTime = DateTime.SpecifyKind(currentTime, DateTimeKind.Utc);
+            var notifyVirtualTime = DateTime.SpecifyKind(renewTime, DateTimeKind.Utc);
             renewTime = notifyVirtualTime;
             var localTime = notifyVirtualTime.ToLocalTime();
             var minTime = (TimeSpan)m_minBlockedTime;
@@ -112,7 +112,7 @@ public sealed class MetaNotificationLottery : MetaLocalNotification
             // 08:00 would fail the check in Initialize, so the window cannot cross midnight.
             var minDateTime = new DateTime(localTime.Year, localTime.Month, localTime.Day, minTime.Hours, minTime.Minutes, minTime.Seconds, DateTimeKind.Local);
             var maxDateTime = new DateTime(localTime.Year, localTime.Month, localTime.Day, maxTime.Hours, maxTime.Minutes, maxTime.Seconds, DateTimeKind.Local);
-            // If current time fits range then reschedule
+            // If notification time fits range then reschedule
             if (localTime >= minDateTime && localTime < maxDateTime)
             {
                 switch (m_blockedBehaviour)
@@ -120,9 +120,9 @@ public sealed class MetaNotificationLottery : MetaLocalNotification
                     case BlockedTimeBehaviour.CANCEL:
                         return false;
                     case BlockedTimeBehaviour.DELAY_TO_MAX:
-                        // Example: at 02:30 local time with a maximum of 07:00, the delay becomes
-                        // 4h30m.
-                        delay = maxDateTime - localTime;
+                        // Example: a notification due at 02:30 local time with a maximum of 07:00
+                        // is pushed back by 4h30m.
+                        delay += maxDateTime - localTime;
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();
