@@ -55,10 +55,14 @@ public class MetaProductBonusContentView : MetaView<MetaProduct>
             if(modification == null || modification.LazyPrefab == null)
                 return;
 
-            m_prefabInstance = new LazyUtils.AutoLazyPrefabInstance(modification.LazyPrefab, m_prefabSpawnTransform);
+            var instance = new LazyUtils.AutoLazyPrefabInstance(modification.LazyPrefab, m_prefabSpawnTransform);
+            m_prefabInstance = instance;
             // Instance is only valid after this await, so the transform setup below must come
             // after it.
-            await this.m_prefabInstance; //wait for it to load
+            await instance; //wait for it to load
+
+            if(m_prefabInstance != instance)
+                return;
 
             m_prefabInstance.Instance.transform.SetParent(m_prefabSpawnTransform);
             m_prefabInstance.Instance.transform.localScale = m_prefabSpawnTransform.localScale;
