@@ -30,6 +30,7 @@ public class MetaQuestGroupView : MetaView<MetaQuestGroup>
     
     private MetaContainer m_questContainer;
     private bool m_firstOpen = true;
+    private bool m_finalEffectStarted;
     private VerticalLayoutGroup m_frame;
     private RectTransform m_frameRectTransform;
 
@@ -82,6 +83,11 @@ public class MetaQuestGroupView : MetaView<MetaQuestGroup>
             m_descriptionLabel.SetText(GetObject().Description);
 
         SetPrizeInfo();
+    }
+
+    private void OnEnable()
+    {
+        m_finalEffectStarted = false;
     }
 
     protected override void OnFinalize()
@@ -146,9 +152,10 @@ public class MetaQuestGroupView : MetaView<MetaQuestGroup>
 
     private void CheckAllQuestsFinished()
     {
-        if (GetObject().State == MetaQuestGroup.QuestGroupState.AllQuestsFinished)
+        if (!m_finalEffectStarted && GetObject().State == MetaQuestGroup.QuestGroupState.AllQuestsFinished)
         {
             // This can be reached from both OnObjectChanged and the progress bar callback.
+            m_finalEffectStarted = true;
             StartCoroutine(FinalEffect());
         }
     }
