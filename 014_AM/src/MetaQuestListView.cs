@@ -53,6 +53,7 @@ public class MetaQuestListView : MetaView<MetaQuest>
     private float m_waitTillFinish = 1f;
 
 	private bool m_readyToDisappear = false;
+	private bool m_disappearStarted = false;
 
 	[SerializeField]
 	private Transform m_movingParent;
@@ -110,6 +111,7 @@ public class MetaQuestListView : MetaView<MetaQuest>
 
 	private void OnEnable()
 	{
+		m_disappearStarted = false;
 		if (GetObject() != null && m_descriptionLabel != null)
 		{
 			GetObject().Description.key = GetObject().Description.key;
@@ -138,8 +140,9 @@ public class MetaQuestListView : MetaView<MetaQuest>
             return;
 
 		m_descriptionLabel?.SetText(GetObject().Description);
-		if (GetObject().IsDone)
+		if (GetObject().IsDone && !m_disappearStarted)
 		{
+			m_disappearStarted = true;
 			StartCoroutine(DisappearFromList());
 		}
 
@@ -164,7 +167,7 @@ public class MetaQuestListView : MetaView<MetaQuest>
             m_flameAnims = GameObject.FindGameObjectsWithTag("FlameAnim");
             Array.Sort(m_flameAnims, myComparer);
 
-            if(m_flameAnims[startPrice-1] != null) {
+            if(startPrice >= 1 && startPrice <= m_flameAnims.Length && m_flameAnims[startPrice-1] != null) {
                 FlyTo[] flyTo = m_flameAnims[startPrice-1].GetComponentsInChildren<FlyTo>();
                 for(int i=0;i<flyTo.Length;i++) {
                     flyTo[i].SetFlightTarget(m_flameAnimTarget);
