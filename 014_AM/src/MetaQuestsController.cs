@@ -44,7 +44,7 @@ public class MetaQuestsController : Singleton<MetaQuestsController>
     /// </summary>
     public bool CanPlayerStartAnyQuest()
     {
-        var availableQuests = Quests.ToList().FindAll(q => q.State == MetaQuest.QuestState.Pending);
+        var availableQuests = Quests?.ToList().FindAll(q => q.State == MetaQuest.QuestState.Pending);
         // Quests is set only after init; with no pending quests or uninitialised controllers it
         // returns false.
         if (availableQuests == null || availableQuests.Count == 0 || !MetaControllers.Initialized)
