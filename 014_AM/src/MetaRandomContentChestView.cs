@@ -42,6 +42,8 @@ public class MetaRandomContentChestView : MetaView<MetaRandomContentChest>, ILaz
 		CleanMetaDispatcher();
 
 		obj = GetObject();
+		if (obj == null)
+			return;
 
 		// Acquire is given the same handle field, so re-acquiring reuses this view's single
 		// handle.
