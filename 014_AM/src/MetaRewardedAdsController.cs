@@ -72,16 +72,22 @@ public class MetaRewardedAdsController : Singleton<MetaRewardedAdsController>
     }
 
     /// <summary>
-    /// Runs for any unlocked ad, so both ads are reset together even if only one is unlocked; both
-    /// fields are dereferenced, so each ad object must exist once this is subscribed.
+    /// Runs for any unlocked ad, so both ads are reset together even if only one is unlocked; an
+    /// ad object missing from the meta data is skipped.
     /// </summary>
     private void HandleDateChange(DateTime prevDate)
     {
-        m_extraMovesAd.BonusActivated = false;
-        m_extraMovesAd.TodayUsage = 0;
+        if (m_extraMovesAd != null)
+        {
+            m_extraMovesAd.BonusActivated = false;
+            m_extraMovesAd.TodayUsage = 0;
+        }
 
-        m_crystalBallAd.CrystalBallState = MetaCrystalBallAd.State.ReadyToWatch;
-        m_crystalBallAd.TodayUsage = 0;
+        if (m_crystalBallAd != null)
+        {
+            m_crystalBallAd.CrystalBallState = MetaCrystalBallAd.State.ReadyToWatch;
+            m_crystalBallAd.TodayUsage = 0;
+        }
     }
 
     private void UpdateStatus(MetaDayLimitedRewardedAd metaObject)
@@ -306,7 +312,7 @@ public class MetaRewardedAdsController : Singleton<MetaRewardedAdsController>
     public void WatchCrystalBallAd()
     {
         // Only the two ready states allow watching; LimitReached and any other state are rejected.
-        if (m_crystalBallAd == null || !m_crystalBallAd.Enable ||
+        if (m_crystalBallAd == null || !m_crystalBallAd.Enable || m_crystalBallAd.Locked ||
             m_crystalBallAd.CrystalBallState != MetaCrystalBallAd.State.ReadyToWatch &&
             m_crystalBallAd.CrystalBallState != MetaCrystalBallAd.State.ReadyToWatchSecondStage)
         {
