@@ -91,6 +91,12 @@ public class MetaTLEManager : Singleton<MetaTLEManager>
             return false;
         }
 
+        var unboundTLE = GetActiveTLEWithNoHudView();
+        if (unboundTLE != null && (view.GetObject() == null || !view.GetObject().Active))
+        {
+            view.SetObject(unboundTLE);
+        }
+
         // A new view may allow an activation that waited for a view.
         ActivateTLEIfPossible();
         return true;
