@@ -122,12 +122,8 @@ public class MetaTLEMapView : MetaView<MetaTLE>, IMetaSceneInputReceiver, IDCLSt
                         // the new asset.
                         if (!ReferenceEquals(m_currentHandle.Lazy, tle))
                         {
-                            // An unfinished handle is released here; a finished one is only
-                            // dropped, and the old instance is not destroyed.
-                            if (!m_currentHandle.Done)
-                            {
-                                m_currentHandle.Lazy.Release(ref m_currentHandle, this);
-                            }
+                            // The old handle is released and the old instance is destroyed.
+                            Release();
 
                             m_currentInstance = null;
                             m_currentHandle = null;
