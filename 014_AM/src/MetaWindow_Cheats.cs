@@ -353,7 +353,7 @@ public class MetaWindow_Cheats : LandaBexWindow
 	{
 		// Saves the selected name first because rebuilding the options changes what each index
 		// refers to.
-		string questName = GetSelectedQuest();
+		string questName = m_questDropdown.options.Count > 0 ? GetSelectedQuest() : null;
 		m_Filter = "";
 		PopulateQuests();
 		SetSelectedQuest(questName);
