@@ -247,7 +247,11 @@ public class NPCAnimationLogic : MonoBehaviour
     {
         // The pick is weighted by count: with 2 Spine clips and 1 timeline, Range(0,3) gives 0 or
         // 1 for Spine and 2 for the timeline, so Spine wins two times in three. An entry with no
-        // clips gives Range(0,0), which is 0, so the Spine branch is taken with an empty list.
+        // clips is cleared and nothing is played.
+        if (animation.SpineAnimations.Count + animation.Timelines.Count == 0) {
+            Reset();
+            return;
+        }
         switch (UnityEngine.Random.Range(0, animation.SpineAnimations.Count + animation.Timelines.Count) < animation.SpineAnimations.Count ? AnimationType.Spine : AnimationType.Timeline) {
             case AnimationType.Spine:
                 Spine_PlayAnimation(animation);
@@ -341,6 +345,7 @@ public class NPCAnimationLogic : MonoBehaviour
         }
         catch (Exception exception) {
             Debug.LogWarning(exception);
+            Reset();
         }
     }
 
