@@ -73,7 +73,7 @@ public class NpcOnMapController : MonoBehaviour
         // The prefab is deactivated during the copy so the instance's Awake and OnEnable wait
         // until position and rotation are set.
         prefab.gameObject.SetActive(false);
-        var instance = Instantiate(prefab, parent);
+        var instance = UnityEngine.Object.Instantiate(prefab, parent);
         if (instance != null) {
             if (position.HasValue) {
                 instance.transform.position = position.Value;
