@@ -32,6 +32,7 @@ public class NpcTeleportNavigation : NPCNavigationLogic
 
     public override void ResetNavigation()
     {
+        m_animationLogic.AnimationEnd -= this.ChangePositionToTarget;
         m_currentPoiTarget = m_npc.CurrentPoiGroup.Pois[0];
         m_animationLogic.FaceUpdateMode = m_currentPoiTarget.PossibleFaceOrientation;
         transform.position = m_currentPoiTarget.Position;
