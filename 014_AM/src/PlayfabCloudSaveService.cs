@@ -67,6 +67,7 @@ public class PlayfabCloudSaveService : MonoBehaviour, IBackendCloudSaveService
     private IDisposable m_scheduledSub;
 
     private bool m_syncing;
+    private bool m_lastOnlineSaveFetchFailed;
 
     private string UploadReason { get; set; }
 
@@ -404,6 +405,11 @@ public class PlayfabCloudSaveService : MonoBehaviour, IBackendCloudSaveService
                 // Fetched with the full key list, not just the meta key, despite the variable
                 // name.
                 BackendSave metaOnlyOnlineSave = await this.GetOnlineSave(metaOnly: false);
+                if (metaOnlyOnlineSave == null && m_lastOnlineSaveFetchFailed)
+                {
+                    DevelopmentBase<Backend.Development>.LogWarning("Error while syncing save - failed to retrieve online save.");
+                    return false;
+                }
                 if (metaOnlyOnlineSave != null)
                 {
                     #region player appVersion check
@@ -959,6 +965,7 @@ public class PlayfabCloudSaveService : MonoBehaviour, IBackendCloudSaveService
         // Optional lets missing keys be skipped.
         var keyList = BackendSaveUtility.ToRequestKeyList(meta: metaOnly ? BackendSave.Meta.Key : BackendSave.Meta.Key | BackendSave.Meta.Keys, prefix: CurrentSavePrefix);
         var getRequest = new GetPlayerDataRequest();
+        m_lastOnlineSaveFetchFailed = false;
         getRequest.Run(new GetPlayerDataRequest.Input
         {
             Keys = keyList,
@@ -970,10 +977,11 @@ public class PlayfabCloudSaveService : MonoBehaviour, IBackendCloudSaveService
         if (getRequest.Error != null)
         {
             Debug.LogException(getRequest.Error);
+            m_lastOnlineSaveFetchFailed = true;
             return null;
         }
 
-        // A request error returns null, which Sync treats the same as having no online save.
+        // A request error returns null and marks the fetch as failed, so Sync does not treat it as having no online save.
         return BackendSaveUtility.FromDictionary(getRequest.Result, CurrentSavePrefix);
     }
 
