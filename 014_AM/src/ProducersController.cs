@@ -161,6 +161,7 @@ public class ProducersController : Singleton<ProducersController>
         if (producer == null || 
             !ProductsController.Initialized ||
             !WindowManager.Initialized || 
+            producer.Locked ||
             producer.ProductionMode != ProductionModeType.Pending)
         {
             return false;
