@@ -125,9 +125,9 @@ public class ProductsModifierController : Singleton<ProductsModifierController>
                 continue;
             }
 
-            // When one modifier is left the set is reset to null instead of emptied, even if that
-            // modifier is not the one being cleared.
-            if (product.Modifiers.Count == 1)
+            // When the only modifier left is the one being cleared, the set is reset to null
+            // instead of emptied.
+            if (product.Modifiers.Count == 1 && product.Modifiers.Contains(modification))
             {
                 ClearModifications(product);
             }
