@@ -85,8 +85,8 @@ namespace SRDebugger.UI.Controls.Data
         protected override void OnValueUpdated(object newValue)
         {
             var arr = (Array) newValue;
-            var value = arr.GetValue(_selection);
-            Value.text = value.ToString();
+            var value = _selection < arr.Length ? arr.GetValue(_selection) : null;
+            Value.text = value == null ? "" : value.ToString();
         }
 
         /// <summary>
@@ -100,10 +100,12 @@ namespace SRDebugger.UI.Controls.Data
 
         private void SetIndex(int i)
         {
-            // Copies the selected entry into slot 0, then writes the whole list back as a string
-            // array and redraws.
+            // Copies the selected entry into slot 0, then writes the whole array back with its own
+            // element type and redraws.
             _names[0] = _names[_selection];
-            UpdateValue(_names.ToArray());
+            var arr = (Array)((Array)Property.GetValue()).Clone();
+            arr.SetValue(arr.GetValue(_selection), 0);
+            UpdateValue(arr);
             Refresh();
         }
 
