@@ -287,7 +287,7 @@ public class SceneLoader : AM.SceneSystem.SceneLoader<SceneLoader>, ILazyListene
 			LazyBundle.Handle handle = AcquireSceneBundle(scenePath);
 			if (handle == null)
 			{
-				return null;
+				continue;
 			}
 
 			m_targetAdditiveSceneBundleHandles.Add(handle);
@@ -491,9 +491,9 @@ public class SceneLoader : AM.SceneSystem.SceneLoader<SceneLoader>, ILazyListene
     
 	private void ShowError(ErrorType error)
 	{
-		// Compares with the shown error, not m_error; a call with the error already on screen
-		// leaves m_error as it was.
-		if (m_currentError == error)
+		// Compares with both the shown error and m_error; a call with the error already on screen
+		// and recorded leaves m_error as it was.
+		if (m_currentError == error && m_error == error)
 		{
 			return;
 		}
