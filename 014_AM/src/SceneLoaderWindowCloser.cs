@@ -45,7 +45,7 @@ public class SceneLoaderWindowCloser : MonoBehaviour
             }).AddTo(this, m_subs);
 
         // When the loading screen hides, every open window is closed except the ignored types.
-        loader.OnLoadingScreenVisibilityChange.Where(visible => !visible && m_closeWindowsOnLoadingScreenVisibilityChange && WindowManager.Instantiated)
+        loader.OnLoadingScreenVisibilityChange.Where(visible => !visible && !m_closeOnlyOnShow && m_closeWindowsOnLoadingScreenVisibilityChange && WindowManager.Instantiated)
             .Subscribe(_ => WindowManager.EarlyInstance.CloseAllWindows(false, WindowFilter))
             .AddTo(this, m_subs);
     }
