@@ -27,6 +27,12 @@ public class Shaker : MonoBehaviour
         M3_EventSystem.OnBoardShake += DOShake;
     }
 
+    private void OnDestroy()
+    {
+        if (M3_EventSystem.Initialized)
+            M3_EventSystem.OnBoardShake -= DOShake;
+    }
+
     private void DOShake()
     {
         if(m_shakeTween == null)
