@@ -97,6 +97,8 @@ public sealed class SleepTimeoutManager : Singleton<SleepTimeoutManager>
                 // Any touch restarts the countdown, but only while some request is active.
                 if (Input.touchCount > 0)
                 {
+                    if (m_elapsed < 0f)
+                        Screen.sleepTimeout = SleepTimeout.NeverSleep;
                     m_elapsed = 0f;
                 }
             }
