@@ -133,6 +133,8 @@ public class SlidePanel : MonoBehaviour
 
         // Completing the previous tweens first makes their end state the starting point, so
         // relative moves do not accumulate drift.
+        if (m_CurrentAnimation != null)
+            m_CurrentAnimation.OnComplete(null);
         StopAnim();
 
         if (!animate)
@@ -197,6 +199,8 @@ public class SlidePanel : MonoBehaviour
     {
         animate &= m_HideTime > 0f;
 
+        if (m_CurrentAnimation != null)
+            m_CurrentAnimation.OnComplete(null);
         StopAnim();
 
         if (!animate)
