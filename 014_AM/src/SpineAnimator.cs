@@ -64,7 +64,7 @@ public class SpineAnimator : MonoBehaviour, IPlayable
 
         m_spineAnimationState.ClearTracks();
 
-        m_animation = null;
+        m_animation = m_spineAnimationState.SetAnimation(0, Animation, false);
     }
 
     public void Stop()
@@ -83,8 +83,8 @@ public class SpineAnimator : MonoBehaviour, IPlayable
     {
         if (m_spineAnimationState != null)
         {
-            // Waits while track 0 has an entry; a looping entry keeps this waiting.
-            while (m_spineAnimationState.GetCurrent(0) != null)
+            // Waits while the entry started by Play is on track 0 and not yet complete.
+            while (m_animation != null && m_spineAnimationState.GetCurrent(0) == m_animation && !m_animation.IsComplete)
             {
                 yield return null;
             }
