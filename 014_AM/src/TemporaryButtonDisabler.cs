@@ -10,6 +10,8 @@ public class TemporaryButtonDisabler : MonoBehaviour
 
     Button m_button;
 
+    bool m_isTemporarilyDisabled;
+
     /// <summary>
     /// The button is looked up on every enable, and its listener is removed on disable so that
     /// re-enabling does not add a second one.
@@ -28,6 +30,11 @@ public class TemporaryButtonDisabler : MonoBehaviour
         if (m_button != null)
         {
             m_button.onClick.RemoveListener(TemporaryDisableOnClick);
+            if (m_isTemporarilyDisabled)
+            {
+                m_isTemporarilyDisabled = false;
+                m_button.interactable = true;
+            }
         }
     }
 
@@ -45,8 +52,10 @@ public class TemporaryButtonDisabler : MonoBehaviour
         if (m_button == null || m_disableTime <= 0f)
             yield break;
 
+        m_isTemporarilyDisabled = true;
         m_button.interactable = false;
         yield return new WaitForSecondsRealtime(m_disableTime);
         m_button.interactable = true;
+        m_isTemporarilyDisabled = false;
     }
 }
