@@ -29,10 +29,13 @@ public class Timer : MonoBehaviour
 
     public void StartTimer()
     {
-        // With m_forceResetTimer a new run starts without stopping the old one, so both can reach
-        // OnTimerEnd.
+        // With m_forceResetTimer the old run is stopped and a new run starts in its place.
         if (m_TimerCoroutine == null || m_forceResetTimer)
         {
+            if (m_TimerCoroutine != null)
+            {
+                StopCoroutine(m_TimerCoroutine);
+            }
             m_TimerCoroutine = StartCoroutine(TimerWork());
         }
     }
@@ -42,8 +45,9 @@ public class Timer : MonoBehaviour
         if (m_TimerCoroutine != null)
         {
             StopCoroutine(m_TimerCoroutine);
-            // Stopping still raises OnTimerEnd and, when looped, starts again at once.
-            OnTimerWorkFinished();
+            // Stopping still raises OnTimerEnd, but does not start again.
+            m_TimerCoroutine = null;
+            OnTimerEnd.Invoke();
         }
     }
 
