@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
@@ -18,6 +20,8 @@ public class TimerInteractManager : MonoBehaviour
     [SerializeField]
     private bool m_onlyOneTimerAtTime = true;
 
+    private readonly List<KeyValuePair<Button, UnityAction>> m_listeners = new List<KeyValuePair<Button, UnityAction>>();
+
     private void OnEnable()
     {
         if (m_interactTimers != null)
@@ -27,9 +31,23 @@ public class TimerInteractManager : MonoBehaviour
                 // Each loop pass captures its own copy of the struct, so every listener acts on
                 // its own timer.
                 if (it.InteractButton != null)
-                    it.InteractButton.onClick.AddListener(() => OnInteract(it));
+                {
+                    UnityAction action = () => OnInteract(it);
+                    it.InteractButton.onClick.AddListener(action);
+                    m_listeners.Add(new KeyValuePair<Button, UnityAction>(it.InteractButton, action));
+                }
             }
         }
+    }
+
+    private void OnDisable()
+    {
+        foreach (KeyValuePair<Button, UnityAction> pair in m_listeners)
+        {
+            if (pair.Key != null)
+                pair.Key.onClick.RemoveListener(pair.Value);
+        }
+        m_listeners.Clear();
     }
 
     private void OnInteract(InteractTimer it)
