@@ -13,7 +13,7 @@ public class TriggerAnimationController : MonoBehaviour
 
     public Animator Animator => m_animator;
 
-    public bool Waiting => m_waitingEventName != null;
+    public bool Waiting => !string.IsNullOrEmpty(m_waitingEventName);
 
     private void Awake()
     {
@@ -58,6 +58,7 @@ public class TriggerAnimationController : MonoBehaviour
             {
                 Debug.LogError("Timeout for TriggerAnimationController. Waiting for event: " + m_waitingEventName,
                     gameObject);
+                m_waitingEventName = null;
                 return false;
             }
         }
