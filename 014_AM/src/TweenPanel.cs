@@ -97,6 +97,7 @@ public class TweenPanel : MonoBehaviour
             return;
         }
 
+        StopAnim();
         m_currentVisible = value;
 
         if (m_currentVisible)
