@@ -12,6 +12,8 @@ public static class WeightedRandom
         var sorted = source.OrderBy(i => i.Weight);
         double sum = sorted.Sum(i => i.Weight);
         var randomNumberGenerator = new Random();
+        // With every weight zero, all items are equally likely.
+        if (sum == 0) return sorted.ElementAt(randomNumberGenerator.Next(sorted.Count()));
         while (true)
         {
             // The draw falls in [0, sum) and weights are subtracted in ascending order. For
