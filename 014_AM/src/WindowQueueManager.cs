@@ -133,6 +133,7 @@ public class WindowQueueManager : Singleton<WindowQueueManager>
 		}
 
 		int priority = customPriority ?? GetPriorityFrom(windowType);
+		while (m_windowsQueue.ContainsKey(priority)) --priority;
 
 		m_windowsQueue.Add(priority, windowContext);
 	}
@@ -160,6 +161,7 @@ public class WindowQueueManager : Singleton<WindowQueueManager>
 		}
 
 		int priority = customPriority ?? GetPriorityFrom(windowType);
+		while (m_windowsQueue.ContainsKey(priority)) --priority;
 
 		m_windowsQueue.Add(priority, windowContext);
 	}
@@ -225,7 +227,7 @@ public class WindowQueueManager : Singleton<WindowQueueManager>
 	{
 		// Windows are only opened from the meta scene. Elsewhere the request is dropped until the
 		// next EndLoading or resume.
-		if (m_isRestarting || !SceneLoader.EarlyInstance.InMeta)
+		if (m_isRestarting || m_isQueueActive || !SceneLoader.EarlyInstance.InMeta)
 			return;
 
 		MainThreadDispatcher.StartUpdateMicroCoroutine(WaitForWindowOpenPossibility());
