@@ -475,7 +475,7 @@ public class AudioSampleBehaviour : PlayableBehaviour
         }
         else
         {
-            if (m_audioSampleHandle == null)
+            if (m_audioSampleHandle == null || m_audioSampleHandle.Source == null)
                 return;
 
             m_audioSampleHandle.Source.Pause();
