@@ -37,6 +37,19 @@ namespace Game.Tests
 			finally { App.OnWillRestart -= will; App.OnRestart -= restart; App.OnDidRestart -= did; }
 		}
 
+		public class Counted : SceneSingleton<Counted> { public static int Finalized; protected override void OnFinalize() { Finalized++; } }
+
+		[Fact]
+		public void Restart_FinalizesASceneSingletonOnce()
+		{
+			Counted.Finalized = 0;
+			Assert.NotNull(Counted.Instance);
+			App.Restart("test", RestartMode.Soft);
+			Assert.True(RunUntil(() => App.RestartMode == RestartMode.None));
+			Assert.False(Counted.Instantiated);
+			Assert.Equal(1, Counted.Finalized);
+		}
+
 		[Fact]
 		public void RestartLock_OutsideARestartThrows()
 		{

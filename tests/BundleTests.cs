@@ -200,6 +200,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ABundleMissingOnTheServerEndsItsHandleWithAnError()
+		{
+			// The manifest names the bundle, but the server has no such file (404).
+			var knight = WriteBundle(Path.Combine(DataPath, "knight"), "Assets/Heroes/knight.prefab");
+			WriteManifest(Path.Combine(m_cdn, "dev", "_version"), ("knight", knight.size, knight.hash, null));
+			StartServer();
+
+			StartManager();
+			LazyBundle.Handle handle = null;
+			BundleManager.Instance.GetBundle("knight").Acquire(ref handle);
+			Assert.True(RunUntil(() => handle.Done, 600));
+			Assert.NotNull(handle.Error);
+			Assert.Contains("/dev/knight", m_server.Requests);
+		}
+
+		[Fact]
 		public void EmptyRemoteVersionAsksForAnUpdateOverTheBuiltInBundles()
 		{
 			var core = WriteBundle(Path.Combine(m_builtIn, "core.resource"), "Assets/Shared/core.mat");

@@ -68,6 +68,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ARetryWaitsItsDelayBeforeTheNextAttempt()
+		{
+			m_server.Reply("/text", (500, "busy"), (200, "hello"));
+			string result = null;
+			float delayedAt = -1f, retriedAt = -1f;
+			var request = TextWebRequest.Create(m_server.Url + "text", s => result = s);
+			request.TraceLog = e => { if (e == "Status_Delayed") delayedAt = UnityEngine.Time.unscaledTime; if (e == "BeginAttempt_1") retriedAt = UnityEngine.Time.unscaledTime; };
+			Assert.True(RunUntil(() => result != null));
+			Assert.True(retriedAt - delayedAt >= AM.WebRequests.WebRequest.CalculateRetryDelay(1) - 0.001f, $"retried {retriedAt - delayedAt} s after the failure");
+		}
+
+		[Fact]
 		public void ClientErrorIsFinalAndGivesNull()
 		{
 			byte[] result = new byte[1];
