@@ -11,7 +11,8 @@ namespace Game.Tests
 		sealed class Listener : ILazyListener
 		{
 			public int Calls;
-			public void OnLazyLoaded(LazyObject.Handle handle) { Calls++; }
+			public Action Then;
+			public void OnLazyLoaded(LazyObject.Handle handle) { Calls++; Then?.Invoke(); }
 		}
 
 		readonly string m_resources;
@@ -104,6 +105,23 @@ namespace Game.Tests
 			Assert.Equal(LazyState.Error, lazy.State);
 			Assert.Equal(1, listener.Calls);
 			Assert.True(set.Loaded);
+		}
+
+		[Fact]
+		public void AListenerReleasingOnLoad_LeavesTheNextListenerCalled()
+		{
+			Resources.Add("Units/knight", new GameObject("knight"));
+			var lazy = LazyPrefabAt("knightPrefab", "Assets/Game/Resources/Units/knight.prefab");
+			LazyPrefab.Handle first = null, second = null;
+			var releasing = new Listener();
+			var next = new Listener();
+			releasing.Then = () => lazy.Release(ref first, releasing);
+			lazy.Acquire(ref first, releasing);
+			lazy.Acquire(ref second, next);
+
+			Assert.True(RunUntil(() => second.Done));
+			Assert.Equal(1, releasing.Calls);
+			Assert.Equal(1, next.Calls);
 		}
 
 		[Fact]

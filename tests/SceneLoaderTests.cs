@@ -107,6 +107,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void SwitchScene_RequestedWhileTheLoadingScreenCloses_IsStillCarriedOut()
+		{
+			var loader = StartLoader();
+			loader.SwitchTo("Meta", 0);
+			Assert.True(RunUntil(() => loader.State == LoadingState.Finalizing));
+
+			loader.SwitchTo("Gameplay", 0);
+			Assert.True(RunUntil(() => !loader.IsLoading && !loader.SwitchPending, 10000));
+			Assert.Equal("Gameplay", SceneManager.GetActiveScene().name);
+		}
+
+		[Fact]
 		public void SwitchScene_LoadsMetadataAdditiveScenesAndRejectsUnknownOnes()
 		{
 			var loader = StartLoader();

@@ -106,6 +106,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void SwitchScreen_ToAScreenDeeperInHistory_ReturnsToItOnce()
+		{
+			var manager = StartManager();
+			manager.SwitchScreen<MenuScreen>(animate: false);
+			manager.SwitchScreen<ShopScreen>(animate: false);
+
+			var map = manager.SwitchScreen<MapScreen>(animate: false);
+			Assert.Same(map, manager.Current);
+			Assert.False(manager.CanGoBack);
+		}
+
+		[Fact]
 		public void SwitchScreen_ToTheCurrentOrAnUnknownScreenChangesNothing()
 		{
 			var manager = StartManager();
