@@ -133,7 +133,7 @@ public abstract class LandaBexWindow : AM.WindowSystem.Window
 
         AudioManager.PlayOnce(m_closeSound);
 
-        yield return new WaitForSeconds(animTime);
+        yield return new WaitForSecondsRealtime(animTime);
     }
 
     /// <inheritdoc />
