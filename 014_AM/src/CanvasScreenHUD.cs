@@ -464,6 +464,12 @@ public class CanvasScreenHUD : ScreenHUD
         
         MetaDispatcher.RemTypePropertyDependency(typeof(MetaModel.MetaNPCSkin), MetaProperties.MyCollectionState,
             UpdateDragonsExclamationMark);
+
+        if (WindowManager.Initialized)
+        {
+            WindowManager.Instance.WindowOpening -= OnWindowOpening;
+            WindowManager.Instance.WindowClosing -= OnWindowClosing;
+        }
     }
 
     /// <summary>
