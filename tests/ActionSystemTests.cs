@@ -235,6 +235,20 @@ namespace Game.Tests
 			Assert.Equal(new[] { "after" }, m_log);
 		}
 
+		[Fact]
+		public void EmptyStepSlot_IsPassedOver_AndTheStepsAfterItStillRun()
+		{
+			var sequence = Sequence("Intro with a gap");
+			LogStep(sequence, m_log, "first");
+			sequence.ActionSteps.Add(null);
+			LogStep(sequence, m_log, "last");
+			sequence.gameObject.SetActive(true);
+
+			Manager().CallAction(sequence);
+			Assert.True(RunUntil(() => sequence.SequenceState == ActionSequence.State.Finished, 30));
+			Assert.Equal(new[] { "first", "last" }, m_log);
+		}
+
 		/// <summary>A reference to a meta object by its asset path, resolved through the meta manager, as the scenes hold them.</summary>
 		static LazyMetaObject Lazy(string assetPath)
 		{

@@ -37,6 +37,12 @@ namespace Game.Tests
 			public void SetCloseButton(Button button) { CloseButtons = new[] { button }; }
 		}
 
+		/// <summary>A game window that fades in and out.</summary>
+		public class FadingWindow : LandaBexWindow
+		{
+			void Awake() { FadeAnimationObjects = new[] { gameObject.AddComponent<CanvasGroup>() }; }
+		}
+
 		static WindowManager Manager()
 		{
 			var manager = WindowManager.Instance;
@@ -175,6 +181,19 @@ namespace Game.Tests
 			EngineLoop.RunFrames(3);
 			Assert.Equal(Window.State.Opened, window.state);
 			Assert.Same(window, manager.GetTopWindow());
+		}
+
+		/// <summary>The game paused (time scale 0), as the save-conflict window pauses it: a window over it still opens and closes.</summary>
+		[Fact]
+		public void FadingWindow_OpensAndCloses_WhileTheGameIsPaused()
+		{
+			var manager = Manager();
+			Time.timeScale = 0f;
+
+			var window = manager.OpenWindow<FadingWindow>();
+			Assert.True(RunUntil(() => window.state == Window.State.Opened));
+			manager.CloseWindow(window);
+			Assert.True(RunUntil(() => window.state == Window.State.Closed));
 		}
 
 		[Fact]
