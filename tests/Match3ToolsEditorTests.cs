@@ -265,6 +265,30 @@ namespace Game.Tests
 			Assert.Equal("C_GA_00001", placeholder.text);
 		}
 
+		/// <summary>A board made wider and shorter keeps its cells, and its teleport joins the same two cells as before.</summary>
+		[Fact]
+		public void BoardMadeWiderAndShorter_KeepsItsTeleportBetweenTheSameCells()
+		{
+			StartMeta();
+			var editor = Scene();
+			editor.CreateBoard();
+			editor.SetEditMode((int)EditMode.Select);
+			Drag(editor, P(0, 1));
+			editor.SetSelectedAsTeleport(true);
+			editor.DeselectAll();
+			Drag(editor, P(4, 1));
+			editor.SetSelectedAsTeleport(false);
+			editor.DeselectAll();
+
+			editor.ChangeBoardSize(new Vector2Int(7, 3));
+
+			var board = Get<M3_EditorBoard>(editor, "m_editableBoard");
+			Assert.Equal(21, board.GetFieldList().Count);
+			board.SaveTeleportDescriptors();
+			Assert.Equal(Cell(editor, 4, 1).Index, Cell(editor, 0, 1).Descriptor.TeleportIndex);
+			Assert.Equal(0, EngineLoop.ExceptionCount);
+		}
+
 		/// <summary>
 		/// While the level list is open, typed characters make a filter and Enter applies it (the list closes and opens
 		/// again with the matching levels); closing the list drops the filter and brings every level back, the selection kept.

@@ -202,5 +202,21 @@ namespace Game.Tests
 			Assert.Equal(MetaDecoration.State.Built, statue.DecorationState);
 			Assert.False(statue.Variants[1].EverPurchased);
 		}
+
+		/// <summary>An instant camera move made during an animated one ends the animated move: its caller goes on.</summary>
+		[Fact]
+		public void InstantCameraMove_DuringAnAnimatedOne_LetsTheAnimatedMovesCallerGoOn()
+		{
+			StartMeta();
+			MapCamera();
+			var camera = MetaCameraController.Instance;
+			var animated = camera.MoveTo(new Vector3(2250, 0, 0));
+			EngineLoop.Frame();
+
+			camera.MoveTo(new Vector3(100, 0, 100), animate: false);
+
+			Assert.True(RunUntil(() => animated.GetAwaiter().IsCompleted, 300));
+			Assert.Equal(100, camera.transform.position.x);
+		}
 	}
 }
