@@ -105,6 +105,7 @@ public class MetaDecorationStandardMapView : MetaView<MetaDecorationStandard>, I
         // once.
         if (m_decoration != null)
             m_decoration.ActiveViewsCount--;
+        ClearQuestDependencies();
         m_decoration = (MetaDecorationStandard) GetObject();
         if (m_decoration != null)
             m_decoration.ActiveViewsCount++;
@@ -136,6 +137,7 @@ public class MetaDecorationStandardMapView : MetaView<MetaDecorationStandard>, I
         // never decremented twice.
         if (m_decoration != null)
             m_decoration.ActiveViewsCount--;
+        ClearQuestDependencies();
         m_decoration = null;
 
         base.OnObjectReset();
