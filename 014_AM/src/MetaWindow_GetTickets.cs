@@ -217,7 +217,7 @@ public class MetaWindow_GetTickets : LandaBexPurchaseWindow
         if (context == null)
         {
             var level = MetaLevelPath.MainPath?.CurrLevel;
-            // If MainPath is null, level is null here and reading MovesCount throws.
+            if (level != null)
             context = new Match3LevelContext
             {
                 metaLevel = level,
