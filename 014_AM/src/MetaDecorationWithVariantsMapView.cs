@@ -502,10 +502,10 @@ public class MetaDecorationWithVariantsMapView : MetaView<MetaDecorationWithVari
             prefab.Acquire(ref m_currentHandle, this);
         else if (m_currentHandle.Lazy != prefab)
         {
-            // A swap while the new asset is still loading drops that load. A swap after it
-            // finished keeps the old instance as m_oldInstance, so it stays visible until
-            // InstantiatePrefab replaces it.
-            if (!m_currentHandle.Done)
+            // A swap while the new asset is still loading, or before it was instantiated, drops
+            // that handle. A swap after its instance exists keeps that instance as m_oldInstance,
+            // so it stays visible until InstantiatePrefab replaces it.
+            if (!m_currentHandle.Done || m_currentInstance == null)
             {
                 //Release any unfinished loading
                 m_currentHandle.Lazy.Release(ref m_currentHandle, this);
