@@ -45,7 +45,7 @@ public class MetaDecorationQuestListView : MetaQuestListView
 
         // The button is visible only while the quest is working; a frozen view keeps its current
         // state.
-        m_selectButton?.gameObject.SetActive(GetObject().IsWorking);
+        m_selectButton?.gameObject.SetActive(GetObject() != null && GetObject().IsWorking);
     }
 
     private void OnSelectClick()
