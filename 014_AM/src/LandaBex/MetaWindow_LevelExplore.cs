@@ -99,7 +99,7 @@ namespace LandaBex
 
             // The pay animation plays only when the player can afford the cost, so it is not shown
             // before a failed payment.
-            if (Level.Path.ExploreCost != null &&
+            if (Level.Path.ExploreCost != null && Level.Path.ExploreCost.CostResource != null &&
                 Level.Path.ExploreCost.CostResource.GetController().Count() >= Level.Path.ExploreCost.ClaimCost)
             {
                 yield return PayAnimation();
