@@ -21,7 +21,7 @@ namespace Game.Tests
 			foreach (var category in new[] { "CSagaMetaLevel", "CVillageMetaQuest", "CVillageMetaDecorationQuest", "CVillageMetaHatchQuest", "CVillageMetaDecoration",
 				"CSagaMetaLevelPowerUp", "CSagaMetaEntryPowerUp", "CVillageMetaDragonSkin", "CSagaMetaEnergy", "CSagaMetaCurrency", "CSagaMetaPlayer", "CVillageMetaDragon" })
 				if (entities[category] == null) entities.Add(category, new JObject());
-			var json = Encoding.ASCII.GetBytes(save.ToString());
+			var json = Encoding.UTF8.GetBytes(save.ToString());
 			var block = new byte[K4os.Compression.LZ4.LZ4Codec.MaximumOutputSize(json.Length)];
 			var blockLength = K4os.Compression.LZ4.LZ4Codec.Encode(json, 0, json.Length, block, 0, block.Length);
 			var payload = block.Take(blockLength).ToArray();
@@ -73,6 +73,18 @@ namespace Game.Tests
 				UnityEngine.EngineLoop.RunFrames(1);
 				File.Delete(Path.Combine(Platform.HiddenPersistentDataPath, "metasave", "metasave.bin"));
 			}
+		}
+
+		[Fact]
+		public void LegacySave_KeepsNamesBeyondASCII()
+		{
+			WriteSparkSave(JObject.Parse(@"{
+				""CSagaMetaPlayer"": { ""player"": { ""Text!Name"": ""Zoë"" } },
+				""CVillageMetaDragon"": { ""e5577ace-d4f3-4dc3-b1fb-7b13efde4725"": { ""Text!Name"": ""Дракон"" } }
+			}"));
+			Launch();
+			Assert.Equal("Zoë", MetaPreferences.Instance.ObjectName);
+			Assert.Equal("Дракон", Get<MetaNPCDragon>("Dragon_Painter").ObjectName);
 		}
 
 		[Fact]

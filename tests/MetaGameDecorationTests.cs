@@ -99,6 +99,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void DecorationQuest_StartsItsOtherDecorations_OnlyOnceTheChosenOneIsBuilt()
+		{
+			DecorationSelectionPrefab();
+			StartMeta();
+			MapCamera();
+			var quest = Find<MetaDecorationQuest>("Quest_StatueStairs");
+			var fountain = Find<MetaDecoration>("Fountain");
+			SetField(quest, "m_decorations", new[] { fountain });
+			Flames.Add(1);
+			quest.PayAndStart();
+			Confirm(Selection());
+
+			Assert.Equal(MetaDecoration.State.Building, quest.SelectableDecoration.DecorationState);
+			Assert.Equal(MetaDecoration.State.Default, fountain.DecorationState);
+			quest.SelectableDecoration.FinishBuilding();
+			Assert.Equal(MetaDecoration.State.Building, fountain.DecorationState);
+		}
+
+		[Fact]
 		public void ChoosingAnotherVariantFromTheMap_BuysIt_OpensTheShopWhenItCostsTooMuch_AndTakesAnOwnedOneBackForFree()
 		{
 			DecorationSelectionPrefab();
