@@ -178,6 +178,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void CrystalBall_StillLocked_GivesNothing_AlsoAfterTheLocalDayChanges()
+		{
+			Hub();
+			ShopPrizePrefab();
+			Ads();
+			var ball = Find<MetaCrystalBallAd>("CrystalBallAd");
+			var coins = Find<MetaResource>("Res_Coins");
+			Assert.True(ball.Locked);
+			NextDay();
+			int coinsBefore = coins.Count;
+
+			ViewButton<MetaCrystalBallButtonsHandlerView>("m_watchAdButton", ball).onClick.Invoke();
+			EngineLoop.RunFrames(10);
+			Assert.Equal(0, ball.TodayUsage);
+			Assert.Equal(coinsBefore, coins.Count);
+		}
+
+		[Fact]
 		public void ExtraLifeAd_ClosesTheNoMoreLivesWindow_GivesALife_AndShowsTheRefill()
 		{
 			Hub();

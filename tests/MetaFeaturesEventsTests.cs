@@ -93,6 +93,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void CakeEvent_AlreadyActive_IsShownByAHudViewMadeAfterwards()
+		{
+			var cake = StartCake();
+			Assert.True(RunUntil(() => cake.Active, 300));
+
+			var hud = new GameObject("TLE HUD").AddComponent<MetaTLEHudView>();
+			Assert.Same(cake, hud.GetObject());
+		}
+
+		[Fact]
 		public void CakeEvent_RunsOutAfterItsDuration_AndLosesItsProgress()
 		{
 			var cake = StartCake();
