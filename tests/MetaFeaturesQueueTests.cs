@@ -159,6 +159,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void PopupsAddedWithTheSameCustomPriority_AreBothQueued_AndOpenInTheOrderAdded()
+		{
+			StartOnMap();
+			var queue = Queue();
+			var opened = Opened();
+			queue.Add<RewardPopup>("first", customPriority: 200);
+			queue.Add(typeof(OfferPopup), "second", customPriority: 200);
+			Assert.True(queue.IsQueueContains<OfferPopup>());
+
+			queue.RequestActivation();
+			Assert.True(RunUntil(() => opened.Count == 1 && opened[0].state == Window.State.Opened));
+			Assert.Equal("first", opened[0].context);
+			Close(opened[0]);
+			Assert.True(RunUntil(() => opened.Count == 2 && opened[1].state == Window.State.Opened, 300));
+			Assert.Equal("second", opened[1].context);
+		}
+
+		[Fact]
 		public void OpenWhenPossible_WaitsForTheQueueToEmpty_ThenOpensOutsideIt()
 		{
 			StartOnMap();

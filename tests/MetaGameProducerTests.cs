@@ -88,6 +88,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void LockedProducer_GivesNothing()
+		{
+			ShopPrizePrefab();
+			StartMeta();
+			var well = Find<MetaProducer>("Well");
+			Assert.True(well.Locked);
+			var coins = Coins.Count();
+
+			Assert.False(ProducersController.Instance.TryConsumeProduct(well));
+			Assert.Equal(coins, Coins.Count());
+			Assert.Equal(ProductionModeType.Pending, well.ProductionMode);
+		}
+
+		[Fact]
 		public void ProductionTime_RunsOnWhileTheGameIsClosed()
 		{
 			ShopPrizePrefab();
