@@ -1,4 +1,6 @@
 // Stand-in for Unity's coroutine and yield types: Coroutine, WaitForSeconds(Realtime), WaitForEndOfFrame, WaitUntil/While, CustomYieldInstruction, AsyncOperation.
+// Unscaled time is the frame loop's own clock (Time), so WaitForSecondsRealtime counts it, as Unity's real time and unscaled time agree, and like WaitForSeconds
+// resumes a frame later at the earliest.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,14 +27,15 @@ namespace UnityEngine
 	public sealed class WaitForSecondsRealtime : CustomYieldInstruction
 	{
 		float m_until = -1;
+		int m_startFrame;
 		public float waitTime { get; set; }
 		public WaitForSecondsRealtime(float time) { waitTime = time; }
 		public override bool keepWaiting
 		{
 			get
 			{
-				if (m_until < 0) m_until = Time.realtimeSinceStartup + waitTime;
-				if (Time.realtimeSinceStartup < m_until) return true;
+				if (m_until < 0) { m_until = Time.unscaledTime + waitTime; m_startFrame = Time.frameCount; }
+				if (Time.frameCount == m_startFrame || Time.unscaledTime < m_until) return true;
 				m_until = -1; return false;
 			}
 		}
