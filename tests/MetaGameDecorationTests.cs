@@ -99,6 +99,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void DecorationQuest_StartsItsOtherDecorations_OnlyOnceTheChosenOneIsBuilt()
+		{
+			DecorationSelectionPrefab();
+			StartMeta();
+			MapCamera();
+			var quest = Find<MetaDecorationQuest>("Quest_StatueStairs");
+			var fountain = Find<MetaDecoration>("Fountain");
+			SetField(quest, "m_decorations", new[] { fountain });
+			Flames.Add(1);
+			quest.PayAndStart();
+			Confirm(Selection());
+
+			Assert.Equal(MetaDecoration.State.Building, quest.SelectableDecoration.DecorationState);
+			Assert.Equal(MetaDecoration.State.Default, fountain.DecorationState);
+			quest.SelectableDecoration.FinishBuilding();
+			Assert.Equal(MetaDecoration.State.Building, fountain.DecorationState);
+		}
+
+		[Fact]
 		public void ChoosingAnotherVariantFromTheMap_BuysIt_OpensTheShopWhenItCostsTooMuch_AndTakesAnOwnedOneBackForFree()
 		{
 			DecorationSelectionPrefab();
@@ -201,6 +220,22 @@ namespace Game.Tests
 			Assert.Same(statue.Variants[0], statue.SelectedVariant);
 			Assert.Equal(MetaDecoration.State.Built, statue.DecorationState);
 			Assert.False(statue.Variants[1].EverPurchased);
+		}
+
+		/// <summary>An instant camera move made during an animated one ends the animated move: its caller goes on.</summary>
+		[Fact]
+		public void InstantCameraMove_DuringAnAnimatedOne_LetsTheAnimatedMovesCallerGoOn()
+		{
+			StartMeta();
+			MapCamera();
+			var camera = MetaCameraController.Instance;
+			var animated = camera.MoveTo(new Vector3(2250, 0, 0));
+			EngineLoop.Frame();
+
+			camera.MoveTo(new Vector3(100, 0, 100), animate: false);
+
+			Assert.True(RunUntil(() => animated.GetAwaiter().IsCompleted, 300));
+			Assert.Equal(100, camera.transform.position.x);
 		}
 	}
 }

@@ -105,6 +105,7 @@ public class MetaDecorationStandardMapView : MetaView<MetaDecorationStandard>, I
         // once.
         if (m_decoration != null)
             m_decoration.ActiveViewsCount--;
+        ClearQuestDependencies();
         m_decoration = (MetaDecorationStandard) GetObject();
         if (m_decoration != null)
             m_decoration.ActiveViewsCount++;
@@ -136,6 +137,7 @@ public class MetaDecorationStandardMapView : MetaView<MetaDecorationStandard>, I
         // never decremented twice.
         if (m_decoration != null)
             m_decoration.ActiveViewsCount--;
+        ClearQuestDependencies();
         m_decoration = null;
 
         base.OnObjectReset();
@@ -317,9 +319,9 @@ public class MetaDecorationStandardMapView : MetaView<MetaDecorationStandard>, I
             }
             else if (m_currentHandle.Lazy != prefab)
             {
-                // A load that has not finished is dropped outright, because there is no instance
-                // to keep showing.
-                if (!m_currentHandle.Done)
+                // A handle that has not finished or has no instance yet is dropped outright,
+                // because there is no instance of it to keep showing.
+                if (!m_currentHandle.Done || m_currentInstance == null)
                 {
                     m_currentHandle.Lazy.Release(ref m_currentHandle, this);
                     m_currentHandle = null;
