@@ -71,7 +71,7 @@ namespace Game.Tests
 		{
 			var go = Inactive("Meta");
 			foreach (var folder in MetaFolders)
-				Set(Child(folder, go.transform).AddComponent<MetaResourcesBucket>(), "m_resourcesPath", "Assets/014_AM/Resources/Meta/" + folder);
+				Set(Child(folder, go.transform).AddComponent<MetaResourcesBucket>(), "m_resourcesPath", "Assets/Resources/Meta/" + folder);
 			go.AddComponent<MetaLocalSaveReader>();
 			go.AddComponent<MetaLocalSaveWriter>();
 			go.AddComponent<Meta>();
@@ -260,7 +260,7 @@ namespace Game.Tests
 		static ActionConditionResourceCount ResourceCount(Transform parent, string resource, Operators op, int count, bool not = false)
 		{
 			var condition = Child(resource + " " + op + " " + count, parent).AddComponent<ActionConditionResourceCount>();
-			Set(condition, "m_resourceLazy", Lazy("Assets/014_AM/Resources/Meta/Base/Currencies/" + resource + ".asset"));
+			Set(condition, "m_resourceLazy", Lazy("Assets/Resources/Meta/Base/Currencies/" + resource + ".asset"));
 			Set(condition, "m_operator", op);
 			Set(condition, "m_count", count);
 			return Set(condition, "m_not", not);

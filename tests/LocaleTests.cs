@@ -21,7 +21,7 @@ namespace Game.Tests
 		/// <summary>The game's language tables: the Resources folder beside the locale code.</summary>
 		static string GameResources()
 		{
-			return Path.Combine(RepositoryRoot, "001_AM", "src", "LocaleSystem", "Resources");
+			return Path.Combine(RepositoryRoot, "game", "AM", "LocaleSystem", "Resources");
 		}
 
 		public LocaleTests()

@@ -1,6 +1,6 @@
 // Stand-in for FingersGestures' (DigitalRubyShared) GestureTouch, GestureRecognizerState, the state-updated delegate and
 // the swipe enums: the types the recognizers are made of. The state and swipe enums carry the members and values of the
-// copies in 014_AM/src/DigitalRubyShared/ (those copies can't be the recognizers' own: this project doesn't see the game).
+// copies in game/DigitalRubyShared/ (those copies can't be the recognizers' own: this project doesn't see the game).
 namespace DigitalRubyShared
 {
 	/// <summary>A finger on the screen, in screen pixels.</summary>
