@@ -4,63 +4,152 @@ using UnityEngine;
 namespace AM.LazySystem
 {
     /// <summary>
-    /// Typed lazy asset; T decides the type asked from the loader.
+    /// Lazy object described by a loader and a path. The path is its identity for duplicate
+    /// detection.
     /// </summary>
-    public abstract class LazyAsset<T> : LazyAsset where T : UnityEngine.Object
+    public abstract class LazyAsset : LazyObject
     {
-        public override Type AssetType
+        #region Fields
+
+        [SerializeField]
+        private LazyLoader m_loader = null;
+
+        [SerializeField]
+        private string m_path = null;
+
+        #endregion Fields
+
+        #region Properties
+
+        public LazyLoader Loader
         {
             get
             {
-                return typeof(T);
+                return m_loader;
+            }
+        }
+
+        public string Path
+        {
+            get
+            {
+                return m_path;
             }
         }
 
         /// <summary>
-        /// The handle must be null on entry and receives the shared handle; pair every Acquire with
-        /// a Release.
+        /// Delegates to the loader, so every asset sharing a loader reports the same availability.
         /// </summary>
-        public void Acquire(ref Handle handle, ILazyListener listener = null)
+        public override LazyAvailability Availability
         {
-            base.Acquire<Handle>(ref handle, listener);
+            get
+            {
+                return Loader.Availability;
+            }
         }
 
-        public void Release(ref Handle handle, ILazyListener listener = null)
+        public override string ReferencedObjectCode
         {
-            base.Release<Handle>(ref handle, listener);
+            get
+            {
+                return m_path;
+            }
         }
 
-        protected override LazyObject.Handle CreateHandle()
-        {
-            return new Handle(this);
-        }
+        #endregion Properties
+
+        #region Abstract properties
+
+        public abstract System.Type AssetType { get; }
+
+        #endregion Abstract properties
+
+        #region LazyObject overrides
 
         /// <summary>
-        /// Typed view of the shared handle; Asset is null until loading completes and after an
-        /// error.
+        /// Forwards the level to the loader, which only ever raises its own level, never lowers it.
         /// </summary>
-        public sealed class Handle : LazyAsset.Handle
+        protected override void OnRequestLevelChanged()
         {
-            new public LazyAsset<T> Lazy
+            Loader.BumpRequestLevel(RequestLevel);
+        }
+
+        #endregion LazyObject overrides
+
+        #region Nested classes
+
+        /// <summary>
+        /// Handle whose load and unload go through the owning asset's loader. Loaders report back
+        /// through OnComplete or OnError.
+        /// </summary>
+        public abstract class Handle : LazyObject.Handle
+        {
+            new public LazyAsset Lazy
             {
                 get
                 {
-                    return (LazyAsset<T>)base.Lazy;
+                    return (LazyAsset)base.Lazy;
                 }
             }
 
-            new public T Asset
+            public UnityEngine.Object Asset
             {
                 get
                 {
-                    return (T)LoadedObject;
+                    return (UnityEngine.Object)LoadedObject;
                 }
             }
 
-            public Handle(LazyAsset<T> lazy)
+            public string Path
+            {
+                get
+                {
+                    return Lazy.Path;
+                }
+            }
+
+            public System.Type AssetType
+            {
+                get
+                {
+                    return Lazy.AssetType;
+                }
+            }
+
+            public Handle(LazyAsset lazy)
                 : base(lazy)
             {
             }
+
+            #region LazyObject.Handle overrides
+
+            protected override void Load()
+            {
+                Lazy.Loader.LoadAsset(this);
+            }
+
+            protected override void Unload()
+            {
+                Lazy.Loader.UnloadAsset(this);
+            }
+
+            /// <summary>
+            /// Internal so only loaders in this assembly can finish a load, through the LazyLoader
+            /// helpers.
+            /// </summary>
+            internal void OnComplete(UnityEngine.Object asset)
+            {
+                base.NotifyComplete(asset);
+            }
+
+            internal void OnError(string message)
+            {
+                base.NotifyError(message);
+            }
+
+            #endregion LazyObject.Handle overrides
         }
+
+        #endregion Nested classes
     }
 }
