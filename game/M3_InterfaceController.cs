@@ -237,7 +237,7 @@ public class M3_InterfaceController : SceneSingleton<M3_InterfaceController>
         }
 
         m_dragonView.PlayDragonAnim(M3_DragonBoardView.DragonAnimationType.Idle);
-        // Waits for an Intro end, not Idle.
+        // Waits for an Intro end: the idle animation's end is reported as Intro.
         await m_dragonView.OnAnimationEnd 
             .Where( t => t == M3_DragonBoardView.DragonAnimationType.Intro )
             .First();
