@@ -130,7 +130,7 @@ namespace Game.Tests
 		{
 			var core = WriteBundle(Path.Combine(m_cdn, "dev", "core"), "Assets/Shared/core.mat");
 			var knight = WriteBundle(Path.Combine(m_cdn, "dev", "knight"), "Assets/Heroes/knight.prefab");
-			WriteManifest(Path.Combine(m_cdn, "dev", "_version"), ("core", core.size, core.hash, null), ("knight", knight.size, knight.hash, new[] { "core" }));
+			WriteManifest(Path.Combine(m_cdn, "dev", BundleManager.BundleVersionFile), ("core", core.size, core.hash, null), ("knight", knight.size, knight.hash, new[] { "core" }));
 			var prefab = new GameObject("knight");
 			Resources.Add("Assets/Heroes/knight", prefab);
 			StartServer();
@@ -204,7 +204,7 @@ namespace Game.Tests
 		{
 			// The manifest names the bundle, but the server has no such file (404).
 			var knight = WriteBundle(Path.Combine(DataPath, "knight"), "Assets/Heroes/knight.prefab");
-			WriteManifest(Path.Combine(m_cdn, "dev", "_version"), ("knight", knight.size, knight.hash, null));
+			WriteManifest(Path.Combine(m_cdn, "dev", BundleManager.BundleVersionFile), ("knight", knight.size, knight.hash, null));
 			StartServer();
 
 			StartManager();
@@ -221,7 +221,7 @@ namespace Game.Tests
 			var core = WriteBundle(Path.Combine(m_builtIn, "core.resource"), "Assets/Shared/core.mat");
 			WriteManifest(Path.Combine(m_builtIn, "_version.resource"), ("core", core.size, core.hash, null));
 			File.WriteAllText(Path.Combine(m_builtIn, "_builtIn.resource"), "core\n");
-			File.WriteAllBytes(Path.Combine(m_cdn, "dev", "_version"), new byte[0]);
+			File.WriteAllBytes(Path.Combine(m_cdn, "dev", BundleManager.BundleVersionFile), new byte[0]);
 			StartServer();
 
 			StartManager();
