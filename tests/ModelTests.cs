@@ -13,7 +13,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The meta model on the game's base data set (game/Resources/Meta/Base): the start scene holds the 014 Meta with
+	/// The meta model on the game's base data set (game/Resources/Meta/Base): the start scene holds the game's Meta with
 	/// its resources bucket on "Assets/Resources/Meta" and the local save reader and writer; the model's controllers
 	/// (MetaControllers, ProductsController, MetaQuestsController, PiggyBankController) are the singletons the game
 	/// makes on first use.

@@ -10,7 +10,7 @@ namespace Game.Tests
 {
 	public class SceneLoaderTests : EngineTest
 	{
-		/// <summary>The game's only loader lives in 014; this one opens the protected switch and logs the loading screen.</summary>
+		/// <summary>The game's only loader is the global SceneLoader; this one opens the protected switch and logs the loading screen.</summary>
 		public class TestSceneLoader : SceneLoader<TestSceneLoader>
 		{
 			public readonly List<string> Log = new List<string>();
