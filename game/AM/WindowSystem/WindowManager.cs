@@ -195,7 +195,7 @@ namespace AM.WindowSystem
 		private Window CreateWindow(Type windowType)
 		{
 			var prefab = LoadPrefab(windowType);
-			if (prefab) return (Window)Instantiate(prefab, transform);
+			if (prefab) return Instantiate(prefab, transform);
 
 			var gameObject = new GameObject(windowType.Name);
 			gameObject.transform.SetParent(transform, false);
