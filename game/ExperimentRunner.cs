@@ -92,7 +92,7 @@ public class ExperimentRunner : MonoBehaviour
     {
         bool waiting = true;
         
-        // The handler is never removed, so each run adds one more subscriber to OnGameFinished.
+        // The handler is never removed; it goes to this run's board, whose event hub is new each run.
         M3_EventSystem.OnGameFinished += (win, cascade) =>
         {
             waiting = false;

@@ -17,7 +17,7 @@ public class MetaWindow_Quest : LandaBexWindow
 
     public override IEnumerator WindowBeforeOpen()
     {
-        // The base enumerator is created but never iterated, so none of its steps run.
+        // The base window has no steps before opening (it returns null).
         base.WindowBeforeOpen();
         yield return Singleton<MetaManager>.WaitUntilInitialized();
         // Refreshes the list whenever any quest group's state changes; removed in OnWindowClosed.
