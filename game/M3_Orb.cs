@@ -339,7 +339,7 @@ public class M3_Orb : M3_FieldComponent
 
 	public void ChangeColor(int color, M3_SpecialOrb source = null)
 	{
-		int color2 = Color;
+		int oldColor = Color;
 		// Throws if the piece has no view, since ReleaseView returns null then.
 		ReleaseView().DestroyView();
 		Color = color;
@@ -347,9 +347,9 @@ public class M3_Orb : M3_FieldComponent
 		// The overlay must rebind to the newly created view or it stays attached to the destroyed
 		// one.
 		Overlay?.ReassignView();
-		if (color2 != color)
+		if (oldColor != color)
 		{
-			M3_Board.Instance.EventSystem.InvokeOnOrbChangedColor(this, color2, source);
+			M3_Board.Instance.EventSystem.InvokeOnOrbChangedColor(this, oldColor, source);
 		}
 	}
 
@@ -554,17 +554,17 @@ public class M3_Orb : M3_FieldComponent
 			else
 			{
 				unfreeze();
-				M3_Field field2 = Field;
+				M3_Field startField = Field;
 				Field.SwapOrbs(field);
 				// An invalid move is played back: both pieces refreeze, fly home and the field
 				// swap is undone, unfreezing only when the return flight ends.
-				if (!M3_Board.Instance.OrbMoveIsValid(field, field2))
+				if (!M3_Board.Instance.OrbMoveIsValid(field, startField))
 				{
 					Freeze();
 					neighbour?.Freeze();
 					neighbour?.FlyTo(Field.WorldPosition, 0.2f);
-					this.FlyTo(field2.WorldPosition, 0.2f, linear: true, unfreeze);
-					Field.SwapOrbs(field2);
+					this.FlyTo(startField.WorldPosition, 0.2f, linear: true, unfreeze);
+					Field.SwapOrbs(startField);
 				}
 			}
 		});

@@ -210,15 +210,15 @@ public class MetaCameraController : MetaView<MetaCamera>
 		m_targetPosition = new Vector3(target.position.x, base.transform.position.y, target.position.z);
 		// Target width is read from the target's X scale. Half of it divided by the aspect ratio
 		// gives the orthographic size (half-height) that frames that width exactly.
-		float num = (float)Screen.width / (float)Screen.height;
-		float num2 = 0.5f * target.lossyScale.x / num;
+		float aspect = (float)Screen.width / (float)Screen.height;
+		float targetSize = 0.5f * target.lossyScale.x / aspect;
 		// Move and zoom share one duration, the longer of the two at this speed, so both tweens
 		// finish together.
-		float b = Vector3.Distance(base.transform.position, m_targetPosition) / animationSpeed;
-		float b2 = Mathf.Abs(m_orthoCamera.orthographicSize - num2) / animationSpeed;
-		float num3 = Mathf.Max(b, b2);
-		m_cameraScrollTweens.Add(base.transform.DOMove(m_targetPosition, num3).SetEase(accelerationCurve));
-		m_cameraScrollTweens.Add(m_orthoCamera.DOOrthoSize(num2, num3).SetEase(accelerationCurve));
+		float moveDuration = Vector3.Distance(base.transform.position, m_targetPosition) / animationSpeed;
+		float zoomDuration = Mathf.Abs(m_orthoCamera.orthographicSize - targetSize) / animationSpeed;
+		float duration = Mathf.Max(moveDuration, zoomDuration);
+		m_cameraScrollTweens.Add(base.transform.DOMove(m_targetPosition, duration).SetEase(accelerationCurve));
+		m_cameraScrollTweens.Add(m_orthoCamera.DOOrthoSize(targetSize, duration).SetEase(accelerationCurve));
 		// Stores the scroll destination as the map position and clears any level-start position,
 		// so a later restore lands on the scrolled spot.
 		SaveCameraPosition();
@@ -227,7 +227,7 @@ public class MetaCameraController : MetaView<MetaCamera>
 	private void ShakeScene(int shakeIndex)
 	{
 		// Used only as the duration of the random shake.
-		float num = 4.1f;
+		float shakeDuration = 4.1f;
 		Sequence sequence = DOTween.Sequence();
 		if (shakeIndex == 0)
 		{
@@ -257,7 +257,7 @@ public class MetaCameraController : MetaView<MetaCamera>
 		else
 		{
 			// Added to the scroll list so a later scroll kills it.
-			m_cameraScrollTweens.Add(base.transform.DOShakePosition(num, 5f, 10, 90f));
+			m_cameraScrollTweens.Add(base.transform.DOShakePosition(shakeDuration, 5f, 10, 90f));
 		}
 	}
 
@@ -303,17 +303,17 @@ public class MetaCameraController : MetaView<MetaCamera>
 		if (m_followTarget != null && m_followTransform != null)
 		{
 			Vector3 position = m_followTransform.position;
-			Vector3 position2 = base.transform.position;
-			position = new Vector3(position.x, position2.y, position.z);
+			Vector3 cameraPosition = base.transform.position;
+			position = new Vector3(position.x, cameraPosition.y, position.z);
 			float maxDistanceDelta = Time.deltaTime * m_cameraDefaultFlySpeed;
-			base.transform.position = Vector3.MoveTowards(position2, position, maxDistanceDelta);
+			base.transform.position = Vector3.MoveTowards(cameraPosition, position, maxDistanceDelta);
 			float orthographicSize = m_orthoCamera.orthographicSize;
-			float num = Mathf.Lerp(m_cameraMinSize, m_cameraMaxSize, m_followZoomPercent);
-			if (m_followZoomPercent > 0f && !Mathf.Approximately(orthographicSize, num))
+			float followSize = Mathf.Lerp(m_cameraMinSize, m_cameraMaxSize, m_followZoomPercent);
+			if (m_followZoomPercent > 0f && !Mathf.Approximately(orthographicSize, followSize))
 			{
 				// The zoom step uses the same per-frame distance as the move step, so size changes
 				// at fly-speed units per second.
-				m_orthoCamera.orthographicSize = Mathf.MoveTowards(orthographicSize, num, maxDistanceDelta);
+				m_orthoCamera.orthographicSize = Mathf.MoveTowards(orthographicSize, followSize, maxDistanceDelta);
 			}
 		}
 	}
@@ -427,11 +427,11 @@ public class MetaCameraController : MetaView<MetaCamera>
 	{
 		// The screen fraction maps to the horizontal X and Z offsets. The vertical screen axis is
 		// treated as world Z, which holds for a camera looking straight down.
-		float num = screenZoomingCenterPos.x / (float)Screen.width;
-		float num2 = screenZoomingCenterPos.y / (float)Screen.height;
-		float num3 = m_orthoCamera.orthographicSize * 2f;
-		float num4 = num3 * m_orthoCamera.aspect;
-		return new Vector3(m_gestureStartWorldPos.x + num4 * (1f - 2f * num) * 0.5f, m_gestureStartWorldPos.y, m_gestureStartWorldPos.z + num3 * (1f - 2f * num2) * 0.5f);
+		float focusX = screenZoomingCenterPos.x / (float)Screen.width;
+		float focusY = screenZoomingCenterPos.y / (float)Screen.height;
+		float viewHeight = m_orthoCamera.orthographicSize * 2f;
+		float viewWidth = viewHeight * m_orthoCamera.aspect;
+		return new Vector3(m_gestureStartWorldPos.x + viewWidth * (1f - 2f * focusX) * 0.5f, m_gestureStartWorldPos.y, m_gestureStartWorldPos.z + viewHeight * (1f - 2f * focusY) * 0.5f);
 	}
 
 	private Vector3 LimitCameraPosWithBounds(Vector3 position)
@@ -440,17 +440,17 @@ public class MetaCameraController : MetaView<MetaCamera>
 		{
 			return position;
 		}
-		Bounds value = MovementBounds.Value;
-		if (value.Contains(position))
+		Bounds bounds = MovementBounds.Value;
+		if (bounds.Contains(position))
 		{
 			return position;
 		}
-		Vector3 vector = value.ClosestPoint(position);
-		Vector3 vector2 = position - vector;
+		Vector3 closestPoint = bounds.ClosestPoint(position);
+		Vector3 overshoot = position - closestPoint;
 		// Overshoot past the bounds is replaced by a damped distance along the same direction, so
 		// dragging further out moves the camera less and less but never stops it. The spring reach
 		// is the smaller horizontal side of the bounds.
-		position = vector + vector2.normalized * RubberBandResponse(vector2.magnitude, Math.Min(value.size.x, value.size.z), m_springSoftness);
+		position = closestPoint + overshoot.normalized * RubberBandResponse(overshoot.magnitude, Math.Min(bounds.size.x, bounds.size.z), m_springSoftness);
 		return position;
 	}
 
@@ -477,13 +477,13 @@ public class MetaCameraController : MetaView<MetaCamera>
 		{
 			return false;
 		}
-		Bounds value = MovementBounds.Value;
+		Bounds bounds = MovementBounds.Value;
 		Vector3 position = base.transform.position;
-		if (value.Contains(position))
+		if (bounds.Contains(position))
 		{
 			return false;
 		}
-		Vector3 endValue = value.ClosestPoint(base.transform.position);
+		Vector3 endValue = bounds.ClosestPoint(base.transform.position);
 		if (!instant)
 		{
 			m_slideBackTween = base.transform.DOMove(endValue, m_comeBackTime).SetEase(Ease.OutExpo);
@@ -501,16 +501,16 @@ public class MetaCameraController : MetaView<MetaCamera>
 		{
 			speed = Mathf.Clamp(speed, 0f, m_slideMaxSpeed);
 			Vector3 position = base.transform.position;
-			Vector3 vector = new Vector3(position.x - screenDir.x * speed * m_slideGestureSpeedModifier, position.y, position.z - screenDir.y * speed * m_slideGestureSpeedModifier);
+			Vector3 destination = new Vector3(position.x - screenDir.x * speed * m_slideGestureSpeedModifier, position.y, position.z - screenDir.y * speed * m_slideGestureSpeedModifier);
 			if (MovementBounds.HasValue)
 			{
-				Bounds value = MovementBounds.Value;
-				if (!value.Contains(vector))
+				Bounds bounds = MovementBounds.Value;
+				if (!bounds.Contains(destination))
 				{
-					vector = value.ClosestPoint(vector);
+					destination = bounds.ClosestPoint(destination);
 				}
 			}
-			m_slideBackTween = base.transform.DOMove(vector, m_slideTime).SetEase(Ease.OutExpo);
+			m_slideBackTween = base.transform.DOMove(destination, m_slideTime).SetEase(Ease.OutExpo);
 		}
 	}
 
@@ -518,8 +518,8 @@ public class MetaCameraController : MetaView<MetaCamera>
 	{
 		float orthographicSize = m_orthoCamera.orthographicSize;
 		// Removes only the elastic overshoot from the pinch, easing the size back into [min, max].
-		float num = Mathf.Clamp(m_orthoCamera.orthographicSize, m_cameraMinSize, m_cameraMaxSize);
-		if (orthographicSize != num)
+		float clampedSize = Mathf.Clamp(m_orthoCamera.orthographicSize, m_cameraMinSize, m_cameraMaxSize);
+		if (orthographicSize != clampedSize)
 		{
 			DOTween.To(() => m_orthoCamera.orthographicSize, delegate (float x)
 			{
@@ -528,7 +528,7 @@ public class MetaCameraController : MetaView<MetaCamera>
 				{
 					base.transform.position = LimitCameraPosWithBounds(CalculateCameraPosition(screenZoomingCenterPos));
 				}
-			}, num, m_comeBackTime).SetEase(Ease.OutExpo);
+			}, clampedSize, m_comeBackTime).SetEase(Ease.OutExpo);
 		}
 	}
 
@@ -565,11 +565,11 @@ public class MetaCameraController : MetaView<MetaCamera>
 		}
 		else
 		{
-			float num = speed * m_cameraDefaultMoveToSpeed;
-			float b = Vector3.Distance(base.transform.position, position) / num;
+			float moveSpeed = speed * m_cameraDefaultMoveToSpeed;
+			float duration = Vector3.Distance(base.transform.position, position) / moveSpeed;
 			// The distance here uses the unflattened position, so a height difference lengthens
 			// the duration.
-			m_moveTween = base.transform.DOMove(m_targetPosition, b).SetEase(ease).OnComplete(delegate
+			m_moveTween = base.transform.DOMove(m_targetPosition, duration).SetEase(ease).OnComplete(delegate
 			{
 				m_moveTween = null;
 			});
@@ -599,18 +599,18 @@ public class MetaCameraController : MetaView<MetaCamera>
 		m_zoomTween = null;
 		m_slideBackTween?.Kill();
 		m_followTarget = null;
-		float num = Mathf.Lerp(m_cameraMinSize, m_cameraMaxSize, percent);
+		float targetSize = Mathf.Lerp(m_cameraMinSize, m_cameraMaxSize, percent);
 		if (!animate)
 		{
-			m_orthoCamera.orthographicSize = num;
+			m_orthoCamera.orthographicSize = targetSize;
 		}
 		else
 		{
-			float num2 = speed * m_cameraDefaultZoomSpeed;
+			float zoomSpeed = speed * m_cameraDefaultZoomSpeed;
 			// Duration scales with how far the size must change. A zero change gives a zero-length
 			// tween.
-			float num3 = Mathf.Abs(m_orthoCamera.orthographicSize - num) / num2;
-			m_zoomTween = m_orthoCamera.DOOrthoSize(num, num3).SetEase(ease).OnComplete(delegate
+			float duration = Mathf.Abs(m_orthoCamera.orthographicSize - targetSize) / zoomSpeed;
+			m_zoomTween = m_orthoCamera.DOOrthoSize(targetSize, duration).SetEase(ease).OnComplete(delegate
 			{
 				m_zoomTween = null;
 			});

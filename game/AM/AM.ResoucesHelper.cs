@@ -23,15 +23,15 @@ namespace AM
             }
             int startIndex = 0;
             int length = assetPath.Length;
-            int num = assetPath.LastIndexOf(ResourcesPattern, System.StringComparison.OrdinalIgnoreCase);
-            if (num >= 0)
+            int resourcesIndex = assetPath.LastIndexOf(ResourcesPattern, System.StringComparison.OrdinalIgnoreCase);
+            if (resourcesIndex >= 0)
             {
-                startIndex = num + ResourcesPattern.Length;
+                startIndex = resourcesIndex + ResourcesPattern.Length;
             }
-            int num2 = assetPath.LastIndexOf(".");
-            if (num2 >= 0)
+            int extensionIndex = assetPath.LastIndexOf(".");
+            if (extensionIndex >= 0)
             {
-                length = num2;
+                length = extensionIndex;
             }
             return assetPath.Substring(startIndex, length - startIndex);
         }

@@ -131,29 +131,29 @@ namespace MetaModel
             // Levels sorted from highest to lowest win ratio are split into groups of ceil(count /
             // LevelCount), one template per group. For example, 23 levels and 5 challenge levels
             // give groups of 5 and 5 groups, so the challenge gets harder from level to level.
-            List<IEnumerable<MetaMatch3Level>> list2 = (from x in list.Clump(Mathf.CeilToInt((float)list.Count / (float)mdc.LevelCount))
+            List<IEnumerable<MetaMatch3Level>> groups = (from x in list.Clump(Mathf.CeilToInt((float)list.Count / (float)mdc.LevelCount))
                 select x).ToList();
             // Short groups leave empty slots; they are filled with random picks from the whole
             // list.
-            int num = mdc.LevelCount - list2.Count;
-            if (num > 0)
+            int missingCount = mdc.LevelCount - groups.Count;
+            if (missingCount > 0)
             {
                 Debug.LogError("DailyChallengeVariant " + base.name + " - not enough levels");
             }
             m_currentTemplates = new MetaMatch3Level[mdc.LevelCount];
-            for (int i = 0; i < list2.Count; i++)
+            for (int i = 0; i < groups.Count; i++)
             {
-                m_currentTemplates[i] = list2[i].RandomShuffle().First();
+                m_currentTemplates[i] = groups[i].RandomShuffle().First();
             }
-            for (int j = 0; j < num; j++)
+            for (int j = 0; j < missingCount; j++)
             {
                 if (list.Count > 0)
                 {
-                    m_currentTemplates[list2.Count + j] = list.RandomShuffle().First();
+                    m_currentTemplates[groups.Count + j] = list.RandomShuffle().First();
                 }
                 else
                 {
-                    m_currentTemplates[list2.Count + j] = MetaLevelPath.MainPath.Levels[16];
+                    m_currentTemplates[groups.Count + j] = MetaLevelPath.MainPath.Levels[16];
                 }
             }
         }

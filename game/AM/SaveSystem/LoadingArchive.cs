@@ -771,34 +771,34 @@ namespace AM.SaveSystem
 
             if (type == typeof(DateTime))
             {
-                DateTime value2 = default;
-                Value(ref value2);
+                DateTime dateTimeValue = default;
+                Value(ref dateTimeValue);
 
-                return value2;
+                return dateTimeValue;
             }
 
             if (type == typeof(DateTimeOffset))
             {
-                DateTimeOffset value2 = default;
-                Value(ref value2);
+                DateTimeOffset dateTimeOffsetValue = default;
+                Value(ref dateTimeOffsetValue);
 
-                return value2;
+                return dateTimeOffsetValue;
             }
 
             if (type == typeof(TimeSpan))
             {
-                TimeSpan value2 = default;
-                Value(ref value2);
+                TimeSpan timeSpanValue = default;
+                Value(ref timeSpanValue);
 
-                return value2;
+                return timeSpanValue;
             }
 
             if (type == typeof(Guid))
             {
-                Guid value2 = default;
-                Value(ref value2);
+                Guid guidValue = default;
+                Value(ref guidValue);
 
-                return value2;
+                return guidValue;
             }
 
             // Unity objects are never stored inline; they are saved as a string key that the
