@@ -757,8 +757,8 @@ public class AppicHub : MonoBehaviour
 
         // The id is "<local time>|<iapId>". The time text follows the device's current culture, so
         // its format varies between devices.
-        string oderId = GenerateOrderId(iapId);
-        APSDK.pay(iapId, oderId);
+        string orderId = GenerateOrderId(iapId);
+        APSDK.pay(iapId, orderId);
     }
 
     // generate order id {time stamp}|{iap id}

@@ -16,14 +16,14 @@ public class FX_Blur : MonoBehaviour {
 		// Each DownRes step halves the size, so 1920 >> 2 gives 480; with Iterations 0 the source
 		// is only downsampled and copied.
 		int width = src.width >> DownRes;
-		int heigth = src.height >> DownRes;
+		int height = src.height >> DownRes;
 		
-		RenderTexture temp1 = RenderTexture.GetTemporary(width, heigth);
+		RenderTexture temp1 = RenderTexture.GetTemporary(width, height);
 		Graphics.Blit(src, temp1);
 		for(int i = 0; i < Iterations;i++) 
 		{
 
-			RenderTexture temp2 = RenderTexture.GetTemporary(width, heigth);
+			RenderTexture temp2 = RenderTexture.GetTemporary(width, height);
 
 			Graphics.Blit(temp1, temp2,BluredMaterial);
 		

@@ -14,7 +14,7 @@ using UnityEngine.UI;
 public class M3_BackgroundController : SceneSingleton<M3_BackgroundController>, ISceneLoadingElement
 {
     public LazyPrefab BackgroundPrefab { get; private set; }
-    public LazyAsset<GameObject>.Handle BackgrdoundHandle { get; private set; }
+    public LazyAsset<GameObject>.Handle BackgroundHandle { get; private set; }
     public PlayableDirector BackgroundPlayable { get; private set; }
     public bool IsPlaying { get; private set; }
     public RenderTexture BackgroundTexture { get; private set; }
@@ -45,7 +45,7 @@ public class M3_BackgroundController : SceneSingleton<M3_BackgroundController>, 
             Debug.LogError("Failed to load background for M3_BackgroundController!");
             yield break;
         }
-        BackgrdoundHandle = handle;
+        BackgroundHandle = handle;
         GameObject inst = Instantiate(handle.Asset, m_backgroundRoot);
         BackgroundPlayable = inst.GetComponentInChildren<PlayableDirector>(true);
         if (BackgroundPlayable != null)
@@ -100,7 +100,7 @@ public class M3_BackgroundController : SceneSingleton<M3_BackgroundController>, 
             Debug.LogError("Can't play another sequence while current is playing!'");
             return;
         }
-        if (BackgrdoundHandle == null)
+        if (BackgroundHandle == null)
         {
             Debug.LogError("Can't play sequence - no loaded background prefab!'");
             return;
@@ -181,7 +181,7 @@ public class M3_BackgroundController : SceneSingleton<M3_BackgroundController>, 
     protected override void OnFinalize()
     {
         base.OnFinalize();
-        var handle = BackgrdoundHandle;
+        var handle = BackgroundHandle;
         // Releasing through the lazy asset nulls the local copy, not the property.
         handle?.Lazy.Release(ref handle); // release handle
         if (BackgroundTexture != null)

@@ -260,9 +260,9 @@ public class M3_EventSystem
 		m_onTaskFullfilled?.Invoke(taskType, callback);
 	}
 
-	public void InvokeOnGameFinished(bool win, bool finaCascade)
+	public void InvokeOnGameFinished(bool win, bool finalCascade)
 	{
-		m_onGameFinished?.Invoke(win, finaCascade);
+		m_onGameFinished?.Invoke(win, finalCascade);
 	}
 
 	public void InvokeOnFieldTapped(M3_Field field)
@@ -371,7 +371,7 @@ public class M3_EventSystem
 	public delegate void OnBeforeHitFromToolFunc(M3_Orb targetOrb, M3_Field selectedField, MetaTool tool);
 	public delegate void OnInstantMatchFunc(IList<M3_Orb> orbs);
 	public delegate void OnTaskFullfilledFunc(MetaMatch3TaskType taskType, Action<Vector2, Action> callback);
-	public delegate void OnGameFinishedFunc(bool win, bool finaCascade);
+	public delegate void OnGameFinishedFunc(bool win, bool finalCascade);
 	public delegate void OnConvertMoveToSpecialOrbFunc(Func<float, Vector2> createSpecialOrb);
 	public delegate void OnOrbColorChangeFunc(M3_Orb orb, int color, M3_SpecialOrb source);
 }

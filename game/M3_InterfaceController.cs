@@ -99,7 +99,7 @@ public class M3_InterfaceController : SceneSingleton<M3_InterfaceController>
     private System.Collections.IEnumerator SetupM3Events()
     {
         while (!M3_EventSystem.Initialized)yield return null;
-        M3_EventSystem.OnUserPerformedMove += OnUserPerfomedMove;
+        M3_EventSystem.OnUserPerformedMove += OnUserPerformedMove;
         M3_EventSystem.OnGameFinished += OnGameFinished;
     }
 
@@ -108,17 +108,17 @@ public class M3_InterfaceController : SceneSingleton<M3_InterfaceController>
         // Unsubscribes only when the event system is initialised.
         if (M3_EventSystem.Initialized)
         {
-            M3_EventSystem.OnUserPerformedMove -= OnUserPerfomedMove;
+            M3_EventSystem.OnUserPerformedMove -= OnUserPerformedMove;
             M3_EventSystem.OnGameFinished -= OnGameFinished;
         }
     }
 
-    private void OnGameFinished(bool win, bool finacascade)
+    private void OnGameFinished(bool win, bool finalCascade)
     {
         StopToolExposureTweens();
     }
 
-    private void OnUserPerfomedMove(int movesleft)
+    private void OnUserPerformedMove(int movesleft)
     {
         // The pulse starts at 5 moves or fewer and is not restarted on later moves while it is
         // still running.

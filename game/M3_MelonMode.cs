@@ -230,9 +230,9 @@ public class M3_MelonMode : M3_Mode
         // Cells already taken by placed melons are cleared here so melons never overlap.
         var availableCoverArray = new BitArray(cover.Length, true);
         
-        foreach (var meslonData in m_melonsData)
+        foreach (var melonData in m_melonsData)
         {
-            if(meslonData.Size.x <= 0 || meslonData.Size.y <= 0) // first sanity check
+            if(melonData.Size.x <= 0 || melonData.Size.y <= 0) // first sanity check
                 continue;
 
             int cnt, pick;
@@ -241,15 +241,15 @@ public class M3_MelonMode : M3_Mode
             bool rotated = false;
             // BitArray.And mutates AllowedFields in place and returns it, so the melon's allowed
             // set is narrowed permanently.
-            var allowedFieldNAvailablePlaces = meslonData.AllowedFields.And(availableCoverArray);
+            var allowedFieldNAvailablePlaces = melonData.AllowedFields.And(availableCoverArray);
             CheckPossibilities(cover, allowedFieldNAvailablePlaces,
-                meslonData.Size.x, meslonData.Size.y, out cnt, out pick);
+                melonData.Size.x, melonData.Size.y, out cnt, out pick);
 
-            if (meslonData.AllowRotate)
+            if (melonData.AllowRotate)
             {
                 int cntRot, pickRot;
                 CheckPossibilities(cover, allowedFieldNAvailablePlaces,
-                    meslonData.Size.y, meslonData.Size.x, out cntRot, out pickRot);
+                    melonData.Size.y, melonData.Size.x, out cntRot, out pickRot);
                 if (cntRot > 0)
                 {
                     // Rotation chance is proportional to the rotated placement count, e.g. 3
@@ -274,7 +274,7 @@ public class M3_MelonMode : M3_Mode
             {
                 // Board indices are row-major: index = y * width + x.
                 Vector2Int coords = new Vector2Int(pick % BoardSizeX, pick / BoardSizeX);
-                var actualSize = rotated ? meslonData.Size.Flipped() : meslonData.Size;
+                var actualSize = rotated ? melonData.Size.Flipped() : melonData.Size;
                 for (int dy = 0; dy < actualSize.y; ++dy)
                     for (int dx = 0; dx < actualSize.x; ++dx)
                         availableCoverArray[(coords.y + dy) * BoardSizeX + coords.x + dx] = false;

@@ -642,8 +642,8 @@ public class MetaLegacySaveReader : MetaSaveReader
                 throw new Exception("'mdjn' sequence not found");
             }
 
-            var verion = binaryReader.ReadInt32();
-            switch (verion)
+            var version = binaryReader.ReadInt32();
+            switch (version)
             {
                 case 1:
                 {

@@ -65,8 +65,8 @@ public abstract class MetaTLEWinterEventListElementInteractView : MetaView<MetaD
         float viewportLeft = scrollRectPosition.x - halfViewportWidth + m_interactionOffset;
         float viewportRight = scrollRectPosition.x + halfViewportWidth - m_interactionOffset;
         
-        bool withingViewport = viewportLeft < screenX
+        bool withinViewport = viewportLeft < screenX
                                && viewportRight > screenX;
-        return withingViewport;
+        return withinViewport;
     }
 }

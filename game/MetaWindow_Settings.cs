@@ -170,8 +170,8 @@ public class MetaWindow_Settings : LandaBexWindow
             return;
         // The in-game flag is set from the combined state, so the toggle flips what the user
         // currently sees.
-        var isEnalbed = NotificationManager.Permissions.AreNotificationsEnabled();
-        NotificationManager.Permissions.AreNotificationsEnabledInGame = !isEnalbed;
+        var isEnabled = NotificationManager.Permissions.AreNotificationsEnabled();
+        NotificationManager.Permissions.AreNotificationsEnabledInGame = !isEnabled;
         // Turning notifications on while the system denies them opens the permission window
         // instead of only updating the toggle.
         if (NotificationManager.Permissions.AreNotificationsEnabledInGame && !NotificationManager.Permissions.AreNotificationsEnabledInSystem())
@@ -202,14 +202,14 @@ public class MetaWindow_Settings : LandaBexWindow
             return;
         }
 
-        var isEnalbed = NotificationManager.Permissions.AreNotificationsEnabled();
+        var isEnabled = NotificationManager.Permissions.AreNotificationsEnabled();
         // SetValue is used rather than assigning isOn, keeping the refresh apart from a user
         // toggle.
-        m_notificationButton.SetValue(isEnalbed);
+        m_notificationButton.SetValue(isEnabled);
         var imageToggle = m_notificationButton.GetComponent<ImageToggle>();
         if (imageToggle != null)
         {
-            imageToggle.RefreshToggle(isEnalbed);
+            imageToggle.RefreshToggle(isEnabled);
         }
     }
 

@@ -65,8 +65,8 @@ public class MetaWindow_SpecialOffer : LandaBexPurchaseWindow
 
 		m_current.CloseButton.AddListenerOnClick(CloseWindow);
 
-		var purchaseButon = m_current.PurchaseButton;
-		if (purchaseButon == null)
+		var purchaseButton = m_current.PurchaseButton;
+		if (purchaseButton == null)
 		{
 			yield break;
 		}
@@ -81,7 +81,7 @@ public class MetaWindow_SpecialOffer : LandaBexPurchaseWindow
 		IDisposable sub = null;
         
 		// Each click adds another purchase subscription that lives until this window is destroyed.
-		purchaseButon.onClick.AddListener(() => 
+		purchaseButton.onClick.AddListener(() => 
 		{
 			// Buttons are locked on click and unlocked by a four second timer, so they recover if
 			// no purchase message ever arrives.

@@ -290,7 +290,7 @@ public class NpcOnMapController : MonoBehaviour
                 duration = (float) ((TimeSpan) step.CustomDuration).TotalSeconds;
                 break;
             case NPCScenarioDurationMode.CalculateFromCommentLength:
-                duration = m_onMapView.GetCurrentCommentLenght();
+                duration = m_onMapView.GetCurrentCommentLength();
                 break;
             default:
                 Debug.LogError("NPCController - not supported scenario step duration mode");

@@ -52,8 +52,8 @@ public class ParticleSystemRandomizer : MonoBehaviour
 		// upper bound, giving 0..Length-1.
 		if (m_particleSystems.Length != 0)
 		{
-			int pasrticleIndex = Random.Range(0, m_particleSystems.Length);
-			m_particleSystems[pasrticleIndex].Play();
+			int particleIndex = Random.Range(0, m_particleSystems.Length);
+			m_particleSystems[particleIndex].Play();
 		}
 
 		if (m_requestStop == false)

@@ -139,7 +139,7 @@ namespace Game.Tests
 		{
 			var meta = CloudMeta();
 			// As a device uploads it: the Base64 of its hash file's bytes, the text of a save's hash (64 hex characters).
-			meta.file.hash = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(MetaLocalSaveWriter.CalcuateHash(new System.IO.MemoryStream(Guid.NewGuid().ToByteArray()))));
+			meta.file.hash = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(MetaLocalSaveWriter.CalculateHash(new System.IO.MemoryStream(Guid.NewGuid().ToByteArray()))));
 			meta.timeData.uploadTime = MetaTimeManager.Instance.utcNow.AddMinutes(1).Ticks;
 			edit(meta);
 			bool done = false;

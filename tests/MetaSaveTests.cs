@@ -23,7 +23,7 @@ namespace Game.Tests
 			var save = ReadSave(MetaLocalSaveWriter.SaveFileCurrentPath);
 			Assert.Equal(11, (int)save["data"]["ruby"]["m_count"]);
 			using (var file = File.OpenRead(MetaLocalSaveWriter.SaveFileCurrentPath))
-				Assert.Equal(MetaLocalSaveWriter.CalcuateHash(file), File.ReadAllText(MetaLocalSaveWriter.SaveFileCurrentHashPath));
+				Assert.Equal(MetaLocalSaveWriter.CalculateHash(file), File.ReadAllText(MetaLocalSaveWriter.SaveFileCurrentHashPath));
 
 			Restart();
 			var loaded = Find<Gem>("ruby");

@@ -181,7 +181,7 @@ namespace AM
             }
 
             bool? result = null;
-            PermissionManager.RequestPremission(Permission.WRITE_EXTERNAL_STORAGE,
+            PermissionManager.RequestPermission(Permission.WRITE_EXTERNAL_STORAGE,
                 x => result = x);
 
             yield return new WaitUntil(() => result.HasValue);

@@ -44,9 +44,9 @@ namespace M3_LevelEditor
             FillFieldsWithValueList(m_endBalanceFields, endBalanceList, m_defaultEndValue);
         }
 
-        public void SetAlternativeBalanceView(List<float> altervativeBalanceList)
+        public void SetAlternativeBalanceView(List<float> alternativeBalanceList)
         {
-            FillFieldsWithValueList(m_alternativeEndBalanceFields, altervativeBalanceList, m_defaultAlternativeEndValue);
+            FillFieldsWithValueList(m_alternativeEndBalanceFields, alternativeBalanceList, m_defaultAlternativeEndValue);
         }
         
         public List<float> GetStartBalance()

@@ -134,7 +134,7 @@ namespace MetaModel
 			}
 		}
 
-		public float GetCurrentCommentLenght()
+		public float GetCurrentCommentLength()
 		{
 			return m_commentCloud.textDisplayProperties.GetDurationForText(m_npc.CurrentScenarioStep.Comment.text);
 		}

@@ -27,7 +27,7 @@ namespace AM.Android
 		/// Calls back with true when the permission is granted. Off Android, or when it is already
 		/// granted, the callback runs at once.
 		/// </summary>
-		public static void RequestPremission(Permission permission, Action<bool> callback)
+		public static void RequestPermission(Permission permission, Action<bool> callback)
 		{
 			if (GetPermissionState(permission) == PermissionState.Granted)
 			{

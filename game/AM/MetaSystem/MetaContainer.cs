@@ -97,9 +97,9 @@ namespace AM.MetaSystem
                 int index = m_contentsCache.FindIndex(0, (v) => v != null && v.Compare(metaObject) == MetaCompareResult.Same);
                 if (index >= 0)
                 {
-                    var comptabileMetaContext = m_contentsCache[index];
-                    comptabileMetaContext.InitialChange = initialChange;
-                    m_contents.Add(comptabileMetaContext);
+                    var compatibleMetaContext = m_contentsCache[index];
+                    compatibleMetaContext.InitialChange = initialChange;
+                    m_contents.Add(compatibleMetaContext);
                     // Null the claimed slot so one view is never handed to two records and is not
                     // returned to the pool below.
                     m_contentsCache[index] = null;
@@ -191,9 +191,9 @@ namespace AM.MetaSystem
                 int index = m_contentsCache.FindIndex(0, (v) => v != null && v.Compare(link) == MetaCompareResult.Same);
                 if (index >= 0)
                 {
-                    var comptabileMetaContext = m_contentsCache[index];
-                    comptabileMetaContext.InitialChange = initialChange;
-                    m_contents.Add(comptabileMetaContext);
+                    var compatibleMetaContext = m_contentsCache[index];
+                    compatibleMetaContext.InitialChange = initialChange;
+                    m_contents.Add(compatibleMetaContext);
                     m_contentsCache[index] = null;
                 }
                 else
@@ -249,10 +249,10 @@ namespace AM.MetaSystem
         }
 
         /// <summary>
-        /// intialChange is accepted but not passed on; AddContent always creates views with
+        /// initialChange is accepted but not passed on; AddContent always creates views with
         /// InitialChange set.
         /// </summary>
-        public void Add(IList<MetaLink> metaLinks, bool intialChange = false)
+        public void Add(IList<MetaLink> metaLinks, bool initialChange = false)
         {
             for (int i = 0; i < metaLinks.Count; i++)
             {

@@ -112,21 +112,21 @@ namespace AM.MetaSystem
         /*************************************************************************/
         /*  Setters                                                              */
         /*************************************************************************/
-        public bool SetLink(MetaLink value, bool intialChange = false)
+        public bool SetLink(MetaLink value, bool initialChange = false)
         {
             if (!SetObjectWithProperties(value.MetaObject, value.GetProperties()))
                 return false;
 
-            InitialChange = intialChange;
+            InitialChange = initialChange;
             return true;
         }
 
-        public bool SetObject(MetaObject value, bool intialChange = false)
+        public bool SetObject(MetaObject value, bool initialChange = false)
         {
             if (!SetObjectWithProperties(value, null))
                 return false;
 
-            InitialChange = intialChange;
+            InitialChange = initialChange;
             return true;
         }
         

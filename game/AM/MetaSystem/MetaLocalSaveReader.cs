@@ -200,9 +200,9 @@ namespace AM.MetaSystem
 
 				using (var fs = File.Open(savePath, FileMode.Open, FileAccess.Read))
 				{
-					// The hash is computed over the compressed bytes. CalcuateHash restores the
+					// The hash is computed over the compressed bytes. CalculateHash restores the
 					// stream position, so decompression starts from the beginning of the file.
-					var hashOnFile = MetaLocalSaveWriter.CalcuateHash(fs);
+					var hashOnFile = MetaLocalSaveWriter.CalculateHash(fs);
 
 					if (!skipHashCheck && hash != hashOnFile)
 					{

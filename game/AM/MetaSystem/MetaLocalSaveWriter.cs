@@ -79,7 +79,7 @@ namespace AM.MetaSystem
 					{
 						using (var hw = new StreamWriter(hf))
 						{
-							var hash = CalcuateHash(fs);
+							var hash = CalculateHash(fs);
 							hw.Write(hash);
 						}
 					}
@@ -106,7 +106,7 @@ namespace AM.MetaSystem
 		/// result is 64 lowercase hex characters, with no dashes. Returns null on failure. The
 		/// stream position is always restored.
 		/// </summary>
-		internal static string CalcuateHash(Stream stream)
+		internal static string CalculateHash(Stream stream)
 		{
 			var position = stream.Position;
 			try
