@@ -249,6 +249,27 @@ namespace Game.Tests
 			Assert.Equal(new[] { "first", "last" }, m_log);
 		}
 
+		[Fact]
+		public void SpineStep_PlaysItsAnimationToItsEnd_ThenTheNextStepRuns()
+		{
+			var sequence = Sequence("Dragon waves");
+			var dragon = Child("Dragon", sequence.transform);
+			dragon.AddComponent<Spine.Unity.SkeletonAnimation>();
+			var spine = dragon.AddComponent<SpineAnimator>();
+			spine.Animation = "wave";
+			var step = Step<ActionStepPlayable>(sequence, "wave");
+			Set(step, "m_playableType", 1);
+			Set(step, "m_spineAnimator", spine);
+			Set(step, "m_waitForCompletion", true);
+			LogStep(sequence, m_log, "after");
+			sequence.gameObject.SetActive(true);
+
+			Manager().CallAction(sequence);
+			Assert.True(RunUntil(() => sequence.SequenceState == ActionSequence.State.Finished, 300));
+			Assert.Equal(new[] { "after" }, m_log);
+			Assert.True(spine.Progress >= 1f);
+		}
+
 		/// <summary>A reference to a meta object by its asset path, resolved through the meta manager, as the scenes hold them.</summary>
 		static LazyMetaObject Lazy(string assetPath)
 		{
