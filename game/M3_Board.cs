@@ -67,6 +67,8 @@ public class M3_Board : MonoBehaviour {
     private bool m_initialized = false;
 
     private Coroutine m_finalCascadeCoroutine = null;
+    private Coroutine m_finalCrushCoroutine = null;
+    private Tween m_extraCoinsTween = null;
     private Dictionary<Coroutine, object> m_delayedActions = new Dictionary<Coroutine, object>();
 
     public bool GameFinished => m_loader.Match3Level.AllTasksFulfilled || m_loader.Match3Level.MovesLeft == 0;
@@ -1130,6 +1132,9 @@ public class M3_Board : MonoBehaviour {
         // Once the game has ended, any further input does nothing.
         if (m_metaGameEnd) return;
         StopCoroutine(m_finalCascadeCoroutine);
+        // The orbs' crush and the moves' countdown are stopped with it, as the skip pays for both.
+        if (m_finalCrushCoroutine != null) StopCoroutine(m_finalCrushCoroutine);
+        m_extraCoinsTween?.Kill();
 
         // The skip pays everything at once: one coin per special orb on the board, one per move
         // left, and 0 to 5 bonus coins. Moves left are set to zero.
@@ -1163,7 +1168,7 @@ public class M3_Board : MonoBehaviour {
 
         yield return m_boardSfx.WinGameSfx();
 
-        Coroutine destroyCoroutine = StartCoroutine(FinalCrushDestroyOrbsCoroutine());
+        m_finalCrushCoroutine = StartCoroutine(FinalCrushDestroyOrbsCoroutine());
 
         System.Func<float, Vector2> createSpecialOrbFunc = (delay) =>
         {
@@ -1182,13 +1187,13 @@ public class M3_Board : MonoBehaviour {
         var wait = new WaitForSeconds(0.1f);
 
         // Apply extra coins as single tween so flying coins don't overlap
-        Tween extraCoinsTween = null;
+        m_extraCoinsTween = null;
         if (extraCoins>0)
         {
             float prevVal = 0f;
             // The moves left count goes down by whole steps over the same time the orbs take to
             // convert, 0.1 s each.
-            extraCoinsTween = DOVirtual.Float(0, extraCoins, orbsToChange*0.1f, value =>
+            m_extraCoinsTween = DOVirtual.Float(0, extraCoins, orbsToChange*0.1f, value =>
             {
                 float diff = value-prevVal;
                 if (diff>=1f)
@@ -1208,9 +1213,9 @@ public class M3_Board : MonoBehaviour {
             M3_EventSystem.Instance.InvokeOnConvertMoveToSpecialOrb(createSpecialOrbFunc);
         }
 
-        yield return destroyCoroutine;
+        yield return m_finalCrushCoroutine;
 
-        if (extraCoinsTween != null) yield return extraCoinsTween.WaitForCompletion();
+        if (m_extraCoinsTween != null) yield return m_extraCoinsTween.WaitForCompletion();
 
         M3_EventSystem.Instance.InvokeOnFinalCrushEnd();
         m_input.SetInputActive(true);
