@@ -48,15 +48,15 @@ public class M3_SquidAI : M3_AIMode
                 bool squidOnGoodPath = squidOrb.IsFieldOnGoodPath(squidOrb.Field);
                 bool otherOnGoodPath = squidOrb.IsFieldOnGoodPath(otherOrb.Field);
 
-                // Moving the squid off its good path onto a field that is not gains 10000; the
-                // reverse loses 10000.
+                // Moving the squid off its good path onto a field that is not loses 10000; the
+                // reverse gains 10000.
                 if (squidOnGoodPath && !otherOnGoodPath)
                 {
-                    result += 10000;
+                    result -= 10000;
                 }
                 else if (!squidOnGoodPath && otherOnGoodPath)
                 {
-                    result -= 10000;
+                    result += 10000;
                 }
             }
         }

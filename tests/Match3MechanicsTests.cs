@@ -245,6 +245,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void SquidAI_ScoresASwapTakingTheSquidOffItsWayToTheExitBelowZero()
+		{
+			var data = Board5();
+			Match3Board.Cell(data, 1, 3).Squid = true;
+			data.m_maxDescendingOrbs = 1;
+			data.m_specialSpotsTopLine = new List<int> { 1 };
+			data.m_specialSpotsBottomLine = new List<int> { 2 };
+			Match3Board.Task(data, MetaMatch3TaskType.DescendSquid, 2);
+			var board = Match3Board.Start(data);
+
+			var aside = new M3_Swap(board.Field(1, 3), board.Field(0, 3));
+
+			Assert.True(new M3_SquidAI().EvalSwap(aside, new List<M3_Match>()) < 0);
+		}
+
+		[Fact]
 		public void LicoriceBesideAMatchIsDestroyedAndMoreFallsInItsColumn()
 		{
 			var data = Board5();
