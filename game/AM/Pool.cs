@@ -380,14 +380,15 @@ namespace AM
 
         /// <summary>
         /// A disabled or destroyed pool cannot take the object back, so it is destroyed instead.
-        /// OnReturnToPool goes to receivers after the object is already inactive.
+        /// OnReturnToPool goes to receivers while the object is still active, as inactive objects
+        /// get no messages.
         /// </summary>
         public void Return()
         {
             if (this.Pool != null && this.Pool.isActiveAndEnabled)
             {
-                this.Pool.NotifyReturned(this);
                 SendMessage(OnReturnToPoolMessage, SendMessageOptions.DontRequireReceiver);
+                this.Pool.NotifyReturned(this);
             }
             else
             {

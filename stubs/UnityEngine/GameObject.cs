@@ -115,8 +115,9 @@ namespace UnityEngine
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
+			// As in Unity, an inactive object gets no message.
 			bool received = false;
-			foreach (var mb in GetComponents<MonoBehaviour>()) received |= EngineLoop.Send(mb, methodName, value);
+			if (activeInHierarchy) foreach (var mb in GetComponents<MonoBehaviour>()) received |= EngineLoop.Send(mb, methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
