@@ -103,6 +103,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void JsonArchiveKeysAndItemsByIndexEndWithNonePastTheLast()
+		{
+			var archive = new JsonNetLoadingArchive(new StringReader("{\"a\": 1, \"b\": 2}"), new ArchiveVersion(1, 0, 0));
+			var keys = new List<string>();
+			for (int i = 0; archive.InternalKey(i, out var key) != TokenType.None; i++) keys.Add(key);
+			Assert.Equal(new[] { "a", "b" }, keys);
+
+			archive = new JsonNetLoadingArchive(new StringReader("{\"a\": [3, 4]}"), new ArchiveVersion(1, 0, 0));
+			archive.InternalKey("a");
+			int items = 0;
+			while (archive.InternalIndex(items) != TokenType.None) items++;
+			Assert.Equal(2, items);
+		}
+
+		[Fact]
 		public void MultiArchivesSplitAnObjectKeyIntoItsOwnArchiveAndJoinItOnLoad()
 		{
 			var selector = new SplitSaving(new ArchiveVersion(1, 0, 0));

@@ -68,9 +68,8 @@ namespace AM.SaveSystem
                 m_currentValue = m_currentValue.Parent;
             if (m_currentValue is JProperty)
                 m_currentValue = m_currentValue.Parent;
-            // ElementAt throws when the index is out of range. The null check below does not catch
-            // that case.
-            JToken nextToken = m_currentValue.Children().ElementAt(index);
+            // An index past the last child gives null, which ends the keys with None.
+            JToken nextToken = m_currentValue.Children().ElementAtOrDefault(index);
             if (nextToken == null)
                 return TokenType.None;
             // Assumes the children are properties, so this path only works when the current
@@ -87,7 +86,7 @@ namespace AM.SaveSystem
             if (m_currentValue is JProperty)
                 m_currentValue = m_currentValue.Parent;
 
-            JToken nextToken = m_currentValue.Children().ElementAt(index);
+            JToken nextToken = m_currentValue.Children().ElementAtOrDefault(index);
             if (nextToken == null)
                 return TokenType.None;
             m_currentValue = nextToken;
