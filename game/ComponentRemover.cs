@@ -11,8 +11,8 @@ public class ComponentRemover : MonoBehaviour
     private string m_componentType;
 
     /// <summary>
-    /// Searches only the assemblies referenced by the executing assembly, not the executing
-    /// assembly itself; returns null for null, empty or unfound names.
+    /// Searches the executing assembly, then the assemblies it references; returns null for null,
+    /// empty or unfound names.
     /// </summary>
     public Type GetTypeFromExecutingAssembly(string typeName)
     {
@@ -20,6 +20,9 @@ public class ComponentRemover : MonoBehaviour
         {
             return null;
         }
+
+        var ownType = Assembly.GetExecutingAssembly().GetType(typeName);
+        if (ownType != null) { return ownType; }
 
         AssemblyName[] loadedAssemblies = Assembly.GetExecutingAssembly().GetReferencedAssemblies();
         foreach (var assemblyName in loadedAssemblies)

@@ -39,6 +39,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ComponentRemoverFindsTheGamesOwnComponentTypesAndTheEnginesByName()
+		{
+			var remover = new GameObject("remover").AddComponent<ComponentRemover>();
+
+			Assert.Same(typeof(ParticlePooledObject), remover.GetTypeFromExecutingAssembly("ParticlePooledObject"));
+			Assert.Same(typeof(Camera), remover.GetTypeFromExecutingAssembly("UnityEngine.Camera"));
+			Assert.Null(remover.GetTypeFromExecutingAssembly("NoSuchComponent"));
+		}
+
+		[Fact]
 		public void PooledParticlesReturnedOnDeactivationAreHandedOutOnceEach()
 		{
 			var prefab = new GameObject("fx");
