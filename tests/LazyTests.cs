@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using AM.LazySystem;
+using UniRx;
 using UnityEngine;
 using Xunit;
 
@@ -140,6 +141,28 @@ namespace Game.Tests
 			Assert.Equal(0, listener.Calls);
 			Assert.Equal(LazyState.Unloaded, lazy.State);
 			Assert.Equal(0, EngineLoop.ExceptionCount);
+		}
+
+		[Fact]
+		public void ASetLeftToTheCollectorReleasesItsAssetsOnTheFrameLoop()
+		{
+			Resources.Add("Units/scout", new GameObject("scout"));
+			var lazy = LazyPrefabAt("scoutPrefab", "Assets/Game/Resources/Units/scout.prefab");
+			AcquireInASetLeftBehind(lazy);
+			Observable.NextFrame().Subscribe(_ => { }); // UniRx's dispatcher, running in the game from its start
+
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			Assert.Equal(LazyState.Loaded, lazy.State);
+			Assert.True(RunUntil(() => lazy.State == LazyState.Unloaded, 10));
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		void AcquireInASetLeftBehind(LazyPrefab lazy)
+		{
+			var set = new LazyHandleSet<GameObject>();
+			set.Acquire(lazy);
+			Assert.True(RunUntil(() => set.Loaded));
 		}
 	}
 }

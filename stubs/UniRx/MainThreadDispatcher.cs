@@ -62,6 +62,9 @@ namespace UniRx
 			else s_posted.Enqueue(action);
 		}
 
+		/// <summary>Queues the action for the dispatcher's next Update; safe from any thread.</summary>
+		public static void Post(Action<object> action, object state) { s_posted.Enqueue(() => action(state)); }
+
 		internal static Work AddWork(FrameCountType type, Func<bool> step, int fromFrame)
 		{
 			var d = Instance;

@@ -42,13 +42,16 @@ namespace AM.LazySystem
         }
 
         /// <summary>
-        /// Finalizer releases all held handles. It runs on the finalizer thread, not Unity's main
-        /// thread.
+        /// Finalizer releases all held handles. It runs on the finalizer thread, so the release is
+        /// handed to Unity's main thread.
         /// </summary>
         ~LazyHandleSet()
         {
-            ReleaseAll();
-            HandleQueue();
+            UniRx.MainThreadDispatcher.Post(_ =>
+            {
+                ReleaseAll();
+                HandleQueue();
+            }, null);
         }
 
         #region Public methods
