@@ -224,14 +224,21 @@ namespace Game.Tests
 			Assert.Equal(2, sandTask.FulfilledCount);
 		}
 
-		[Fact]
-		public void SquidDescendsToTheExitAndANewOneEnters()
+		/// <summary>A squid above the match, entering in the first column and leaving through the second.</summary>
+		static M3_LevelData SquidLevel()
 		{
 			var data = Board5();
 			Match3Board.Cell(data, 1, 3).Squid = true;
 			data.m_maxDescendingOrbs = 1;
 			data.m_specialSpotsTopLine = new List<int> { 1 };
 			data.m_specialSpotsBottomLine = new List<int> { 2 };
+			return data;
+		}
+
+		[Fact]
+		public void SquidDescendsToTheExitAndANewOneEnters()
+		{
+			var data = SquidLevel();
 			var squidTask = Match3Board.Task(data, MetaMatch3TaskType.DescendSquid, 2);
 			var board = Match3Board.Start(data);
 			var squid = board.Orb(1, 3);
@@ -247,13 +254,7 @@ namespace Game.Tests
 		[Fact]
 		public void SquidAI_ScoresASwapTakingTheSquidOffItsWayToTheExitBelowZero()
 		{
-			var data = Board5();
-			Match3Board.Cell(data, 1, 3).Squid = true;
-			data.m_maxDescendingOrbs = 1;
-			data.m_specialSpotsTopLine = new List<int> { 1 };
-			data.m_specialSpotsBottomLine = new List<int> { 2 };
-			Match3Board.Task(data, MetaMatch3TaskType.DescendSquid, 2);
-			var board = Match3Board.Start(data);
+			var board = Match3Board.Start(SquidLevel());
 
 			var aside = new M3_Swap(board.Field(1, 3), board.Field(0, 3));
 
