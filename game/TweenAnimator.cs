@@ -82,11 +82,11 @@ public class TweenAnimator : MonoBehaviour, IPlayable
     public event Action AnimationStepComplete;
     /// <summary>
     /// While a sequence exists, its state is the one that matters, because the tweener is nested
-    /// inside it.
+    /// inside it. A tween killed on completion is no longer active, and no longer animating.
     /// </summary>
     public bool Animating => m_sequence != null
-        ? !m_sequence.IsComplete()
-        : m_currentAnimation != null && !m_currentAnimation.IsComplete();
+        ? m_sequence.IsActive() && !m_sequence.IsComplete()
+        : m_currentAnimation != null && m_currentAnimation.IsActive() && !m_currentAnimation.IsComplete();
     private bool Randomize => CanRandomize() && m_randomize;
     /// <summary>
     /// True only for RestartWithDelay with more than one loop (or -1, infinite) and a nonzero
@@ -140,6 +140,8 @@ public class TweenAnimator : MonoBehaviour, IPlayable
 
     public void Play()
     {
+        // Tweens of an earlier Play that still run are ended first, so they don't fight the new ones.
+        Stop();
         // The overload for the chosen component builds the tweener from m_action and the value
         // field for that action's type; see ActionTypeValue. Any other pair returns false, and
         // Play does nothing.
@@ -336,22 +338,22 @@ public class TweenAnimator : MonoBehaviour, IPlayable
     }
 
     /// <summary>
-    /// Each tween swings from -x to +x, where x = value/2 · (1 − amplitude). With value 1 and f =
-    /// 0.5, the base tween runs from −0.357 to 0.357. The two side tweens run at half and a third
+    /// Each tween swings from -x to +x, where x = value/2 · amplitude. With value 1 and f = 0.5,
+    /// the base tween runs from −0.143 to 0.143. The two side tweens run at half and a third
     /// of the duration and start at random points. Together they give irregular, non-repeating
     /// motion. Callers must have added exactly two side tweens.
     /// </summary>
     private void RandomizeVector3Tweeners(Tweener baseTweener, List<Tweener> randomizeTweeners, float amplitudeMultiplier1, float amplitudeMultiplier2, float amplitudeMultiplier3)
     {
-        baseTweener.ChangeStartValue(-Vector3.Lerp(Vector3.zero, m_valueVector3 / 2, 1.0f - amplitudeMultiplier1));
-        baseTweener.ChangeEndValue    (Vector3.Lerp(Vector3.zero, m_valueVector3 / 2, 1.0f - amplitudeMultiplier1));
-        randomizeTweeners[0].ChangeStartValue(-Vector3.Lerp(Vector3.zero, m_valueVector3 / 2, 1.0f - amplitudeMultiplier2));
-        randomizeTweeners[0].ChangeEndValue    (Vector3.Lerp(Vector3.zero, m_valueVector3 / 2, 1.0f - amplitudeMultiplier2));
+        baseTweener.ChangeStartValue(-Vector3.Lerp(Vector3.zero, m_valueVector3 / 2, amplitudeMultiplier1));
+        baseTweener.ChangeEndValue    (Vector3.Lerp(Vector3.zero, m_valueVector3 / 2, amplitudeMultiplier1));
+        randomizeTweeners[0].ChangeStartValue(-Vector3.Lerp(Vector3.zero, m_valueVector3 / 2, amplitudeMultiplier2));
+        randomizeTweeners[0].ChangeEndValue    (Vector3.Lerp(Vector3.zero, m_valueVector3 / 2, amplitudeMultiplier2));
         // The random start lies within the side tween's own length: up to duration/2 here and
         // duration/3 below.
         randomizeTweeners[0].Goto(m_duration * UnityEngine.Random.Range(0.0f, 1.0f) / 2.0f, true);
-        randomizeTweeners[1].ChangeStartValue(-Vector3.Lerp(Vector3.zero, m_valueVector3 / 2, 1.0f - amplitudeMultiplier3));
-        randomizeTweeners[1].ChangeEndValue    (Vector3.Lerp(Vector3.zero, m_valueVector3 / 2, 1.0f - amplitudeMultiplier3));
+        randomizeTweeners[1].ChangeStartValue(-Vector3.Lerp(Vector3.zero, m_valueVector3 / 2, amplitudeMultiplier3));
+        randomizeTweeners[1].ChangeEndValue    (Vector3.Lerp(Vector3.zero, m_valueVector3 / 2, amplitudeMultiplier3));
         randomizeTweeners[1].Goto(m_duration * UnityEngine.Random.Range(0.0f, 1.0f) / 3.0f, true);
     }
 

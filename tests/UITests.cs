@@ -169,5 +169,55 @@ namespace Game.Tests
 			Assert.Equal(exceptions + 1, EngineLoop.ExceptionCount);
 			Assert.Same(first, NamedObjectsManager.Instance.Find("Button"));
 		}
+
+		static TweenAnimator Animator(string action, int loops, bool autoStart = false)
+		{
+			var go = new GameObject("animated " + action);
+			go.SetActive(false);
+			var animator = go.AddComponent<TweenAnimator>();
+			Set(animator, "m_autoStart", autoStart);
+			Set(animator, "m_component", "Transform");
+			Set(animator, "m_action", action);
+			Set(animator, "m_valueVector3", new Vector3(1f, 0f, 0f));
+			Set(animator, "m_loopCount", loops);
+			go.SetActive(true);
+			return animator;
+		}
+
+		[Fact]
+		public void TweenAnimator_EndsAnimatingWithItsTween_AndPlayingAgainReplacesARunningLoop()
+		{
+			var once = Animator("LocalMove", 1);
+			once.Play();
+			Assert.True(once.Animating);
+			Assert.True(RunUntil(() => !once.Animating, 60));
+
+			var loop = Animator("BlendableLocalMoveBy", -1, autoStart: true);
+			EngineLoop.RunFrames(5);
+			loop.Play();
+			EngineLoop.RunFrames(5);
+			loop.Stop();
+			var stoppedAt = loop.transform.localPosition;
+			EngineLoop.RunFrames(10);
+			Assert.Equal(stoppedAt, loop.transform.localPosition);
+		}
+
+		[Fact]
+		public void TweenAnimator_RandomizedWithFactorZero_MovesOnlyByItsMainTween()
+		{
+			var animator = Animator("BlendableLocalMoveBy", -1);
+			Set(animator, "m_randomize", true);
+			Set(animator, "m_randomizeFactor", 0f);
+			animator.Play();
+			float min = float.MaxValue, max = float.MinValue;
+			for (int i = 0; i < 90; i++)
+			{
+				EngineLoop.Frame();
+				min = Math.Min(min, animator.transform.localPosition.x);
+				max = Math.Max(max, animator.transform.localPosition.x);
+			}
+			// The main tween alone swings over value/2 · 1/2 either way: a quarter of the value each side.
+			Assert.InRange(max - min, 0.45f, 0.5001f);
+		}
 	}
 }

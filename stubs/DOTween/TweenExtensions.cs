@@ -56,7 +56,7 @@ namespace DG.Tweening
 
 		public static bool IsActive(this Tween t) { return t != null && t.m_active; }
 		public static bool IsPlaying(this Tween t) { return t.m_active && t.m_playing && !t.m_complete; }
-		public static bool IsComplete(this Tween t) { return t.m_complete; }
+		public static bool IsComplete(this Tween t) { return t.m_active && t.m_complete; }
 		public static bool IsInitialized(this Tween t) { return t.m_started; }
 		public static bool IsBackwards(this Tween t) { return t.isBackwards; }
 
