@@ -22,8 +22,7 @@ public class MetaCrystalBallAvailableView : MetaView<MetaCrystalBallAd>
             return;
         }
 
-        // Available needs unlocked, enabled and a state other than limit reached or available
-        // soon.
+        // Available needs unlocked, enabled and a state other than limit reached or disabled.
         bool available = !crystalBall.Locked && (bool)crystalBall.Enable && crystalBall.CrystalBallState switch
         {
             MetaCrystalBallAd.State.LimitReached => false,

@@ -18,7 +18,7 @@ public class MetaTLEActiveView : MetaView<MetaTLE>
 
         var active = tle.Active;
 
-        // Active shows only when the event is active and not in Inactive status.
+        // Active shows only when the event is active and not in OffReady status.
         m_active.SetActive(active && tle.CurrentStatus != MetaTLE.Status.OffReady);
         // OffReady shows the inactive group, even if the event is still active.
         m_inActive.SetActive(!active || tle.CurrentStatus == MetaTLE.Status.OffReady);

@@ -17,7 +17,7 @@ public class MetaTextView : MetaView<MetaObject>
     {
         base.OnObjectChanged();
 
-        // Once resolves only when a new object is assigned, Runtime on each change notification,
+        // Object resolves only when a new object is assigned, Runtime on each change notification,
         // Update every frame.
         if (m_refreshType == MetaTextViewRefreshType.Object)
         {
